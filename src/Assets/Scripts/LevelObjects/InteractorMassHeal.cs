@@ -1,0 +1,8 @@
+using MMO.Client.Unity;
+
+namespace Assets.Scripts.LevelObjects.Interactors
+{
+    class InteractorMassHeal
+    {
+    }
+}

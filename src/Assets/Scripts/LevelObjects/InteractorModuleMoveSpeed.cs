@@ -1,0 +1,13 @@
+using MMO.Client.Unity;
+using MMO.Client.Unity.Items;
+using Core.Weapon;
+using MMO.Client.Unity.Behaviours;
+using UnityEngine;
+
+namespace LevelObjects
+{
+    public class InteractorModuleMoveSpeed : InteractorView
+    {
+        Transform m_moduleEffect;
+    }
+}

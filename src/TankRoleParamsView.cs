@@ -1,0 +1,108 @@
+using UnityEngine;
+
+namespace UI
+{
+	public class TankRoleParamsView : MonoBehaviour 
+	{
+		public UnityEngine.UI.Image m_rpHpFill;
+		public UnityEngine.UI.Image m_rpHpFillAdd;
+		public UnityEngine.UI.Image m_rpHpFillSub;
+		public UnityEngine.UI.Text  m_rpHpValue;
+		public UnityEngine.UI.Text  m_rpHpValueAdd;
+
+		public UnityEngine.UI.Image m_rpSpeedFill;
+		public UnityEngine.UI.Image m_rpSpeedFillAdd;
+		public UnityEngine.UI.Image m_rpSpeedFillSub;
+		public UnityEngine.UI.Text  m_rpSpeedValue;
+		public UnityEngine.UI.Text  m_rpSpeedValueAdd;
+
+		public UnityEngine.UI.Image m_rpAttackSpeedFill;
+		public UnityEngine.UI.Image m_rpAttackSpeedFillAdd;
+		public UnityEngine.UI.Image m_rpAttackSpeedFillSub;
+		public UnityEngine.UI.Text  m_rpAttackSpeedValue;
+		public UnityEngine.UI.Text  m_rpAttackSpeedValueAdd;
+
+		public UnityEngine.UI.Image m_rpDamageFill;
+		public UnityEngine.UI.Image m_rpDamageFillAdd;
+		public UnityEngine.UI.Image m_rpDamageFillSub;
+		public UnityEngine.UI.Text  m_rpDamageValue;
+		public UnityEngine.UI.Text  m_rpDamageValueAdd;
+
+		public UnityEngine.UI.Text  m_bonusX;
+		public Transform 			m_bonusView;
+
+		public StaticData.vehicle CurrVehicle {get; set;}
+		public StaticData.vehicle DiffVehicle {get; set;}
+
+		void Start ()
+		{
+
+		}
+
+		private void UpdateDiff(UnityEngine.UI.Image fillAdd, UnityEngine.UI.Image fillSub, UnityEngine.UI.Text addText, float fNormVal, int iVal)
+		{
+			if(iVal>0)
+			{
+				fillAdd.gameObject.SetActive (false);
+				fillSub.gameObject.SetActive (true);
+				addText.gameObject.SetActive (true);
+				
+				fillSub.fillAmount = 1.0f - fNormVal ;
+				addText.text = '+' + iVal.ToString();
+				addText.color = Color.green;
+			}
+			else if(iVal<0)
+			{
+				fillAdd.gameObject.SetActive (true);
+				fillSub.gameObject.SetActive (false);
+				addText.gameObject.SetActive (true);
+				
+				fillAdd.fillAmount = fNormVal;
+				addText.text = '-' + (-iVal).ToString();
+				addText.color = Color.red;
+			}
+			else
+			{
+				fillAdd.gameObject.SetActive (false);
+				fillSub.gameObject.SetActive (false);
+				addText.gameObject.SetActive (false);
+			}
+		}
+
+		public void UpdateView()
+		{
+			m_rpHpFill.fillAmount = CurrVehicle.hardness.Value / 5000.0f;
+			m_rpHpValue.text = CurrVehicle.hardness.Value.ToString();
+			
+			m_rpDamageFill.fillAmount = CurrVehicle.damage.Value / 200.0f;
+			m_rpDamageValue.text = CurrVehicle.damage.Value.ToString();
+			
+			m_rpSpeedFill.fillAmount = CurrVehicle.speed.Value / 200.0f;
+			m_rpSpeedValue.text = CurrVehicle.speed.Value.ToString();
+			
+			m_rpAttackSpeedFill.fillAmount = CurrVehicle.attackspeed.Value / 200.0f;
+			m_rpAttackSpeedValue.text = CurrVehicle.attackspeed.Value.ToString();
+			
+
+			int iDiffHP = CurrVehicle.hardness.Value - DiffVehicle.hardness.Value;
+			int iDiffSp = CurrVehicle.speed.Value - DiffVehicle.speed.Value;
+			int iDiffAs = CurrVehicle.attackspeed.Value - DiffVehicle.attackspeed.Value;
+			int iDiffDd = CurrVehicle.damage.Value - DiffVehicle.damage.Value;
+
+			UpdateDiff(m_rpHpFillAdd, m_rpHpFillSub, m_rpHpValueAdd, DiffVehicle.hardness.Value / 5000.0f, iDiffHP);
+			UpdateDiff(m_rpSpeedFillAdd, m_rpSpeedFillSub, m_rpSpeedValueAdd, DiffVehicle.speed.Value / 200.0f, iDiffSp);
+			UpdateDiff(m_rpAttackSpeedFillAdd, m_rpAttackSpeedFillSub, m_rpAttackSpeedValueAdd, DiffVehicle.attackspeed.Value / 200.0f, iDiffAs);
+			UpdateDiff(m_rpDamageFillAdd, m_rpDamageFillSub, m_rpDamageValueAdd, DiffVehicle.damage.Value / 200.0f, iDiffDd);
+
+			if(CurrVehicle.gold_mult != null)
+			{
+				m_bonusX.text = "x" + CurrVehicle.gold_mult.Value.ToString();
+				m_bonusView.gameObject.SetActive(true);
+			}
+			else
+			{
+				m_bonusView.gameObject.SetActive(false);
+			}
+		}
+	}
+}

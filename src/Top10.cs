@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace UI
+{
+	public class Top10 : MonoBehaviour 
+	{
+		public UnityEngine.UI.Text[] m_names;
+		public UnityEngine.UI.Text[] m_points;
+
+		// Use this for initialization
+		void Start () 
+		{
+		}
+		
+		// Update is called once per frame
+		void Update () 
+		{
+		}
+	}
+}

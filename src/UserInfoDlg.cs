@@ -1,0 +1,52 @@
+using UnityEngine;
+using MMO.Client.Unity.Operations;
+using Reseption;
+using MMO.Common;
+
+namespace UI.Social
+{
+	public class UserInfoDlg : MonoBehaviour 
+	{
+		public bool Online {get; set;}
+		public int Id {get; set;}
+
+		public UnityEngine.UI.Text m_name;
+		public UnityEngine.UI.Text m_online;
+		public UnityEngine.UI.Text m_level;
+		public Transform m_wait;
+		public Transform m_complite;
+		public Transform m_buttonAddFriend;
+
+		public void SetWait(bool bWait)
+		{
+			m_wait.gameObject.SetActive(bWait);
+			m_complite.gameObject.SetActive(!bWait);	
+
+			if(Online)
+			{
+				m_buttonAddFriend.gameObject.SetActive(true);			
+			}
+			else
+			{
+				m_buttonAddFriend.gameObject.SetActive(false);	
+			}		
+		}
+
+		public void OnPressExit()
+		{
+			this.gameObject.SetActive(false);	
+		}
+		
+		private void ActivateAddFriendButton()
+		{
+			m_buttonAddFriend.gameObject.SetActive(true);		
+		}
+		
+		public void OnPressAddToFriend()
+		{
+			m_buttonAddFriend.gameObject.SetActive(false);			
+			Cl2Rc_TryAddFriend.SendRequest(RcClient.Instance.Rc, Id, null);
+			Invoke("ActivateAddFriendButton", 5.0f);
+		}
+	}
+}
