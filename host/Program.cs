@@ -1,0 +1,121 @@
+// The host: does the Unity player's part for the game. It loads levels from its level table, runs frames at a fixed
+// step, and takes a player's input as typed commands (see README.md).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+static class Program
+{
+    // The level table: each level name that the code loads, and the root components of that level.
+    static readonly Dictionary<string, Type[]> s_levels = new Dictionary<string, Type[]>
+    {
+        { "Start", new Type[0] },
+    };
+
+    static readonly Assembly s_game = typeof(Utils.UpdateQueue).Assembly;
+
+    static int Main(string[] args)
+    {
+        EngineLoop.LevelBuilder = BuildLevel;
+        EngineLoop.LoadLevel("Start");
+        EngineLoop.Frame();
+        TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+        string line;
+        while ((line = input.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            Console.WriteLine("> " + line);
+            if (line == "quit") break;
+            try
+            {
+                Run(line);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("host: " + (e is TargetInvocationException ? e.InnerException : e).Message);
+            }
+        }
+        Console.Out.Flush();
+        Environment.Exit(0);
+        return 0;
+    }
+
+    static void BuildLevel(string name)
+    {
+        Console.WriteLine("host: level " + name);
+        if (!s_levels.TryGetValue(name, out Type[] roots))
+        {
+            Console.WriteLine("host: no level named " + name);
+            return;
+        }
+        foreach (Type type in roots) new GameObject(type.Name).AddComponent(type);
+    }
+
+    static void Run(string line)
+    {
+        string[] words = line.Split(' ');
+        string rest = words.Length > 2 ? string.Join(" ", words.Skip(2)) : "";
+        switch (words[0])
+        {
+            case "wait":
+                for (int i = (int)Math.Round(float.Parse(words[1], CultureInfo.InvariantCulture) / EngineLoop.FrameTime); i > 0; i--) EngineLoop.Frame();
+                break;
+            case "call":
+                Call(words[1], words.Skip(2).ToArray());
+                break;
+            case "click":
+                Find(words[1]).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                break;
+            case "type":
+                UnityEngine.UI.InputField field = Find(words[1]).GetComponent<UnityEngine.UI.InputField>();
+                field.text = rest;
+                field.onEndEdit.Invoke(field.text);
+                break;
+            case "key":
+                Input.Set(words[1], float.Parse(words[2], CultureInfo.InvariantCulture));
+                break;
+            case "show":
+                foreach (GameObject go in Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null)) Show(go.transform, 0);
+                break;
+            default:
+                Console.WriteLine("host: unknown command " + words[0]);
+                break;
+        }
+    }
+
+    static GameObject Find(string path)
+    {
+        GameObject go = GameObject.Find(path);
+        if (go == null) throw new ArgumentException("no active object " + path);
+        return go;
+    }
+
+    static void Call(string target, string[] args)
+    {
+        int dot = target.LastIndexOf('.');
+        string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
+        Type type = s_game.GetTypes().First(t => t.FullName == typeName || t.Name == typeName);
+        Object component = Object.FindObjectOfType(type);
+        if (component == null) throw new ArgumentException("no live " + typeName);
+        MethodInfo method = type.GetMethods().First(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+        object[] values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum
+            ? Enum.Parse(p.ParameterType, args[i])
+            : Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
+        object result = method.Invoke(component, values);
+        if (method.ReturnType != typeof(void)) Console.WriteLine("host: " + result);
+    }
+
+    static void Show(Transform t, int depth)
+    {
+        if (!t.gameObject.activeInHierarchy) return;
+        string text = t.GetComponent<UnityEngine.UI.InputField>()?.text ?? t.GetComponent<UnityEngine.UI.Text>()?.text ?? t.GetComponent<TMPro.TMP_Text>()?.text;
+        Console.WriteLine(new string(' ', depth * 2) + t.name + (string.IsNullOrEmpty(text) ? "" : ": \"" + text + "\""));
+        foreach (Transform child in t) Show(child, depth + 1);
+    }
+}

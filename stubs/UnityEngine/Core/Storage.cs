@@ -1,0 +1,125 @@
+// Stand-in for Unity's PlayerPrefs, RemoteSettings and Resources (stubs/UnityEngine): prefs kept in a JSON file,
+// remote settings read from the host's JSON file, resources built as blank placeholders from src/Resources descriptions.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class PlayerPrefs
+    {
+        static Dictionary<string, string> s_values;
+
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+
+        static Dictionary<string, string> Values
+        {
+            get
+            {
+                if (s_values == null)
+                    s_values = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+                return s_values;
+            }
+        }
+
+        static string Get(string key, char kind)
+        {
+            return Values.TryGetValue(key, out string v) && v[0] == kind ? v.Substring(2) : null;
+        }
+
+        static void Set(string key, char kind, string value)
+        {
+            Values[key] = kind + ":" + value;
+            Save();
+        }
+
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+        public static int GetInt(string key, int defaultValue = 0) { string v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v); }
+        public static float GetFloat(string key, float defaultValue = 0f) { string v = Get(key, 'f'); return v == null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
+        public static string GetString(string key, string defaultValue = "") { return Get(key, 's') ?? defaultValue; }
+        public static void SetInt(string key, int value) { Set(key, 'i', value.ToString()); }
+        public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", System.Globalization.CultureInfo.InvariantCulture)); }
+        public static void SetString(string key, string value) { Set(key, 's', value); }
+        public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
+    }
+
+    public static class RemoteSettings
+    {
+        static Dictionary<string, JsonElement> s_values;
+
+        static Dictionary<string, JsonElement> Values
+        {
+            get
+            {
+                if (s_values == null)
+                {
+                    string file = Environment.GetEnvironmentVariable("GAME_REMOTE_SETTINGS");
+                    if (string.IsNullOrEmpty(file)) file = Path.Combine(AppContext.BaseDirectory, "RemoteSettings.json");
+                    s_values = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file)) : new Dictionary<string, JsonElement>();
+                }
+                return s_values;
+            }
+        }
+
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+        public static bool GetBool(string key, bool defaultValue = false) { return Values.TryGetValue(key, out JsonElement v) ? v.GetBoolean() : defaultValue; }
+        public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out JsonElement v) ? v.GetInt32() : defaultValue; }
+        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out JsonElement v) ? v.GetString() : defaultValue; }
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        // A description file names the asset's type and, for each array field, how many placeholder entries it holds.
+        public static Object Load(string path, Type type)
+        {
+            if (s_loaded.TryGetValue(path, out Object cached) && cached) return cached;
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
+            Dictionary<string, JsonElement> description = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file)) : null;
+            if (description != null) type = FindType(description["type"].GetString());
+            if (type == typeof(Object)) return null;
+            Object asset = Placeholder(type, Path.GetFileName(path));
+            if (description != null)
+                foreach (KeyValuePair<string, JsonElement> entry in description.Where(e => e.Key != "type"))
+                {
+                    System.Reflection.FieldInfo field = asset.GetType().GetField(entry.Key);
+                    Array array = Array.CreateInstance(field.FieldType.GetElementType(), entry.Value.GetInt32());
+                    for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(field.FieldType.GetElementType(), entry.Key + "_" + i), i);
+                    field.SetValue(asset, array);
+                }
+            s_loaded[path] = asset;
+            return asset;
+        }
+
+        static Type FindType(string name)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).First(t => t != null);
+        }
+
+        static Object Placeholder(Type type, string name)
+        {
+            bool wasBuilding = EngineLoop.s_buildingAsset;
+            EngineLoop.s_buildingAsset = true;
+            try
+            {
+                Object asset;
+                if (type == typeof(GameObject)) asset = new GameObject(name);
+                else if (typeof(Component).IsAssignableFrom(type)) asset = new GameObject(name).AddComponent(type);
+                else if (typeof(ScriptableObject).IsAssignableFrom(type)) asset = ScriptableObject.CreateInstance(type);
+                else asset = (Object)Activator.CreateInstance(type, true);
+                asset.name = name;
+                return asset;
+            }
+            finally
+            {
+                EngineLoop.s_buildingAsset = wasBuilding;
+            }
+        }
+    }
+}
