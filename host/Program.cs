@@ -1,27 +1,22 @@
 // The host: does the Unity player's part for the game. It loads levels from its level table, runs frames at a fixed
 // step, and takes a player's input as typed commands (see README.md).
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
 static class Program
 {
-    // The level table: each level name that the code loads, and the root components of that level.
-    static readonly Dictionary<string, Type[]> s_levels = new Dictionary<string, Type[]>
-    {
-        { "Start", new Type[0] },
-    };
-
     static readonly Assembly s_game = typeof(Utils.UpdateQueue).Assembly;
 
     static int Main(string[] args)
     {
-        EngineLoop.LevelBuilder = BuildLevel;
+        EngineLoop.LevelBuilder = Levels.Build;
         EngineLoop.LoadLevel("Start");
         EngineLoop.Frame();
         TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
@@ -46,17 +41,6 @@ static class Program
         return 0;
     }
 
-    static void BuildLevel(string name)
-    {
-        Console.WriteLine("host: level " + name);
-        if (!s_levels.TryGetValue(name, out Type[] roots))
-        {
-            Console.WriteLine("host: no level named " + name);
-            return;
-        }
-        foreach (Type type in roots) new GameObject(type.Name).AddComponent(type);
-    }
-
     static void Run(string line)
     {
         string[] words = line.Split(' ');
@@ -64,7 +48,15 @@ static class Program
         switch (words[0])
         {
             case "wait":
-                for (int i = (int)Math.Round(float.Parse(words[1], CultureInfo.InvariantCulture) / EngineLoop.FrameTime); i > 0; i--) EngineLoop.Frame();
+                // Frames keep pace with real time, so that the network answers within the same wait.
+                Stopwatch clock = Stopwatch.StartNew();
+                int frames = (int)Math.Round(float.Parse(words[1], CultureInfo.InvariantCulture) / EngineLoop.FrameTime);
+                for (int i = 1; i <= frames; i++)
+                {
+                    EngineLoop.Frame();
+                    int ahead = (int)(i * EngineLoop.FrameTime * 1000) - (int)clock.ElapsedMilliseconds;
+                    if (ahead > 0) Thread.Sleep(ahead);
+                }
                 break;
             case "call":
                 Call(words[1], words.Skip(2).ToArray());

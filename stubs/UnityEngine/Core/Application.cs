@@ -8,8 +8,14 @@ namespace UnityEngine
     public enum SystemLanguage { English, Belarusian, Polish, Russian, Slovenian, Ukrainian, Unknown }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
+    public enum LogType { Error, Assert, Warning, Log, Exception }
+
     public static class Application
     {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+        public static event LogCallback logMessageReceived;
+        internal static void Log(string message, LogType type) { Console.WriteLine(message); logMessageReceived?.Invoke(message, "", type); }
+
         public static string loadedLevelName { get; internal set; } = "";
         public static string version { get { return "1.0"; } }
         public static string identifier { get { return "com.example.game"; } }
@@ -71,11 +77,11 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Console.WriteLine(message); }
-        public static void Log(object message, Object context) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-        public static void LogError(object message) { Console.WriteLine("Error: " + message); }
-        public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
+        public static void Log(object message) { Application.Log(message?.ToString(), LogType.Log); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogWarning(object message) { Application.Log("Warning: " + message, LogType.Warning); }
+        public static void LogError(object message) { Application.Log("Error: " + message, LogType.Error); }
+        public static void LogException(Exception exception) { Application.Log("Exception: " + exception, LogType.Exception); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }

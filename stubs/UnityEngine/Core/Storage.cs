@@ -1,4 +1,4 @@
-// Stand-in for Unity's PlayerPrefs, RemoteSettings and Resources (stubs/UnityEngine): prefs kept in a JSON file,
+// Stand-in for Unity's PlayerPrefs, JsonUtility, RemoteSettings and Resources (stubs/UnityEngine): prefs kept in a JSON file,
 // remote settings read from the host's JSON file, resources built as blank placeholders from src/Resources descriptions.
 using System;
 using System.Collections.Generic;
@@ -45,18 +45,30 @@ namespace UnityEngine
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
 
+    // Stand-in for Unity's JsonUtility: public fields to and from JSON.
+    public static class JsonUtility
+    {
+        static readonly System.Text.Json.JsonSerializerOptions s_options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+        public static string ToJson(object obj) { return System.Text.Json.JsonSerializer.Serialize(obj, obj.GetType(), s_options); }
+        public static T FromJson<T>(string json) { return System.Text.Json.JsonSerializer.Deserialize<T>(json, s_options); }
+    }
+
     public static class RemoteSettings
     {
         static Dictionary<string, JsonElement> s_values;
+        static string s_source;
 
+        // Read again whenever the file changes, as remote settings update while the game runs.
         static Dictionary<string, JsonElement> Values
         {
             get
             {
-                if (s_values == null)
+                string file = Environment.GetEnvironmentVariable("GAME_REMOTE_SETTINGS");
+                if (string.IsNullOrEmpty(file)) file = Path.Combine(AppContext.BaseDirectory, "RemoteSettings.json");
+                string source = file + File.GetLastWriteTimeUtc(file).Ticks;
+                if (source != s_source)
                 {
-                    string file = Environment.GetEnvironmentVariable("GAME_REMOTE_SETTINGS");
-                    if (string.IsNullOrEmpty(file)) file = Path.Combine(AppContext.BaseDirectory, "RemoteSettings.json");
+                    s_source = source;
                     s_values = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file)) : new Dictionary<string, JsonElement>();
                 }
                 return s_values;

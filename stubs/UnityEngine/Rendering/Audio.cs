@@ -1,7 +1,13 @@
-// Stand-in for Unity's AudioSource and AudioClip (stubs/UnityEngine): settings are kept, a source plays from Play
+// Stand-in for Unity's AudioListener, AudioSource and AudioClip (stubs/UnityEngine): settings are kept, a source plays from Play
 // (or from being enabled with playOnAwake and a clip) until Stop or until it is disabled. Nothing is heard.
 namespace UnityEngine
 {
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+
     public sealed class AudioClip : Object
     {
         AudioClip() { }

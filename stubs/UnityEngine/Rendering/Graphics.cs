@@ -30,3 +30,14 @@ namespace UnityEngine
         public static bool SupportsRenderTextureFormat(RenderTextureFormat format) { return true; }
     }
 }
+
+namespace UnityEngine
+{
+    // Stand-in for Unity's QualitySettings: the level is kept.
+    public static class QualitySettings
+    {
+        static int s_level;
+        public static int GetQualityLevel() { return s_level; }
+        public static void SetQualityLevel(int index) { s_level = index; }
+    }
+}

@@ -1,0 +1,62 @@
+using System.Text;
+using UnityEngine;
+
+namespace EntryPoint
+{
+    public class AppEntry : MonoBehaviour
+    {
+        static AppEntry s_instance;
+
+        StringBuilder m_log = new StringBuilder();
+
+        public static AppEntry Instance
+        {
+            get
+            {
+                if (s_instance == null)
+                {
+                    GameObject go = new GameObject("AppEntry");
+                    DontDestroyOnLoad(go);
+                    s_instance = go.AddComponent<AppEntry>();
+                }
+                return s_instance;
+            }
+        }
+
+        public bool EnableSound
+        {
+            get { return !AudioListener.pause; }
+            set { AudioListener.pause = !value; }
+        }
+
+        public string Log
+        {
+            get { return m_log.ToString(); }
+        }
+
+        public static void DestroyGameObject(GameObject obj, float time)
+        {
+            Destroy(obj, time);
+        }
+
+        void Awake()
+        {
+            Application.logMessageReceived += OnLogMessage;
+        }
+
+        void OnDestroy()
+        {
+            Application.logMessageReceived -= OnLogMessage;
+        }
+
+        void OnLogMessage(string condition, string stackTrace, LogType type)
+        {
+            m_log.AppendLine(condition);
+        }
+
+        void Update()
+        {
+            Reseption.RcClient.Instance.OnUpdate();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MMO.Common
+{
+    public interface IOperationHandler
+    {
+        object GetResponse();
+    }
+}

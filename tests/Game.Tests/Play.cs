@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    // Plays the game as the host does: the host's level table, frames at the fixed step, and the remote settings
+    // and data folder of this test run.
+    static class Play
+    {
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        static readonly string s_settings = Path.Combine(Folder, "RemoteSettings.json");
+
+        static Play()
+        {
+            Directory.CreateDirectory(Folder);
+            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Folder);
+            Environment.SetEnvironmentVariable("GAME_REMOTE_SETTINGS", s_settings);
+            EngineLoop.LevelBuilder = Levels.Build;
+        }
+
+        public static void Settings(string json)
+        {
+            File.WriteAllText(s_settings, json);
+            File.SetLastWriteTimeUtc(s_settings, DateTime.UtcNow.AddTicks(Environment.TickCount64));
+        }
+
+        // Runs frames, keeping pace with real time as the host does, until the condition holds or the time is up.
+        public static bool Until(Func<bool> condition, float seconds = 10f)
+        {
+            for (float t = 0f; t < seconds; t += EngineLoop.FrameTime)
+            {
+                if (condition()) return true;
+                EngineLoop.Frame();
+                Thread.Sleep(5);
+            }
+            return condition();
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++) EngineLoop.Frame();
+        }
+    }
+}
