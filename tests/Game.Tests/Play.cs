@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using UnityEngine;
 
-namespace Game.Tests
+namespace Tests
 {
     // Plays the game as the host does: the host's level table, frames at the fixed step, and the remote settings
     // and data folder of this test run.

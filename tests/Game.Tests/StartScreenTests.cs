@@ -8,7 +8,7 @@ using UI;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests
+namespace Tests
 {
     public class StartScreenTests : IDisposable
     {

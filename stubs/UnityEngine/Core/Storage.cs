@@ -1,5 +1,5 @@
 // Stand-in for Unity's PlayerPrefs, JsonUtility, RemoteSettings and Resources (stubs/UnityEngine): prefs kept in a JSON file,
-// remote settings read from the host's JSON file, resources built as blank placeholders from src/Resources descriptions.
+// remote settings read from the host's JSON file, resources built as blank placeholders from src/Resources descriptions, text assets read from there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,6 +81,12 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out JsonElement v) ? v.GetString() : defaultValue; }
     }
 
+    public class TextAsset : Object
+    {
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; private set; }
+    }
+
     public static class Resources
     {
         static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
@@ -93,6 +99,7 @@ namespace UnityEngine
         {
             if (s_loaded.TryGetValue(path, out Object cached) && cached) return cached;
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
+            if (type == typeof(TextAsset)) return File.Exists(file) ? new TextAsset(File.ReadAllText(file)) : null;
             Dictionary<string, JsonElement> description = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file)) : null;
             if (description != null) type = FindType(description["type"].GetString());
             if (type == typeof(Object)) return null;

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace Game.Shadows {
+namespace Shadows {
 	[AddComponentMenu("Game/Shadows/Shadow Collector")]
 	public class ShadowCollector:MonoBehaviour {
 		public enum CascadeSkipMode {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace Game.Shadows
+namespace Shadows
 {
     public class ShadowController
     {

@@ -13,20 +13,12 @@ namespace MMO.Client.Unity.Reseption
         Connected,
     }
 
-    // The reception server connection: sends each operation as a Photon operation and answers its callback with the response.
+    // The reception server connection.
     public class Rc : IPhotonPeerListener
     {
-        class PendingOperation
-        {
-            public IOperationHandler m_handler;
-            public Action<Dictionary<byte, object>> m_setResponse;
-            public Action<IOperationHandler, EOpRet> m_callback;
-        }
-
         IRcListener m_listener;
         Core.GameSettings m_settings;
         Peer m_peer;
-        Dictionary<byte, Queue<PendingOperation>> m_pending = new Dictionary<byte, Queue<PendingOperation>>();
 
         public Rc(IRcListener listener, Core.GameSettings settings)
         {
@@ -60,12 +52,7 @@ namespace MMO.Client.Unity.Reseption
 
         public void SendOperation<TResponse>(EOperationCode code, object request, OperationHandler<TResponse> handler, Action<IOperationHandler, EOpRet> callback)
         {
-            if (!m_pending.ContainsKey((byte)code))
-            {
-                m_pending[(byte)code] = new Queue<PendingOperation>();
-            }
-            m_pending[(byte)code].Enqueue(new PendingOperation { m_handler = handler, m_setResponse = handler.SetResponse, m_callback = callback });
-            m_peer.SendOperation((byte)code, OperationCodec.Write(request));
+            m_peer.SendOperation((byte)code, request, handler, callback);
         }
 
         internal void OnLogin(int iAccountId, string strToken)
@@ -89,28 +76,14 @@ namespace MMO.Client.Unity.Reseption
             else
             {
                 ConnectState = ERcConnectState.Disconnected;
-                m_pending.Clear();
+                m_peer.ClearPending();
                 m_listener.OnDisconnect(statusCode);
             }
         }
 
         public void OnOperationResponse(OperationResponse operationResponse)
         {
-            Queue<PendingOperation> queue;
-            if (!m_pending.TryGetValue(operationResponse.OperationCode, out queue) || queue.Count == 0)
-            {
-                return;
-            }
-            PendingOperation operation = queue.Dequeue();
-            EOpRet retCode = (EOpRet)operationResponse.ReturnCode;
-            if (retCode == EOpRet.Success)
-            {
-                operation.m_setResponse(operationResponse.Parameters);
-            }
-            if (operation.m_callback != null)
-            {
-                operation.m_callback(operation.m_handler, retCode);
-            }
+            m_peer.DispatchResponse(operationResponse);
         }
 
         public void OnEvent(EventData eventData)
