@@ -2,17 +2,44 @@
 // It answers each operation from the request and that state.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ExitGames.Client.Photon;
+using MMO.Client.Unity.Operations;
 using MMO.Common;
+using MMO.Common.NetData;
 using MMO.Common.Operations;
 
 namespace GameServer
 {
     public class Account
     {
+        public const int START_GOLDS = 1000;
+
         public int m_id;
         public string m_token;
         public string m_name;
+        public int m_money;
+        public int m_golds = START_GOLDS;
+        public int m_xp;
+        public int m_createSecondsTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        public int m_vipEndSecondsTime;
+        public List<StaticData.item> m_items = new List<StaticData.item>();
+
+        // Takes the price in money (hard) or golds (soft); false when short.
+        public bool TryPay(int price, bool bHard)
+        {
+            if (price > (bHard ? m_money : m_golds))
+            {
+                return false;
+            }
+            if (bHard) m_money -= price; else m_golds -= price;
+            return true;
+        }
+
+        public Rc2Cl_AccountInfo ToInfo()
+        {
+            return new Rc2Cl_AccountInfo { m_name = m_name, m_money = m_money, m_golds = m_golds, m_xp = m_xp, m_createSecondsTime = m_createSecondsTime, m_vipEndSecondsTime = m_vipEndSecondsTime, m_items = m_items.ToArray() };
+        }
     }
 
     public class Reception
@@ -23,7 +50,7 @@ namespace GameServer
         readonly Dictionary<string, Account> m_accounts = new Dictionary<string, Account>();
         readonly int m_protocolId;
 
-        public Reception(int port, int protocolId = Login.PROTOCOL_ID)
+        public Reception(int port, int protocolId = MMO.Common.Operations.Login.PROTOCOL_ID)
         {
             m_protocolId = protocolId;
             m_listener = new PhotonListener(port);
@@ -57,9 +84,12 @@ namespace GameServer
             lock (m_lock)
             {
                 object response;
+                Account account = peer.UserData as Account;
                 switch ((EOperationCode)request.OperationCode)
                 {
-                    case EOperationCode.Login: response = OnLogin(peer, OperationCodec.Read<Login.Request>(request.Parameters)); break;
+                    case EOperationCode.Login: response = OnLogin(peer, OperationCodec.Read<MMO.Common.Operations.Login.Request>(request.Parameters)); break;
+                    case EOperationCode.TryBuyVehicle: response = OnTryBuyVehicle(peer, account, OperationCodec.Read<TryBuyVehicle.Request>(request.Parameters)); break;
+                    case EOperationCode.TryBuyCustomItem: response = OnTryBuyCustomItem(peer, account, OperationCodec.Read<Cl2Rc_TryBuyCustomItem.Request>(request.Parameters)); break;
                     default:
                         peer.SendOperationResponse(new OperationResponse { OperationCode = request.OperationCode, ReturnCode = (short)EOpRet.Error, DebugMessage = "Unknown operation" });
                         return;
@@ -68,9 +98,9 @@ namespace GameServer
             }
         }
 
-        Login.Response OnLogin(ServerPeer peer, Login.Request request)
+        MMO.Common.Operations.Login.Response OnLogin(ServerPeer peer, MMO.Common.Operations.Login.Request request)
         {
-            Login.Response response = new Login.Response();
+            MMO.Common.Operations.Login.Response response = new MMO.Common.Operations.Login.Response();
             if (request.m_protocolId != m_protocolId)
             {
                 response.m_eLoginType = ELoginType.ErrorVersion;
@@ -81,12 +111,64 @@ namespace GameServer
             {
                 account = new Account { m_id = m_accounts.Count + 1, m_token = request.m_accessToken };
                 account.m_name = "Player" + account.m_id;
+                // A new account owns everything that costs nothing.
+                account.m_items.AddRange(StaticDb.Instance.vehicle.Where(v => v.Value.price.Value == 0).Select(v => new StaticData.item { vehicle_id = v.Key }));
+                account.m_items.AddRange(StaticDb.Instance.weapon.Where(w => w.Value.price.Value == 0).Select(w => new StaticData.item { weapon_id = w.Key }));
                 m_accounts[account.m_token] = account;
             }
             Console.WriteLine("Login: account " + account.m_id + " (" + account.m_name + ")");
             peer.UserData = account;
+            SendAccount(peer, account);
             response.m_eLoginType = ELoginType.Ok;
             response.m_iAccountId = account.m_id;
+            return response;
+        }
+    
+
+        void SendAccount(ServerPeer peer, Account account)
+        {
+            peer.SendEvent(new EventData { Code = (byte)EEventCode.AccountInfo, Parameters = OperationCodec.Write(account.ToInfo()) });
+        }
+
+        // Takes the price and adds the item to the account; false when short.
+        bool TryBuy(ServerPeer peer, Account account, int price, bool bHard, StaticData.item item)
+        {
+            if (!account.TryPay(price, bHard))
+            {
+                return false;
+            }
+            account.m_items.Add(item);
+            SendAccount(peer, account);
+            return true;
+        }
+
+        // Buys the vehicle, or with -1 a random one that the account doesn't own yet.
+        TryBuyVehicle.Response OnTryBuyVehicle(ServerPeer peer, Account account, TryBuyVehicle.Request request)
+        {
+            TryBuyVehicle.Response response = new TryBuyVehicle.Response { m_iVehicleId = request.m_iVehicleId };
+            List<int> notOwned = StaticDb.Instance.vehicle.Keys.Where(id => !account.m_items.Any(i => i.vehicle_id.Value == id)).ToList();
+            if (response.m_iVehicleId == -1 && notOwned.Count > 0)
+            {
+                response.m_iVehicleId = notOwned[new Random().Next(notOwned.Count)];
+            }
+            if (!notOwned.Contains(response.m_iVehicleId))
+            {
+                return response;
+            }
+            StaticData.vehicle vehicle = StaticDb.Instance.vehicle[response.m_iVehicleId];
+            response.m_bSuccess = TryBuy(peer, account, vehicle.price.Value, vehicle.is_hard_price.Value == 1, new StaticData.item { vehicle_id = response.m_iVehicleId });
+            return response;
+        }
+
+        Cl2Rc_TryBuyCustomItem.Response OnTryBuyCustomItem(ServerPeer peer, Account account, Cl2Rc_TryBuyCustomItem.Request request)
+        {
+            Cl2Rc_TryBuyCustomItem.Response response = new Cl2Rc_TryBuyCustomItem.Response();
+            if (!StaticDb.Instance.custom_item.ContainsKey(request.m_id) || account.m_items.Any(i => i.custom_item_id.Value == request.m_id))
+            {
+                return response;
+            }
+            StaticData.custom_item customItem = StaticDb.Instance.custom_item[request.m_id];
+            response.m_success = TryBuy(peer, account, customItem.price.Value, customItem.is_hard_price.Value == 1, new StaticData.item { custom_item_id = request.m_id });
             return response;
         }
     }

@@ -49,7 +49,7 @@ namespace Tests
 
             RcClient.Instance.Disconnect();
             Start("127.0.0.1:" + m_server.Port);
-            Assert.True(Play.Until(() => Application.loadedLevelName == "MechAngar" && RcClient.Instance.ConnectState == ERcConnectState.Connected));
+            Assert.True(Play.Until(() => Application.loadedLevelName == "MechAngar" && RcClient.Instance.ConnectState == ERcConnectState.Managed));
             Assert.True(Play.Until(() => RcClient.Instance.Rc.AccountId != 0));
             Assert.Equal(accountId, RcClient.Instance.Rc.AccountId);
             Assert.Equal(token, LocalStorage.Instance.m_accessToken);

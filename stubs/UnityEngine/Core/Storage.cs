@@ -94,26 +94,43 @@ namespace UnityEngine
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-        // A description file names the asset's type and, for each array field, how many placeholder entries it holds.
+        // A description file names the asset's type, and how its fields are served: a number gives an array that many
+        // placeholders long; an object gives a placeholder (or, with "count", that many) whose fields it describes in turn;
+        // an array of objects gives one placeholder each; anything else is the field's value (enums by name).
         public static Object Load(string path, Type type)
         {
             if (s_loaded.TryGetValue(path, out Object cached) && cached) return cached;
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
             if (type == typeof(TextAsset)) return File.Exists(file) ? new TextAsset(File.ReadAllText(file)) : null;
-            Dictionary<string, JsonElement> description = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(file)) : null;
-            if (description != null) type = FindType(description["type"].GetString());
+            JsonElement? description = File.Exists(file) ? JsonDocument.Parse(File.ReadAllText(file)).RootElement : (JsonElement?)null;
+            if (description != null) type = FindType(description.Value.GetProperty("type").GetString());
             if (type == typeof(Object)) return null;
-            Object asset = Placeholder(type, Path.GetFileName(path));
-            if (description != null)
-                foreach (KeyValuePair<string, JsonElement> entry in description.Where(e => e.Key != "type"))
-                {
-                    System.Reflection.FieldInfo field = asset.GetType().GetField(entry.Key);
-                    Array array = Array.CreateInstance(field.FieldType.GetElementType(), entry.Value.GetInt32());
-                    for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(field.FieldType.GetElementType(), entry.Key + "_" + i), i);
-                    field.SetValue(asset, array);
-                }
+            Object asset = (Object)Placeholder(type, Path.GetFileName(path), null, description);
             s_loaded[path] = asset;
             return asset;
+        }
+
+        static void Describe(object target, Transform owner, JsonElement description)
+        {
+            foreach (JsonProperty entry in description.EnumerateObject())
+            {
+                if (entry.Name == "type" || entry.Name == "count") continue;
+                System.Reflection.FieldInfo field = target.GetType().GetField(entry.Name);
+                Type ft = field.FieldType;
+                JsonElement value = entry.Value;
+                if (ft.IsArray)
+                {
+                    JsonElement[] items = value.ValueKind == JsonValueKind.Array ? value.EnumerateArray().ToArray()
+                        : Enumerable.Repeat(value, value.ValueKind == JsonValueKind.Number ? value.GetInt32() : value.GetProperty("count").GetInt32()).ToArray();
+                    Array array = Array.CreateInstance(ft.GetElementType(), items.Length);
+                    for (int i = 0; i < items.Length; i++)
+                        array.SetValue(Placeholder(ft.GetElementType(), entry.Name + "_" + i, owner, items[i].ValueKind == JsonValueKind.Object ? items[i] : (JsonElement?)null), i);
+                    field.SetValue(target, array);
+                }
+                else if (value.ValueKind == JsonValueKind.Object) field.SetValue(target, Placeholder(ft, entry.Name, owner, value));
+                else if (ft.IsEnum) field.SetValue(target, Enum.Parse(ft, value.GetString()));
+                else field.SetValue(target, value.Deserialize(ft));
+            }
         }
 
         static Type FindType(string name)
@@ -121,18 +138,24 @@ namespace UnityEngine
             return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).First(t => t != null);
         }
 
-        static Object Placeholder(Type type, string name)
+        static object Placeholder(Type type, string name, Transform owner, JsonElement? description)
         {
             bool wasBuilding = EngineLoop.s_buildingAsset;
-            EngineLoop.s_buildingAsset = true;
+            EngineLoop.s_buildingAsset = owner == null;
             try
             {
-                Object asset;
-                if (type == typeof(GameObject)) asset = new GameObject(name);
-                else if (typeof(Component).IsAssignableFrom(type)) asset = new GameObject(name).AddComponent(type);
+                object asset;
+                if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+                {
+                    GameObject go = new GameObject(name);
+                    if (owner != null) go.transform.SetParent(owner, false);
+                    asset = type == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(type) ? go.transform : (object)go.AddComponent(type);
+                    owner = go.transform;
+                }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type)) asset = ScriptableObject.CreateInstance(type);
-                else asset = (Object)Activator.CreateInstance(type, true);
-                asset.name = name;
+                else asset = Activator.CreateInstance(type, true);
+                if (asset is Object o) o.name = name;
+                if (description != null) Describe(asset, owner, description.Value);
                 return asset;
             }
             finally

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ExitGames.Client.Photon;
 using MMO.Common;
+using MMO.Common.NetData;
 using MMO.Client.Unity.Operations;
 
 namespace MMO.Client.Unity.Reseption
@@ -11,6 +13,8 @@ namespace MMO.Client.Unity.Reseption
         Disconnected,
         Connecting,
         Connected,
+        Managed,
+        eDisconnected = Disconnected,
     }
 
     // The reception server connection.
@@ -22,14 +26,67 @@ namespace MMO.Client.Unity.Reseption
 
         public Rc(IRcListener listener, Core.GameSettings settings)
         {
+            Instance = this;
             m_listener = listener;
             m_settings = settings;
             ConnectState = ERcConnectState.Disconnected;
+            Items = new List<StaticData.item>();
+            Tasks = new List<Rc2Cl_QuestionTask>();
+            GameServers = new List<GameServerInfo>();
         }
+
+        public static Rc Instance { get; private set; }
 
         public ERcConnectState ConnectState { get; private set; }
 
         public int AccountId { get; private set; }
+        public string UserName { get; set; }
+        public int Money { get; private set; }
+        public int Golds { get; set; }
+        public int Xp { get; private set; }
+        public int AccountCreateSecondsTime { get; private set; }
+        public int VipEndSecondsTime { get; private set; }
+        public float LoginTime { get; private set; }
+        public List<StaticData.item> Items { get; private set; }
+        public List<Rc2Cl_QuestionTask> Tasks { get; private set; }
+        public Group Group { get; private set; }
+        public List<GameServerInfo> GameServers { get; internal set; }
+
+        public Action<Rc2Cl_ChangeGroupState> OnChangeGroupState;
+        public Action<Rc2Cl_QuestionTask> OnServerQuestionTask;
+        public Action<string, string> OnRequestJoinGame;
+
+        // VIP while the paid time has not run out.
+        public bool IsVip
+        {
+            get { return VipEndSecondsTime > DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+        }
+
+        public bool IsHaveWeapon(int weaponId)
+        {
+            return Items.Any(item => item.weapon_id != null && !item.weapon_id.IsNull && item.weapon_id.Value == weaponId);
+        }
+
+        public bool IsHaveCustomItem(int customItemId)
+        {
+            return Items.Any(item => item.custom_item_id != null && !item.custom_item_id.IsNull && item.custom_item_id.Value == customItemId);
+        }
+
+        public void TryBuyVehicle(int vehicleId, string tid, string purchaseToken, string token, Action<IOperationHandler, EOpRet> callback)
+        {
+            TryBuyVehicle.Request request = new TryBuyVehicle.Request { m_iVehicleId = vehicleId, m_tid = tid, m_purchaseToken = purchaseToken, m_token = token };
+            SendOperation(EOperationCode.TryBuyVehicle, request, new TryBuyVehicle.Handler(), callback);
+        }
+
+        public void TryBuyGold(int count, Action<IOperationHandler, EOpRet> callback)
+        {
+            SendOperation(EOperationCode.BuyGolds, new Cl2Sv_BuyGolds.Request { m_iCount = count }, new Cl2Sv_BuyGolds.Handler(), callback);
+        }
+
+        public void TryBuyMoney(int amount, string tid, string purchaseToken, Action<IOperationHandler, EOpRet> callback)
+        {
+            SendOperation(EOperationCode.BuyMoney, new Cl2Sv_BuyGolds.Request { m_iCount = amount, m_tid = tid, m_purchaseToken = purchaseToken }, new Cl2Sv_BuyGolds.Handler(), callback);
+        }
 
         public bool Init(Peer peer)
         {
@@ -58,6 +115,8 @@ namespace MMO.Client.Unity.Reseption
         internal void OnLogin(int iAccountId, string strToken)
         {
             AccountId = iAccountId;
+            LoginTime = UnityEngine.Time.time;
+            ConnectState = ERcConnectState.Managed;
             m_listener.OnLogining(iAccountId, strToken);
         }
 
@@ -88,6 +147,45 @@ namespace MMO.Client.Unity.Reseption
 
         public void OnEvent(EventData eventData)
         {
+            switch ((EEventCode)eventData.Code)
+            {
+                case EEventCode.AccountInfo:
+                    Rc2Cl_AccountInfo account = OperationCodec.Read<Rc2Cl_AccountInfo>(eventData.Parameters);
+                    UserName = account.m_name;
+                    Money = account.m_money;
+                    Golds = account.m_golds;
+                    Xp = account.m_xp;
+                    AccountCreateSecondsTime = account.m_createSecondsTime;
+                    VipEndSecondsTime = account.m_vipEndSecondsTime;
+                    Items = new List<StaticData.item>(account.m_items);
+                    break;
+                case EEventCode.ChangeGroupState:
+                    Rc2Cl_ChangeGroupState groupState = OperationCodec.Read<Rc2Cl_ChangeGroupState>(eventData.Parameters);
+                    Group = groupState.m_state == (byte)MMO.Common.Operations.EGroupStateCommand.Delete ? null : new Group { Members = groupState.m_members };
+                    if (OnChangeGroupState != null)
+                    {
+                        OnChangeGroupState(groupState);
+                    }
+                    break;
+                case EEventCode.QuestionTask:
+                    Rc2Cl_QuestionTask task = OperationCodec.Read<Rc2Cl_QuestionTask>(eventData.Parameters);
+                    if (OnServerQuestionTask != null)
+                    {
+                        OnServerQuestionTask(task);
+                    }
+                    else
+                    {
+                        Tasks.Add(task);
+                    }
+                    break;
+                case EEventCode.RequestJoinGame:
+                    Rc2Cl_RequestJoinGame join = OperationCodec.Read<Rc2Cl_RequestJoinGame>(eventData.Parameters);
+                    if (OnRequestJoinGame != null)
+                    {
+                        OnRequestJoinGame(join.m_host, join.m_level);
+                    }
+                    break;
+            }
         }
     }
 }

@@ -1,0 +1,11 @@
+namespace MMO.Common.Operations
+{
+    public enum EUpgradeType
+    {
+        Tower,
+        Cannon,
+        Armor,
+        Engine,
+        Track,
+    }
+}
