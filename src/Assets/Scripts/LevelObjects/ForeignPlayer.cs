@@ -199,7 +199,7 @@ namespace LevelObjects
                 }
             }
         }
-        public override void OnCastBullet(Bullet bullet)
+        public override void OnCastBullet(MMO.Client.Unity.Items.Bullet bullet)
         {
             if (bullet.SlotId < 0)
                 return;

@@ -101,7 +101,7 @@ namespace LevelObjects
         {
 
         }
-        public virtual void OnCastBullet(Bullet bullet)
+        public virtual void OnCastBullet(MMO.Client.Unity.Items.Bullet bullet)
         {
         }
 

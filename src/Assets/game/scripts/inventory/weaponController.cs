@@ -15,7 +15,9 @@ namespace Core.Weapon
 		PISTOL,
 		AUTO1,
 		AUTO2,
-		GRENADE
+		GRENADE,
+		ARMOR_HEAD,
+		ARMOR_BODY
 	}
 
 	public class WeaponSlot : MonoBehaviour

@@ -6,7 +6,7 @@ using MMO.Client.Unity.Reseption;
 
 namespace MMO.Client.Unity.Operations
 {
-    // The game servers' names; Rc.GameServers keeps them with their pings.
+    // The game servers' names and addresses; Rc.GameServers keeps them with their pings.
     public class Cl2Rc_GetGameServersList
     {
         public class Request
@@ -16,6 +16,7 @@ namespace MMO.Client.Unity.Operations
         public class Response
         {
             public string[] m_names;
+            public string[] m_addresses;
         }
 
         public class Handler : OperationHandler<Response>
@@ -24,7 +25,7 @@ namespace MMO.Client.Unity.Operations
 
             protected override void OnResponse()
             {
-                m_rc.GameServers = Response.m_names.Select(name => new GameServerInfo { name = name, ping = -1 }).ToList();
+                m_rc.GameServers = Response.m_names.Select((name, i) => new GameServerInfo { name = name, connectionString = Response.m_addresses[i], ping = -1 }).ToList();
             }
         }
 

@@ -1,4 +1,5 @@
 using MMO.Common.NetData;
+using MMO.Common.Operations;
 
 namespace MMO.Client.Unity.Reseption
 {
@@ -11,6 +12,18 @@ namespace MMO.Client.Unity.Reseption
     public class GameServerInfo
     {
         public string name;
+        public string connectionString;
         public int ping;
+    }
+
+    // The upgrade being built: Level is negative while the level is under construction.
+    public class ActiveUpgradeInfo
+    {
+        public EUpgradeType UpgradeType;
+        public int VehicleId;
+        public int ItemId;
+        public int Level;
+        public float ResponceTime;
+        public int TimeDiff;
     }
 }
