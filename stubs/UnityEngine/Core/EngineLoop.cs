@@ -17,6 +17,7 @@ namespace UnityEngine
 
         internal static readonly List<GameObject> s_objects = new List<GameObject>();
         internal static bool s_buildingAsset;
+        static bool s_loading;
         internal static event Action FixedStep;
         static readonly Dictionary<Type, Component> s_shared = new Dictionary<Type, Component>();
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
@@ -91,7 +92,7 @@ namespace UnityEngine
 
         internal static void Refresh(Behaviour b)
         {
-            if (b.m_destroyed) return;
+            if (b.m_destroyed || s_loading) return;
             bool active = b.gameObject.activeInHierarchy;
             if (active && !b.m_awoken)
             {
@@ -316,7 +317,17 @@ namespace UnityEngine
                 DestroyNow(go);
             s_shared.Clear();
             Application.loadedLevelName = name;
-            LevelBuilder?.Invoke(name);
+            // As a scene loads: every object of the level exists, and is set up, before the first Awake.
+            s_loading = true;
+            try
+            {
+                LevelBuilder?.Invoke(name);
+            }
+            finally
+            {
+                s_loading = false;
+            }
+            foreach (GameObject go in SceneObjects().Where(g => g.transform.m_parent == null).ToArray()) RefreshTree(go.transform);
         }
 
         // ---- scene references ----
@@ -349,7 +360,7 @@ namespace UnityEngine
 
         // Fills the still-null serialized fields as a scene would: strings, arrays, lists and serializable classes get
         // empty values, GameObject and Transform fields a blank child, engine components a child carrying one, and the
-        // game's own MonoBehaviour types the one object of that type in the level.
+        // game's own MonoBehaviour types the one object of that type in the level (made a child of its first user).
         internal static void FillReferences(object target, Transform owner, int depth = 0)
         {
             if (depth > 7) return;
@@ -361,13 +372,13 @@ namespace UnityEngine
                 if (ft == typeof(string)) value = "";
                 else if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(ft);
-                else if (owner != null && (ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform))) value = Child(owner, f.Name, null);
+                else if (owner != null && (ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform))) value = Child(owner, f.Name);
                 else if (owner != null && typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && ft != typeof(MonoBehaviour) && ft != typeof(Component) && ft != typeof(Behaviour))
                 {
                     if (typeof(MonoBehaviour).IsAssignableFrom(ft) && IsGameType(ft))
-                        value = FindShared(ft) ?? new GameObject(ft.Name).AddComponent(ft);
+                        value = FindShared(ft) ?? ((GameObject)Child(owner, ft.Name)).AddComponent(ft);
                     else
-                        value = ((GameObject)Child(owner, f.Name, null)).AddComponent(ft);
+                        value = ((GameObject)Child(owner, f.Name)).AddComponent(ft);
                 }
                 else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && ft.IsSerializable && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                 {
@@ -378,7 +389,7 @@ namespace UnityEngine
             }
         }
 
-        static object Child(Transform owner, string name, Type component)
+        static object Child(Transform owner, string name)
         {
             GameObject child = new GameObject(name);
             child.m_asset = false;

@@ -247,6 +247,7 @@ namespace UI.Garage
 
 		public void ShowVehicle(int vehicleId)
 		{
+			m_selectVehicleId = vehicleId;
 		}
 
 		public bool IsActive(int iDbVhicleId) {
