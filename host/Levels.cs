@@ -31,6 +31,13 @@ public static class Levels
         return new GameObject(typeof(T).Name).AddComponent<T>();
     }
 
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
     // What the scene holds in place of a blank placeholder.
     static T Replace<T>(Component placeholder, T with)
     {
@@ -58,6 +65,8 @@ public static class Levels
         screen.m_buyGoldsDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_buyGoldsDlgPref);
         screen.m_garage.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_garage.m_buyMoneyDlgPref).transform;
         screen.m_garage.m_parachute.gameObject.AddComponent<MeshRenderer>();
+        UI.MechSetup.Customize customize = Root<UI.MechSetup.Customize>();
+        customize.m_secondaryColor = Child<UI.ChangeColor>(customize, "m_secondaryColor");
         Hide(screen.m_arsenal, screen.m_garage, screen.m_social, screen.m_changeNameDlg, screen.m_socialDlg, screen.m_rateUsDlg,
             screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn);
     }

@@ -93,7 +93,7 @@ static class Program
         int dot = target.LastIndexOf('.');
         string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
         Type type = s_game.GetTypes().First(t => t.FullName == typeName || t.Name == typeName);
-        Object component = Object.FindObjectOfType(type);
+        Object component = Object.FindObjectOfType(type) ?? Resources.FindObjectsOfTypeAll(type).FirstOrDefault();
         if (component == null) throw new ArgumentException("no live " + typeName);
         MethodInfo method = type.GetMethods().First(m => m.Name == methodName && m.GetParameters().Length == args.Length);
         object[] values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum

@@ -11,6 +11,16 @@ namespace GameServer
             Reception reception = new Reception(args.Length > 0 ? int.Parse(args[0]) : 5041);
             reception.Start();
             Console.WriteLine("Reception server listening on 127.0.0.1:" + reception.Port);
+            // Commands: "ask <account id> <question>" asks a player a yes/no question.
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Split(new[] { ' ' }, 3);
+                if (words.Length == 3 && words[0] == "ask")
+                {
+                    reception.Ask(int.Parse(words[1]), words[2]);
+                }
+            }
             Thread.Sleep(Timeout.Infinite);
         }
     }

@@ -24,6 +24,7 @@ namespace GameServer
         public int m_createSecondsTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         public int m_vipEndSecondsTime;
         public List<StaticData.item> m_items = new List<StaticData.item>();
+        public List<Rc2Cl_QuestionTask> m_questions = new List<Rc2Cl_QuestionTask>();
 
         // Takes the price in money (hard) or golds (soft); false when short.
         public bool TryPay(int price, bool bHard)
@@ -90,6 +91,7 @@ namespace GameServer
                     case EOperationCode.Login: response = OnLogin(peer, OperationCodec.Read<MMO.Common.Operations.Login.Request>(request.Parameters)); break;
                     case EOperationCode.TryBuyVehicle: response = OnTryBuyVehicle(peer, account, OperationCodec.Read<TryBuyVehicle.Request>(request.Parameters)); break;
                     case EOperationCode.TryBuyCustomItem: response = OnTryBuyCustomItem(peer, account, OperationCodec.Read<Cl2Rc_TryBuyCustomItem.Request>(request.Parameters)); break;
+                    case EOperationCode.ServerQuestionResult: response = OnServerQuestionResult(account, OperationCodec.Read<Cl2Rc_ServerQuestionResult.Request>(request.Parameters)); break;
                     default:
                         peer.SendOperationResponse(new OperationResponse { OperationCode = request.OperationCode, ReturnCode = (short)EOpRet.Error, DebugMessage = "Unknown operation" });
                         return;
@@ -119,11 +121,40 @@ namespace GameServer
             Console.WriteLine("Login: account " + account.m_id + " (" + account.m_name + ")");
             peer.UserData = account;
             SendAccount(peer, account);
+            foreach (Rc2Cl_QuestionTask question in account.m_questions) SendQuestion(peer, question);
             response.m_eLoginType = ELoginType.Ok;
             response.m_iAccountId = account.m_id;
             return response;
         }
     
+
+        // Asks the account's player a yes/no question, now if online, else at the next login, until answered.
+        public void Ask(int accountId, string text)
+        {
+            lock (m_lock)
+            {
+                Account account = m_accounts.Values.First(a => a.m_id == accountId);
+                Rc2Cl_QuestionTask question = new Rc2Cl_QuestionTask { m_guid = Guid.NewGuid().ToString(), m_text = text };
+                account.m_questions.Add(question);
+                foreach (ServerPeer peer in m_peers.Where(p => p.UserData == account)) SendQuestion(peer, question);
+            }
+        }
+
+        void SendQuestion(ServerPeer peer, Rc2Cl_QuestionTask question)
+        {
+            peer.SendEvent(new EventData { Code = (byte)EEventCode.QuestionTask, Parameters = OperationCodec.Write(question) });
+        }
+
+        Cl2Rc_ServerQuestionResult.Response OnServerQuestionResult(Account account, Cl2Rc_ServerQuestionResult.Request request)
+        {
+            Rc2Cl_QuestionTask question = account.m_questions.FirstOrDefault(q => q.m_guid == request.m_guid);
+            if (question != null)
+            {
+                account.m_questions.Remove(question);
+                Console.WriteLine("Question to account " + account.m_id + " \"" + question.m_text + "\": " + (request.m_bResult ? "yes" : "no"));
+            }
+            return new Cl2Rc_ServerQuestionResult.Response();
+        }
 
         void SendAccount(ServerPeer peer, Account account)
         {

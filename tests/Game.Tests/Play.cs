@@ -38,6 +38,24 @@ namespace Tests
             return condition();
         }
 
+        // Logs in against the server and lands in the hangar.
+        public static UI.SelectCharacterScreen Hangar(GameServer.Reception server)
+        {
+            Settings("{ \"Protocol_1\": true, \"Server_v1.0\": \"127.0.0.1:" + server.Port + "\" }");
+            Reseption.RcClient.Instance = null;
+            Load("Start");
+            Xunit.Assert.True(Until(() => Application.loadedLevelName == "MechAngar" && UnityEngine.Object.FindObjectOfType<UI.SelectCharacterScreen>() != null));
+            Frames(2);
+            return UnityEngine.Object.FindObjectOfType<UI.SelectCharacterScreen>();
+        }
+
+        // Loads the level, as the frame that follows the call does.
+        public static void Load(string level)
+        {
+            EngineLoop.LoadLevel(level);
+            EngineLoop.Frame();
+        }
+
         public static void Frames(int count)
         {
             for (int i = 0; i < count; i++) EngineLoop.Frame();

@@ -31,7 +31,7 @@ namespace Tests
         {
             Play.Settings("{ \"Protocol_1\": true, \"Server_v1.0\": \"" + server + "\", \"Message2\": \"Server works!\"" + extra + " }");
             RcClient.Instance = null;
-            EngineLoop.LoadLevel("Start");
+            Play.Load("Start");
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace Tests
         {
             Play.Settings("{ \"Protocol_1\": false }");
             RcClient.Instance = null;
-            EngineLoop.LoadLevel("Start");
+            Play.Load("Start");
             Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<StartScreen>() != null));
             Play.Frames(3);
             Assert.True(UnityEngine.Object.FindObjectOfType<StartScreen>().m_versionErrorDlg.gameObject.activeSelf);

@@ -92,6 +92,10 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_loaded = new Dictionary<string, Object>();
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static Object[] FindObjectsOfTypeAll(Type type)
+        {
+            return EngineLoop.SceneObjects().SelectMany(go => go.m_components.Cast<Object>().Prepend(go)).Where(type.IsInstanceOfType).ToArray();
+        }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
         // A description file names the asset's type, and how its fields are served: a number gives an array that many

@@ -13,18 +13,19 @@ namespace UI.MechSetup
         public SelectCharacterScreen m_owner;
 
         private int m_startVehicelId;
+        private int m_currVehicleId;
         
 
         public void OnEnable()
         {
             m_primaryColor.CurrColor = LocalStorage.Instance.m_primaryColor;
             m_secondaryColor.CurrColor = LocalStorage.Instance.m_secondaryColor;
-            m_startVehicelId = m_owner.SelectedVehicle;
+            m_currVehicleId = m_startVehicelId = m_owner.SelectedVehicle;
         }
 
         public void OnPressNextMech(int add = 0)
         {
-            var id = m_owner.SelectedVehicle + 1 + add;
+            var id = m_currVehicleId + 1 + add;
             if (id >= LevelObjects.Factory.Instance.m_tanks.Length)
             {
                 id = 0;
@@ -36,13 +37,14 @@ namespace UI.MechSetup
             }
             else
             {
+                m_currVehicleId = id;
                 m_owner.ChangePreviewTank(id);
             }
         }
 
         public void OnPressPrevMech(int add = 0)
         {
-            var id = m_owner.SelectedVehicle - 1 + add;
+            var id = m_currVehicleId - 1 + add;
             if (id < 0)
             {
                 id = LevelObjects.Factory.Instance.m_tanks.Length - 1 + add;
@@ -53,6 +55,7 @@ namespace UI.MechSetup
             }
             else
             {
+                m_currVehicleId = id;
                 m_owner.ChangePreviewTank(id);
             }
         }
@@ -61,7 +64,7 @@ namespace UI.MechSetup
         {
             if (Rc.Instance.IsVip)
             {
-                LocalStorage.Instance.m_selectedMech = m_owner.SelectedVehicle;
+                LocalStorage.Instance.m_selectedMech = m_currVehicleId;
                 LocalStorage.Instance.m_primaryColor = m_primaryColor.CurrColor;
                 LocalStorage.Instance.m_secondaryColor = m_secondaryColor.CurrColor;
                 LocalStorage.Instance.Save();

@@ -1,0 +1,147 @@
+using System;
+using System.Linq;
+using Core;
+using GameServer;
+using LevelObjects;
+using MMO.Client.Unity.Reseption;
+using Reseption;
+using UI;
+using UI.Garage;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    public class HangarTests : IDisposable
+    {
+        readonly Reception m_server;
+
+        public HangarTests()
+        {
+            m_server = new Reception(0);
+            m_server.Start();
+            LocalStorage.Instance.m_selectedMech = LocalStorage.DEF_VEHICLE;
+            LocalStorage.Instance.m_hatId = -1;
+        }
+
+        public void Dispose()
+        {
+            m_server.Stop();
+            RcClient.Instance.Disconnect();
+        }
+
+        static string[] Children(Transform parent)
+        {
+            return parent.Cast<Transform>().Select(t => t.name).ToArray();
+        }
+
+        [Fact]
+        public void StartUpShowsThePlayerTheSavedMechTheRateUsDialogAndAPendingQuestion()
+        {
+            PlayerPrefs.SetInt("rateus", 0);
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            Assert.Equal("Player1", screen.m_playerName.text);
+            Assert.Equal(new[] { "m_tanks_1(Clone)" }, Children(screen.m_tankPivot));
+            Assert.False(screen.m_rateUsDlg.gameObject.activeSelf);
+
+            RcClient.Instance.Disconnect();
+            m_server.Ask(RcClient.Instance.Rc.AccountId, "Join the clan?");
+            PlayerPrefs.SetInt("rateus", 7);
+            screen = Play.Hangar(m_server);
+            Assert.True(screen.m_rateUsDlg.gameObject.activeSelf);
+            Assert.Equal(-99, PlayerPrefs.GetInt("rateus"));
+            Assert.True(screen.m_serverQuestionDlg.gameObject.activeSelf);
+            Assert.Equal("Join the clan?", screen.m_serverQuestionDlg.m_message.text);
+        }
+
+        [Fact]
+        public void PreviewReplacesTheMechWearsTheHatFallsBackToTheFirstTankAndIdles()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            LocalStorage.Instance.m_hatId = 4;
+            screen.ChangePreviewTank(2);
+            Play.Frames(1);
+            Assert.Equal(new[] { "m_tanks_2(Clone)" }, Children(screen.m_tankPivot));
+            Assert.NotNull(screen.CurrVehicleView.GetComponentInChildren<HatView>());
+
+            screen.ChangePreviewTank(99);
+            Play.Frames(1);
+            Assert.Equal(new[] { "m_tanks_0(Clone)" }, Children(screen.m_tankPivot));
+
+            Animator animator = screen.CurrVehicleView.m_animator;
+            animator.SetInteger("Idle_Anim", -1);
+            Play.Frames((int)(5.1f / EngineLoop.FrameTime));
+            Assert.InRange(animator.GetInteger("Idle_Anim"), 0, 4);
+        }
+
+        [Fact]
+        public void MenuButtonsOpenAndCloseTheirPages()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            screen.OnOpenGarage();
+            Assert.True(screen.m_garagePage.gameObject.activeSelf);
+            Assert.False(screen.m_mainPage.gameObject.activeSelf);
+            screen.OnPressBack();
+            Assert.False(screen.m_garagePage.gameObject.activeSelf);
+            Assert.True(screen.m_mainPage.gameObject.activeSelf);
+
+            screen.OnOpenChangeNameDlg();
+            Assert.True(screen.m_changeNameDlg.gameObject.activeSelf);
+            screen.OnCloseChangeNameDlg();
+            Assert.False(screen.m_changeNameDlg.gameObject.activeSelf);
+
+            screen.OnPressShowSocialBtn();
+            Assert.True(screen.m_social.gameObject.activeSelf);
+            screen.OnPressBackSocialBtn();
+            Assert.False(screen.m_social.gameObject.activeSelf);
+
+            screen.OnPressArsenal();
+            Assert.True(screen.m_arsenal.gameObject.activeSelf);
+            screen.OnShowOptionsDlg();
+            screen.OnPressShowBuyGoldsDlg();
+            Assert.NotNull(screen.GetComponentInChildren<OptionsDlg>());
+            Assert.NotNull(screen.GetComponentInChildren<BuyCoinsDlg>());
+        }
+
+        [Fact]
+        public void GarageBuysWithGoldsAndOpensTheBuyDialogWhenShort()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            screen.OnOpenGarage();
+            Play.Frames(2);
+            GarageView garage = screen.m_garage;
+            garage.OnPressNext();
+            Play.Frames(1);
+            Assert.Equal("150", garage.m_buyPrice.text);
+            garage.OnPressBuyVehicle();
+            Assert.NotNull(screen.GetComponentInChildren<BuyCoinsDlg>());
+
+            garage.ShowVehicle(0);
+            Play.Frames(1);
+            Assert.Equal(new[] { "m_tanks_0(Clone)" }, Children(screen.m_tankPivot));
+            garage.OnPressBuyVehicle();
+            Assert.True(Play.Until(() => screen.SelectedVehicle == 0));
+            Rc rc = RcClient.Instance.Rc;
+            Assert.Equal(0, rc.Golds);
+            Assert.True(garage.IsActive(0));
+        }
+
+        [Fact]
+        public void CustomizeSkipsHiddenMechsAndSendsOthersThanVipToTheGoldsDialog()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            UI.MechSetup.Customize customize = Object.FindObjectOfType<UI.MechSetup.Customize>();
+            customize.OnPressNextMech();
+            Play.Frames(1);
+            Assert.Equal(new[] { "m_tanks_2(Clone)" }, Children(screen.m_tankPivot));
+            customize.OnPressNextMech();
+            Play.Frames(1);
+            Assert.Equal(new[] { "m_tanks_0(Clone)" }, Children(screen.m_tankPivot));
+
+            customize.OnPressSave();
+            Assert.Equal(LocalStorage.DEF_VEHICLE, screen.SelectedVehicle);
+            Assert.NotNull(screen.GetComponentInChildren<BuyCoinsDlg>());
+        }
+    }
+}
