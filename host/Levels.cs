@@ -2,7 +2,15 @@
 // scene sets that a blank placeholder can't: pages and dialogs that start hidden, prefabs that carry their component.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Core.Weapon;
+using MMO.Common.Operations;
+using UI.Arsenal;
+using UI.MechSetup;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using EWeaponSlotType = MMO.DbProxy.StaticData.EWeaponSlotType;
 using Object = UnityEngine.Object;
 
 public static class Levels
@@ -38,6 +46,13 @@ public static class Levels
         return go.AddComponent<T>();
     }
 
+    // A button whose click runs these handlers, as the scene wires them.
+    static void Button(Component parent, string name, params UnityAction[] onClick)
+    {
+        Button button = Child<Button>(parent, name);
+        foreach (UnityAction action in onClick) button.onClick.AddListener(action);
+    }
+
     // What the scene holds in place of a blank placeholder.
     static T Replace<T>(Component placeholder, T with)
     {
@@ -65,9 +80,43 @@ public static class Levels
         screen.m_buyGoldsDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_buyGoldsDlgPref);
         screen.m_garage.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_garage.m_buyMoneyDlgPref).transform;
         screen.m_garage.m_parachute.gameObject.AddComponent<MeshRenderer>();
-        UI.MechSetup.Customize customize = Root<UI.MechSetup.Customize>();
+        Customize customize = Root<Customize>();
         customize.m_secondaryColor = Child<UI.ChangeColor>(customize, "m_secondaryColor");
+
+        // The loadout page, with a weapon slot of each kind and the weapon picker's rows.
+        SetupWeapons loadout = Child<SetupWeapons>(screen, "Loadout");
+        foreach (KeyValuePair<ESlotType, EWeaponSlotType> kind in new Dictionary<ESlotType, EWeaponSlotType> {
+            { ESlotType.MELEE, EWeaponSlotType.MELEE }, { ESlotType.PISTOL, EWeaponSlotType.PISTOL },
+            { ESlotType.AUTO1, EWeaponSlotType.AUTO }, { ESlotType.GRENADE, EWeaponSlotType.GRENADE } })
+        {
+            UI.MechSetup.WeaponSlot slot = Child<UI.MechSetup.WeaponSlot>(loadout.m_slotRoot, kind.Key.ToString());
+            slot.m_slotType = kind.Key;
+            slot.m_weaponSlotType = kind.Value;
+            slot.gameObject.AddComponent<Button>().onClick.AddListener(slot.OnPressChange);
+        }
+        SelectSlotWeapon picker = loadout.m_selectWeapon;
+        picker.m_selectBtn.onClick.AddListener(picker.OnPressClose);
+        picker.m_selectBtn.onClick.AddListener(loadout.OnCloseChangeSlotDlg);
+        picker.m_infoView.m_buyBtn.onClick.AddListener(picker.m_infoView.OnPressTryBuy);
+        picker.m_itemPref = Prefab<WeaponsListItem>(picker.m_itemPref);
+        picker.m_infoView.m_params = Enum.GetValues(typeof(ParamInfo.EParamType)).Cast<ParamInfo.EParamType>().Select(type =>
+        {
+            Text value = Child<Text>(picker.m_infoView, type.ToString());
+            return new ParamInfo { m_type = type, m_obj = value.transform, m_value = value };
+        }).ToArray();
+        Button(screen.m_mainPage, "BuyWeaponsBtn", screen.OnPressOpenBuyWeapons, () => loadout.gameObject.SetActive(true));
+
+        // The arsenal's five upgrade tabs.
+        ArsenalView arsenal = screen.m_arsenal;
+        arsenal.m_arUpgradesView = Enum.GetValues(typeof(EUpgradeType)).Cast<EUpgradeType>().Select(type =>
+        {
+            UpgradeSelectView tab = Child<UpgradeSelectView>(arsenal, type.ToString());
+            tab.m_eType = type;
+            return tab;
+        }).ToArray();
+        arsenal.m_upgradeView.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(arsenal.m_upgradeView.m_buyMoneyDlgPref).transform;
         Hide(screen.m_arsenal, screen.m_garage, screen.m_social, screen.m_changeNameDlg, screen.m_socialDlg, screen.m_rateUsDlg,
-            screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn);
+            screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn,
+            loadout);
     }
 }

@@ -8,23 +8,35 @@ using MMO.Client.Unity.Operations;
 using MMO.Common;
 using MMO.Common.NetData;
 using MMO.Common.Operations;
+using MMO.DbProxy.StaticData;
+using StaticData.Upgrades;
 
 namespace GameServer
 {
+    public class ActiveUpgrade
+    {
+        public EUpgradeType m_type;
+        public int m_vehicleId;
+        public int m_level;
+        public DateTime m_start;
+    }
+
     public class Account
     {
         public const int START_GOLDS = 1000;
+        public const int START_MONEY = 50;
 
         public int m_id;
         public string m_token;
         public string m_name;
-        public int m_money;
+        public int m_money = START_MONEY;
         public int m_golds = START_GOLDS;
         public int m_xp;
         public int m_createSecondsTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         public int m_vipEndSecondsTime;
         public List<StaticData.item> m_items = new List<StaticData.item>();
         public List<Rc2Cl_QuestionTask> m_questions = new List<Rc2Cl_QuestionTask>();
+        public ActiveUpgrade m_upgrade;
 
         // Takes the price in money (hard) or golds (soft); false when short.
         public bool TryPay(int price, bool bHard)
@@ -91,6 +103,9 @@ namespace GameServer
                     case EOperationCode.Login: response = OnLogin(peer, OperationCodec.Read<MMO.Common.Operations.Login.Request>(request.Parameters)); break;
                     case EOperationCode.TryBuyVehicle: response = OnTryBuyVehicle(peer, account, OperationCodec.Read<TryBuyVehicle.Request>(request.Parameters)); break;
                     case EOperationCode.TryBuyCustomItem: response = OnTryBuyCustomItem(peer, account, OperationCodec.Read<Cl2Rc_TryBuyCustomItem.Request>(request.Parameters)); break;
+                    case EOperationCode.TryBuyWeapon: response = OnTryBuyWeapon(peer, account, OperationCodec.Read<MMO.Common.Operations.Cl2Rc_TryBuyWeapon.Request>(request.Parameters)); break;
+                    case EOperationCode.TryStartUpgrade: response = OnTryStartUpgrade(peer, account, OperationCodec.Read<Cl2Rc_TryStartUpgrade.Request>(request.Parameters)); break;
+                    case EOperationCode.TryEndUpgrade: response = OnTryEndUpgrade(peer, account, OperationCodec.Read<Cl2Rc_TryEndUpgrade.Request>(request.Parameters)); break;
                     case EOperationCode.ServerQuestionResult: response = OnServerQuestionResult(account, OperationCodec.Read<Cl2Rc_ServerQuestionResult.Request>(request.Parameters)); break;
                     default:
                         peer.SendOperationResponse(new OperationResponse { OperationCode = request.OperationCode, ReturnCode = (short)EOpRet.Error, DebugMessage = "Unknown operation" });
@@ -200,6 +215,86 @@ namespace GameServer
             }
             StaticData.custom_item customItem = StaticDb.Instance.custom_item[request.m_id];
             response.m_success = TryBuy(peer, account, customItem.price.Value, customItem.is_hard_price.Value == 1, new StaticData.item { custom_item_id = request.m_id });
+            return response;
+        }
+    
+
+        MMO.Common.Operations.Cl2Rc_TryBuyWeapon.Response OnTryBuyWeapon(ServerPeer peer, Account account, MMO.Common.Operations.Cl2Rc_TryBuyWeapon.Request request)
+        {
+            MMO.Common.Operations.Cl2Rc_TryBuyWeapon.Response response = new MMO.Common.Operations.Cl2Rc_TryBuyWeapon.Response { m_weaponId = request.m_weaponId };
+            if (!StaticDb.Instance.weapon.ContainsKey(request.m_weaponId) || account.m_items.Any(i => i.weapon_id.Value == request.m_weaponId))
+            {
+                return response;
+            }
+            StaticData.weapon weapon = StaticDb.Instance.weapon[request.m_weaponId];
+            response.m_success = TryBuy(peer, account, weapon.price.Value, weapon.is_hard_price.Value == 1, new StaticData.item { weapon_id = request.m_weaponId });
+            return response;
+        }
+
+        static DbField<int> UpgradeLevel(StaticData.item item, EUpgradeType type)
+        {
+            switch (type)
+            {
+                case EUpgradeType.Tower: return item.upgrade_tower;
+                case EUpgradeType.Cannon: return item.upgrade_gun;
+                case EUpgradeType.Armor: return item.upgrade_armor;
+                case EUpgradeType.Track: return item.upgrade_track;
+                default: return item.upgrade_engine;
+            }
+        }
+
+        // One upgrade runs at a time: it starts for golds, and its level is kept negative on the vehicle's item until it ends.
+        Cl2Rc_TryStartUpgrade.Response OnTryStartUpgrade(ServerPeer peer, Account account, Cl2Rc_TryStartUpgrade.Request request)
+        {
+            Cl2Rc_TryStartUpgrade.Response response = new Cl2Rc_TryStartUpgrade.Response { m_iErrorCode = Cl2Rc_TryStartUpgrade.ERR_NO_UPGRADE };
+            StaticData.item vehicle = account.m_items.FirstOrDefault(i => i.vehicle_id.Value == request.m_iVehicleId);
+            if (!request.m_bCheck && vehicle != null)
+            {
+                int level = UpgradeLevel(vehicle, request.m_upgradeType).Value + 1;
+                if (account.m_upgrade != null)
+                {
+                    response.m_iErrorCode = Cl2Rc_TryStartUpgrade.ERR_UPGRADE_RUNS;
+                    return response;
+                }
+                if (level > 5 || !account.TryPay(UpgradesInfo.CalcStartPrice(level, request.m_iVehicleId), false))
+                {
+                    response.m_iErrorCode = Cl2Rc_TryStartUpgrade.ERR_NOT_ENOUGH_GOLDS;
+                    return response;
+                }
+                UpgradeLevel(vehicle, request.m_upgradeType).Value = -level;
+                account.m_upgrade = new ActiveUpgrade { m_type = request.m_upgradeType, m_vehicleId = request.m_iVehicleId, m_level = -level, m_start = DateTime.UtcNow };
+                SendAccount(peer, account);
+            }
+            if (account.m_upgrade != null)
+            {
+                response.m_iErrorCode = Cl2Rc_TryStartUpgrade.ERR_OK;
+                response.m_upgradeType = account.m_upgrade.m_type;
+                response.m_upgradeLevel = account.m_upgrade.m_level;
+                response.m_iVehicleId = account.m_upgrade.m_vehicleId;
+                response.m_itemId = account.m_upgrade.m_vehicleId;
+                response.m_timeDiff = (int)(DateTime.UtcNow - account.m_upgrade.m_start).TotalSeconds;
+            }
+            return response;
+        }
+
+        // Ends the running upgrade when its time is up, or at once for money.
+        Cl2Rc_TryEndUpgrade.Response OnTryEndUpgrade(ServerPeer peer, Account account, Cl2Rc_TryEndUpgrade.Request request)
+        {
+            Cl2Rc_TryEndUpgrade.Response response = new Cl2Rc_TryEndUpgrade.Response { m_retCode = 1 };
+            ActiveUpgrade upgrade = account.m_upgrade;
+            if (upgrade == null || upgrade.m_type != request.m_upgradeType || upgrade.m_vehicleId != request.m_itemId)
+            {
+                return response;
+            }
+            bool bTimeUp = (DateTime.UtcNow - upgrade.m_start).TotalSeconds >= UpgradesInfo.CalcTimeSeconds(upgrade.m_level, upgrade.m_vehicleId);
+            if (request.m_bHard ? !account.TryPay(UpgradesInfo.CalcEndPrice(upgrade.m_level, upgrade.m_vehicleId), true) : !bTimeUp)
+            {
+                return response;
+            }
+            UpgradeLevel(account.m_items.First(i => i.vehicle_id.Value == upgrade.m_vehicleId), upgrade.m_type).Value = -upgrade.m_level;
+            account.m_upgrade = null;
+            SendAccount(peer, account);
+            response.m_retCode = 0;
             return response;
         }
     }

@@ -56,6 +56,12 @@ namespace Tests
             EngineLoop.Frame();
         }
 
+        // Presses the button at that object path, as the host's click does.
+        public static void Click(string path)
+        {
+            GameObject.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }
+
         public static void Frames(int count)
         {
             for (int i = 0; i < count; i++) EngineLoop.Frame();

@@ -109,7 +109,7 @@ namespace Tests
         [Fact]
         public void ButtonsReloadTheLevelAndOpenTheUpdateLink()
         {
-            Start("127.0.0.1:" + m_server.Port, ", \"UpdateLink\": \"https://example.com/update\"");
+            Start("127.0.0.1:1", ", \"UpdateLink\": \"https://example.com/update\"");
             Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<StartScreen>() != null));
             StartScreen screen = UnityEngine.Object.FindObjectOfType<StartScreen>();
             TextWriter console = Console.Out;

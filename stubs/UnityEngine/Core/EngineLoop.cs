@@ -375,7 +375,7 @@ namespace UnityEngine
                 else if (owner != null && (ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform))) value = Child(owner, f.Name);
                 else if (owner != null && typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract && ft != typeof(MonoBehaviour) && ft != typeof(Component) && ft != typeof(Behaviour))
                 {
-                    if (typeof(MonoBehaviour).IsAssignableFrom(ft) && IsGameType(ft))
+                    if (typeof(MonoBehaviour).IsAssignableFrom(ft) && IsGameType(ft) && !owner.root.gameObject.m_asset)
                         value = FindShared(ft) ?? ((GameObject)Child(owner, ft.Name)).AddComponent(ft);
                     else
                         value = ((GameObject)Child(owner, f.Name)).AddComponent(ft);

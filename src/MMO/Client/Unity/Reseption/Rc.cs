@@ -51,7 +51,7 @@ namespace MMO.Client.Unity.Reseption
         public List<Rc2Cl_QuestionTask> Tasks { get; private set; }
         public Group Group { get; private set; }
         public List<GameServerInfo> GameServers { get; internal set; }
-        public ActiveUpgradeInfo ActiveUpgrade { get; private set; }
+        public ActiveUpgradeInfo ActiveUpgrade { get; internal set; }
 
         public Action<Rc2Cl_ChangeGroupState> OnChangeGroupState;
         public Action<Rc2Cl_QuestionTask> OnServerQuestionTask;
