@@ -13,24 +13,8 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    public class HangarTests : IDisposable
+    public class HangarTests : ServerTest
     {
-        readonly Reception m_server;
-
-        public HangarTests()
-        {
-            m_server = new Reception(0);
-            m_server.Start();
-            LocalStorage.Instance.m_selectedMech = LocalStorage.DEF_VEHICLE;
-            LocalStorage.Instance.m_hatId = -1;
-        }
-
-        public void Dispose()
-        {
-            m_server.Stop();
-            RcClient.Instance.Disconnect();
-        }
-
         static string[] Children(Transform parent)
         {
             return parent.Cast<Transform>().Select(t => t.name).ToArray();

@@ -15,22 +15,11 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    public class LoadoutTests : IDisposable
+    public class LoadoutTests : ServerTest
     {
-        readonly Reception m_server;
-
         public LoadoutTests()
         {
-            m_server = new Reception(0);
-            m_server.Start();
-            LocalStorage.Instance.m_selectedMech = LocalStorage.DEF_VEHICLE;
             LocalStorage.Instance.m_mechSlots = new[] { -1, 999, -1, -1, -1, -1, -1 };
-        }
-
-        public void Dispose()
-        {
-            m_server.Stop();
-            RcClient.Instance.Disconnect();
         }
 
         static UI.MechSetup.WeaponSlot Slot(ESlotType type)

@@ -68,3 +68,26 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    // A test against its own reception server stand-in, on a free loopback port.
+    public abstract class ServerTest : System.IDisposable
+    {
+        protected readonly GameServer.Reception m_server = new GameServer.Reception(0);
+
+        protected ServerTest()
+        {
+            m_server.Start();
+            Core.LocalStorage.Instance.m_selectedMech = Core.LocalStorage.DEF_VEHICLE;
+            Core.LocalStorage.Instance.m_hatId = -1;
+        }
+
+        public void Dispose()
+        {
+            m_server.Stop();
+            Reseption.RcClient.Instance.Disconnect();
+            Reseption.RcClient.Instance = null;
+        }
+    }
+}

@@ -10,23 +10,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class StartScreenTests : IDisposable
+    public class StartScreenTests : ServerTest
     {
-        readonly Reception m_server;
-
-        public StartScreenTests()
-        {
-            m_server = new Reception(0, MMO.Common.Operations.Login.PROTOCOL_ID);
-            m_server.Start();
-        }
-
-        public void Dispose()
-        {
-            m_server.Stop();
-            RcClient.Instance.Disconnect();
-            RcClient.Instance = null;
-        }
-
         void Start(string server, string extra = "")
         {
             Play.Settings("{ \"Protocol_1\": true, \"Server_v1.0\": \"" + server + "\", \"Message2\": \"Server works!\"" + extra + " }");
