@@ -20,6 +20,13 @@ namespace Tests
             EngineLoop.LevelBuilder = Levels.Build;
         }
 
+        // The device's kept choices, as a new install has them.
+        public static void Device()
+        {
+            Core.LocalStorage.Instance.m_selectedMech = Core.LocalStorage.DEF_VEHICLE;
+            Core.LocalStorage.Instance.m_hatId = -1;
+        }
+
         public static void Settings(string json)
         {
             File.WriteAllText(s_settings, json);
@@ -78,9 +85,8 @@ namespace Tests
 
         protected ServerTest()
         {
+            Play.Device();
             m_server.Start();
-            Core.LocalStorage.Instance.m_selectedMech = Core.LocalStorage.DEF_VEHICLE;
-            Core.LocalStorage.Instance.m_hatId = -1;
         }
 
         public void Dispose()
