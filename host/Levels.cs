@@ -13,7 +13,7 @@ using UnityEngine.UI;
 using EWeaponSlotType = MMO.DbProxy.StaticData.EWeaponSlotType;
 using Object = UnityEngine.Object;
 
-public static class Levels
+public static partial class Levels
 {
     static readonly Dictionary<string, Action> s_levels = new Dictionary<string, Action>
     {
@@ -71,6 +71,9 @@ public static class Levels
         foreach (Component c in objects) c.gameObject.SetActive(false);
     }
 
+    // The hangar's social screens: chat, friends, groups and clans.
+    static partial void HangarSocial(UI.SelectCharacterScreen screen);
+
     static void Hangar()
     {
         UI.SelectCharacterScreen screen = Root<UI.SelectCharacterScreen>();
@@ -115,6 +118,7 @@ public static class Levels
             return tab;
         }).ToArray();
         arsenal.m_upgradeView.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(arsenal.m_upgradeView.m_buyMoneyDlgPref).transform;
+        HangarSocial(screen);
         Hide(screen.m_arsenal, screen.m_garage, screen.m_social, screen.m_changeNameDlg, screen.m_socialDlg, screen.m_rateUsDlg,
             screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn,
             loadout);

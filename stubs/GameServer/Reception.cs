@@ -55,7 +55,7 @@ namespace GameServer
         }
     }
 
-    public class Reception
+    public partial class Reception
     {
         readonly PhotonListener m_listener;
         readonly object m_lock = new object();
@@ -108,8 +108,14 @@ namespace GameServer
                     case EOperationCode.TryEndUpgrade: response = OnTryEndUpgrade(peer, account, OperationCodec.Read<Cl2Rc_TryEndUpgrade.Request>(request.Parameters)); break;
                     case EOperationCode.ServerQuestionResult: response = OnServerQuestionResult(account, OperationCodec.Read<Cl2Rc_ServerQuestionResult.Request>(request.Parameters)); break;
                     default:
-                        peer.SendOperationResponse(new OperationResponse { OperationCode = request.OperationCode, ReturnCode = (short)EOpRet.Error, DebugMessage = "Unknown operation" });
-                        return;
+                        response = null;
+                        OnSocialRequest(peer, account, request, ref response);
+                        if (response == null)
+                        {
+                            peer.SendOperationResponse(new OperationResponse { OperationCode = request.OperationCode, ReturnCode = (short)EOpRet.Error, DebugMessage = "Unknown operation" });
+                            return;
+                        }
+                        break;
                 }
                 peer.SendOperationResponse(new OperationResponse { OperationCode = request.OperationCode, Parameters = OperationCodec.Write(response) });
             }
@@ -175,6 +181,9 @@ namespace GameServer
         {
             peer.SendEvent(new EventData { Code = (byte)EEventCode.AccountInfo, Parameters = OperationCodec.Write(account.ToInfo()) });
         }
+
+        // The social operations: chat, friends, groups and clans.
+        partial void OnSocialRequest(ServerPeer peer, Account account, OperationRequest request, ref object response);
 
         // Takes the price and adds the item to the account; false when short.
         bool TryBuy(ServerPeer peer, Account account, int price, bool bHard, StaticData.item item)

@@ -7,5 +7,10 @@ namespace MMO.Common
         ChangeGroupState,
         QuestionTask,
         RequestJoinGame,
+        HaveReward,
+        ChatMessage,
+        ChangeFriendState,
+        AddFriendRequest,
+        GroupRequest,
     }
 }

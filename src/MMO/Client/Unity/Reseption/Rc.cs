@@ -18,7 +18,7 @@ namespace MMO.Client.Unity.Reseption
     }
 
     // The reception server connection.
-    public class Rc : IPhotonPeerListener
+    public partial class Rc : IPhotonPeerListener
     {
         IRcListener m_listener;
         Core.GameSettings m_settings;
@@ -186,7 +186,13 @@ namespace MMO.Client.Unity.Reseption
                         OnRequestJoinGame(join.m_host, join.m_level);
                     }
                     break;
+                default:
+                    OnSocialEvent(eventData);
+                    break;
             }
         }
+
+        // The social events: chat, friends, groups and clans.
+        partial void OnSocialEvent(EventData eventData);
     }
 }
