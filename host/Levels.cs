@@ -20,6 +20,7 @@ public static partial class Levels
         { "Start", () => Root<UI.StartScreen>() },
         { "MechAngar", Hangar },
         { "SelectCharacter", Hangar },
+        { "SaleRoom", SaleRoom },
     };
 
     public static void Build(string name)
@@ -119,6 +120,7 @@ public static partial class Levels
         }).ToArray();
         arsenal.m_upgradeView.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(arsenal.m_upgradeView.m_buyMoneyDlgPref).transform;
         HangarSocial(screen);
+        HangarMoney(screen);
         Hide(screen.m_arsenal, screen.m_garage, screen.m_social, screen.m_changeNameDlg, screen.m_socialDlg, screen.m_rateUsDlg,
             screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn,
             loadout);

@@ -42,6 +42,7 @@ namespace EntryPoint
         void Awake()
         {
             Application.logMessageReceived += OnLogMessage;
+            Utils.AdsManager.Instance.Init();
         }
 
         void OnDestroy()

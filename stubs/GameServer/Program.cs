@@ -1,5 +1,6 @@
 // Plain stand-in of the game's servers (stubs/GameServer): starts the reception server on 127.0.0.1:5041.
 using System;
+using System.Linq;
 using System.Threading;
 
 namespace GameServer
@@ -11,7 +12,8 @@ namespace GameServer
             Reception reception = new Reception(args.Length > 0 ? int.Parse(args[0]) : 5041);
             reception.Start();
             Console.WriteLine("Reception server listening on 127.0.0.1:" + reception.Port);
-            // Commands: "ask <account id> <question>" asks a player a yes/no question.
+            // Commands: "ask <account id> <question>" asks a player a yes/no question;
+            // "reward <account id> <money> <golds> <xp>" rewards a player as a battle does.
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -19,6 +21,11 @@ namespace GameServer
                 if (words.Length == 3 && words[0] == "ask")
                 {
                     reception.Ask(int.Parse(words[1]), words[2]);
+                }
+                else if (words.Length == 3 && words[0] == "reward")
+                {
+                    int[] amounts = words[2].Split(' ').Select(int.Parse).ToArray();
+                    reception.GiveReward(int.Parse(words[1]), amounts[0], amounts[1], amounts[2]);
                 }
             }
             Thread.Sleep(Timeout.Infinite);

@@ -32,7 +32,7 @@ namespace GameServer
         public int m_money = START_MONEY;
         public int m_golds = START_GOLDS;
         public int m_xp;
-        public int m_createSecondsTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        public DateTime m_created = DateTime.UtcNow;
         public int m_vipEndSecondsTime;
         public List<StaticData.item> m_items = new List<StaticData.item>();
         public List<Rc2Cl_QuestionTask> m_questions = new List<Rc2Cl_QuestionTask>();
@@ -51,7 +51,7 @@ namespace GameServer
 
         public Rc2Cl_AccountInfo ToInfo()
         {
-            return new Rc2Cl_AccountInfo { m_name = m_name, m_money = m_money, m_golds = m_golds, m_xp = m_xp, m_createSecondsTime = m_createSecondsTime, m_vipEndSecondsTime = m_vipEndSecondsTime, m_items = m_items.ToArray() };
+            return new Rc2Cl_AccountInfo { m_name = m_name, m_money = m_money, m_golds = m_golds, m_xp = m_xp, m_createSecondsTime = (int)(DateTime.UtcNow - m_created).TotalSeconds, m_vipEndSecondsTime = m_vipEndSecondsTime, m_items = m_items.ToArray() };
         }
     }
 
@@ -106,6 +106,9 @@ namespace GameServer
                     case EOperationCode.TryBuyWeapon: response = OnTryBuyWeapon(peer, account, OperationCodec.Read<MMO.Common.Operations.Cl2Rc_TryBuyWeapon.Request>(request.Parameters)); break;
                     case EOperationCode.TryStartUpgrade: response = OnTryStartUpgrade(peer, account, OperationCodec.Read<Cl2Rc_TryStartUpgrade.Request>(request.Parameters)); break;
                     case EOperationCode.TryEndUpgrade: response = OnTryEndUpgrade(peer, account, OperationCodec.Read<Cl2Rc_TryEndUpgrade.Request>(request.Parameters)); break;
+                    case EOperationCode.BuyGolds: response = OnBuyGolds(peer, account, OperationCodec.Read<Cl2Sv_BuyGolds.Request>(request.Parameters)); break;
+                    case EOperationCode.BuyMoney: response = OnBuyMoney(peer, account, OperationCodec.Read<Cl2Sv_BuyGolds.Request>(request.Parameters)); break;
+                    case EOperationCode.GetReward: response = OnGetReward(peer, account, OperationCodec.Read<Cl2Rc_GetReward.Request>(request.Parameters)); break;
                     case EOperationCode.ServerQuestionResult: response = OnServerQuestionResult(account, OperationCodec.Read<Cl2Rc_ServerQuestionResult.Request>(request.Parameters)); break;
                     default:
                         response = null;
@@ -143,6 +146,8 @@ namespace GameServer
             peer.UserData = account;
             SendAccount(peer, account);
             foreach (Rc2Cl_QuestionTask question in account.m_questions) SendQuestion(peer, question);
+            SendRewards(peer, account);
+            OfferSale(peer, account);
             response.m_eLoginType = ELoginType.Ok;
             response.m_iAccountId = account.m_id;
             return response;
@@ -197,14 +202,15 @@ namespace GameServer
             return true;
         }
 
-        // Buys the vehicle, or with -1 a random one that the account doesn't own yet.
+        // Buys the vehicle, or with -1 a random one that the account doesn't own yet and can pay for.
         TryBuyVehicle.Response OnTryBuyVehicle(ServerPeer peer, Account account, TryBuyVehicle.Request request)
         {
             TryBuyVehicle.Response response = new TryBuyVehicle.Response { m_iVehicleId = request.m_iVehicleId };
             List<int> notOwned = StaticDb.Instance.vehicle.Keys.Where(id => !account.m_items.Any(i => i.vehicle_id.Value == id)).ToList();
-            if (response.m_iVehicleId == -1 && notOwned.Count > 0)
+            List<int> affordable = notOwned.Where(id => StaticDb.Instance.vehicle[id].price.Value <= (StaticDb.Instance.vehicle[id].is_hard_price.Value == 1 ? account.m_money : account.m_golds)).ToList();
+            if (response.m_iVehicleId == -1 && affordable.Count > 0)
             {
-                response.m_iVehicleId = notOwned[new Random().Next(notOwned.Count)];
+                response.m_iVehicleId = affordable[new Random().Next(affordable.Count)];
             }
             if (!notOwned.Contains(response.m_iVehicleId))
             {

@@ -46,9 +46,9 @@ namespace Tests
         }
 
         // Logs in against the server and lands in the hangar.
-        public static UI.SelectCharacterScreen Hangar(GameServer.Reception server)
+        public static UI.SelectCharacterScreen Hangar(GameServer.Reception server, string extraSettings = "")
         {
-            Settings("{ \"Protocol_1\": true, \"Server_v1.0\": \"127.0.0.1:" + server.Port + "\" }");
+            Settings("{ \"Protocol_1\": true, \"Server_v1.0\": \"127.0.0.1:" + server.Port + "\"" + extraSettings + " }");
             Reseption.RcClient.Instance = null;
             Load("Start");
             Xunit.Assert.True(Until(() => Application.loadedLevelName == "MechAngar" && UnityEngine.Object.FindObjectOfType<UI.SelectCharacterScreen>() != null));
@@ -56,11 +56,15 @@ namespace Tests
             return UnityEngine.Object.FindObjectOfType<UI.SelectCharacterScreen>();
         }
 
-        // Loads the level, as the frame that follows the call does.
+        // Loads the level, as the frame that follows the call does; a login that a former test left on its way may load
+        // the hangar in that same frame, so the load is asked again until it holds.
         public static void Load(string level)
         {
-            EngineLoop.LoadLevel(level);
-            EngineLoop.Frame();
+            for (int i = 0; i < 3 && (i == 0 || Application.loadedLevelName != level); i++)
+            {
+                EngineLoop.LoadLevel(level);
+                EngineLoop.Frame();
+            }
         }
 
         // Presses the button at that object path, as the host's click does.

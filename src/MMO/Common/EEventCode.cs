@@ -12,5 +12,6 @@ namespace MMO.Common
         ChangeFriendState,
         AddFriendRequest,
         GroupRequest,
+        SalesInfo,
     }
 }

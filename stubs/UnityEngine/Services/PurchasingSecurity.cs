@@ -72,8 +72,15 @@ namespace UnityEngine.Purchasing.Security
         }
 
         // Receipt: {"Store":..., "TransactionID":..., "Payload":...}; a Google Payload {"json":"{productId, purchaseTime, purchaseToken}", ...} adds details.
+        // No key is made here, so every receipt is refused unless a test's own call accepts them.
+        public static bool TestAcceptsReceipts;
+
         public IPurchaseReceipt[] Validate(string unityIAPReceipt)
         {
+            if (!TestAcceptsReceipts)
+            {
+                throw new IAPSecurityException("No key to check the receipt with");
+            }
             if (string.IsNullOrEmpty(unityIAPReceipt))
             {
                 throw new InvalidReceiptDataException("No receipt");

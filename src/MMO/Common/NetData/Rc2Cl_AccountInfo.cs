@@ -7,6 +7,7 @@ namespace MMO.Common.NetData
         public int m_money;
         public int m_golds;
         public int m_xp;
+        // The account's age in seconds.
         public int m_createSecondsTime;
         public int m_vipEndSecondsTime;
         public StaticData.item[] m_items;

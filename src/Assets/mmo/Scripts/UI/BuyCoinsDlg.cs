@@ -33,10 +33,14 @@ namespace UI
 
         public void OnPressBuyMoney()
         {
+            m_buyGoldsDlg.gameObject.SetActive(false);
+            m_buyMoneyDlg.gameObject.SetActive(true);
         }
 
         public void OnPressBuyGold()
         {
+            m_buyMoneyDlg.gameObject.SetActive(false);
+            m_buyGoldsDlg.gameObject.SetActive(true);
         }
 
         public void OnPressBuyGold(int iCount)

@@ -109,6 +109,12 @@ namespace UI
 
         public void OpBuyVehicleResult(IOperationHandler handler, EOpRet retCode)
         {
+            TryBuyVehicle.Handler buy = handler as TryBuyVehicle.Handler;
+            if (retCode == EOpRet.Ok && buy.Response.m_bSuccess)
+            {
+                m_vehicleId = buy.Response.m_iVehicleId;
+                m_state = EState.MIXED_SUCCESS;
+            }
         }
 
         void OnEnable()

@@ -32,6 +32,7 @@ namespace MMO.Client.Unity.Reseption
             ConnectState = ERcConnectState.Disconnected;
             Items = new List<StaticData.item>();
             Tasks = new List<Rc2Cl_QuestionTask>();
+            Rewards = new List<Rc2Cl_HaveReward>();
             GameServers = new List<GameServerInfo>();
         }
 
@@ -52,10 +53,13 @@ namespace MMO.Client.Unity.Reseption
         public Group Group { get; private set; }
         public List<GameServerInfo> GameServers { get; internal set; }
         public ActiveUpgradeInfo ActiveUpgrade { get; internal set; }
+        public SalesInfo SalesInfo { get; set; }
+        public List<Rc2Cl_HaveReward> Rewards { get; private set; }
 
         public Action<Rc2Cl_ChangeGroupState> OnChangeGroupState;
         public Action<Rc2Cl_QuestionTask> OnServerQuestionTask;
         public Action<string, string> OnRequestJoinGame;
+        public Action<Rc2Cl_HaveReward> OnHaveReward;
 
         // VIP while the paid time has not run out.
         public bool IsVip
@@ -185,6 +189,17 @@ namespace MMO.Client.Unity.Reseption
                     {
                         OnRequestJoinGame(join.m_host, join.m_level);
                     }
+                    break;
+                case EEventCode.HaveReward:
+                    Rc2Cl_HaveReward reward = OperationCodec.Read<Rc2Cl_HaveReward>(eventData.Parameters);
+                    Rewards.Add(reward);
+                    if (OnHaveReward != null)
+                    {
+                        OnHaveReward(reward);
+                    }
+                    break;
+                case EEventCode.SalesInfo:
+                    SalesInfo = OperationCodec.Read<SalesInfo>(eventData.Parameters);
                     break;
                 default:
                     OnSocialEvent(eventData);

@@ -1,0 +1,14 @@
+namespace UI
+{
+    public enum EBannerType
+    {
+        OpenTank,
+        Info,
+    }
+
+    public enum ESalePackType
+    {
+        STARTER,
+        FREEDOM,
+    }
+}
