@@ -154,6 +154,20 @@ namespace Tests
         }
 
         [Fact]
+        public void GiftOpensIntoGolds()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            Core.Game.Instance.Gift = Rc.Golds + 500;
+            RewardDlg gift = screen.GetComponentsInChildren<RewardDlg>(true).First();
+            gift.gameObject.SetActive(true);
+            gift.OnPressOpen();
+            Play.Frames((int)(1.4f / EngineLoop.FrameTime));
+            Assert.Equal("500", gift.m_goldsCount.text);
+            Assert.Equal(1500, Rc.Golds);
+            Assert.Equal(0, Core.Game.Instance.Gift);
+        }
+
+        [Fact]
         public void RateUsFiveOpensTheStoreAndStopsAsking()
         {
             SelectCharacterScreen screen = Play.Hangar(m_server);
