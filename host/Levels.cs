@@ -78,7 +78,6 @@ public static partial class Levels
     static void Hangar()
     {
         UI.SelectCharacterScreen screen = Root<UI.SelectCharacterScreen>();
-        screen.m_header.gameObject.AddComponent<UI.LocalizedText>();
         screen.m_garagePage = Replace(screen.m_garagePage, screen.m_garage.transform);
         screen.m_optionsDlgPref = Prefab<UI.OptionsDlg>(screen.m_optionsDlgPref).transform;
         screen.m_buyGoldsDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_buyGoldsDlgPref);
@@ -121,6 +120,7 @@ public static partial class Levels
         arsenal.m_upgradeView.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(arsenal.m_upgradeView.m_buyMoneyDlgPref).transform;
         HangarSocial(screen);
         HangarMoney(screen);
+        HangarOptions(screen);
         Hide(screen.m_arsenal, screen.m_garage, screen.m_social, screen.m_changeNameDlg, screen.m_socialDlg, screen.m_rateUsDlg,
             screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn,
             loadout);

@@ -90,6 +90,7 @@ namespace GameServer
             lock (m_lock) m_peers.Add(peer);
             peer.OperationRequest += OnOperationRequest;
             peer.Disconnected += p => { lock (m_lock) m_peers.Remove(p); };
+            peer.Disconnected += OnSocialDisconnected;
         }
 
         void OnOperationRequest(ServerPeer peer, OperationRequest request)
@@ -109,6 +110,9 @@ namespace GameServer
                     case EOperationCode.BuyGolds: response = OnBuyGolds(peer, account, OperationCodec.Read<Cl2Sv_BuyGolds.Request>(request.Parameters)); break;
                     case EOperationCode.BuyMoney: response = OnBuyMoney(peer, account, OperationCodec.Read<Cl2Sv_BuyGolds.Request>(request.Parameters)); break;
                     case EOperationCode.GetReward: response = OnGetReward(peer, account, OperationCodec.Read<Cl2Rc_GetReward.Request>(request.Parameters)); break;
+                    case EOperationCode.TryChangeName: response = OnTryChangeName(peer, account, OperationCodec.Read<Cl2Rc_TryChangeName.Request>(request.Parameters)); break;
+                    case EOperationCode.TrySaveLoadAcc: response = OnTrySaveLoadAcc(account, OperationCodec.Read<Cl2Rc_TrySaveLoadAcc.Request>(request.Parameters)); break;
+                    case EOperationCode.GetTopPlayers: response = OnGetTopPlayers(account); break;
                     case EOperationCode.ServerQuestionResult: response = OnServerQuestionResult(account, OperationCodec.Read<Cl2Rc_ServerQuestionResult.Request>(request.Parameters)); break;
                     default:
                         response = null;
@@ -148,6 +152,7 @@ namespace GameServer
             foreach (Rc2Cl_QuestionTask question in account.m_questions) SendQuestion(peer, question);
             SendRewards(peer, account);
             OfferSale(peer, account);
+            OnSocialLogin(peer, account);
             response.m_eLoginType = ELoginType.Ok;
             response.m_iAccountId = account.m_id;
             return response;

@@ -64,7 +64,7 @@ namespace Tests
             picker.m_infoView.OnPressTryBuy();
             Assert.True(Play.Until(() => RcClient.Instance.Rc.IsHaveWeapon(9)));
             Assert.Equal(20, RcClient.Instance.Rc.Money);
-            Assert.False(picker.m_infoView.m_buyBtn.gameObject.activeSelf);
+            Assert.True(Play.Until(() => !picker.m_infoView.m_buyBtn.gameObject.activeSelf));
 
             picker.OnClickVehicleList(0);
             Play.Frames(1);

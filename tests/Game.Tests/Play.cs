@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 
@@ -51,7 +52,7 @@ namespace Tests
             Settings("{ \"Protocol_1\": true, \"Server_v1.0\": \"127.0.0.1:" + server.Port + "\"" + extraSettings + " }");
             Reseption.RcClient.Instance = null;
             Load("Start");
-            Xunit.Assert.True(Until(() => Application.loadedLevelName == "MechAngar" && UnityEngine.Object.FindObjectOfType<UI.SelectCharacterScreen>() != null));
+            Xunit.Assert.True(Until(() => Application.loadedLevelName == "MechAngar" && UnityEngine.Object.FindObjectOfType<UI.SelectCharacterScreen>() != null), "DIAG " + Application.loadedLevelName + " " + Reseption.RcClient.Instance.ConnectState + " " + string.Join(",", UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null).Select(g => g.name)));
             Frames(2);
             return UnityEngine.Object.FindObjectOfType<UI.SelectCharacterScreen>();
         }

@@ -7,7 +7,8 @@ using System.Reflection;
 namespace MMO.Common
 {
     // Turns an operation's request, response or event object into Photon parameters and back: each public field, in
-    // declaration order, is one key. Enums travel as ints, lists and arrays of objects as object[], objects as parameter tables.
+    // declaration order, is one key. Enums travel as ints, lists and arrays of objects as object[], dictionaries as
+    // Hashtables, objects as parameter tables.
     public static class OperationCodec
     {
         static FieldInfo[] Fields(Type type)
@@ -56,6 +57,13 @@ namespace MMO.Common
                 return ((DateTime)value).Ticks;
             if (value is Array && value.GetType().GetElementType().IsPrimitive)
                 return value;
+            if (value is IDictionary)
+            {
+                Hashtable table = new Hashtable();
+                foreach (DictionaryEntry entry in (IDictionary)value)
+                    table[Encode(entry.Key)] = Encode(entry.Value);
+                return table;
+            }
             if (value is IEnumerable)
                 return ((IEnumerable)value).Cast<object>().Select(Encode).ToArray();
             return Write(value);
@@ -71,6 +79,14 @@ namespace MMO.Common
                 return new DateTime((long)value);
             if (value is Dictionary<byte, object>)
                 return Read(type, (Dictionary<byte, object>)value);
+            if (value is Hashtable)
+            {
+                IDictionary dictionary = (IDictionary)Activator.CreateInstance(type);
+                Type[] kinds = type.GetGenericArguments();
+                foreach (DictionaryEntry entry in (Hashtable)value)
+                    dictionary[Decode(kinds[0], entry.Key)] = Decode(kinds[1], entry.Value);
+                return dictionary;
+            }
             if (value is object[])
             {
                 object[] items = (object[])value;

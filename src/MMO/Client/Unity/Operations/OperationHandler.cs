@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using MMO.Common;
+using MMO.Client.Unity.Reseption;
 
 namespace MMO.Client.Unity.Operations
 {
@@ -21,6 +23,29 @@ namespace MMO.Client.Unity.Operations
 
         protected virtual void OnResponse()
         {
+        }
+    }
+
+    // An operation on another account (m_accId), answered with its success.
+    public class AccountOperation
+    {
+        public class Request
+        {
+            public int m_accId;
+        }
+
+        public class Response
+        {
+            public bool m_success;
+        }
+
+        public class Handler : OperationHandler<Response>
+        {
+        }
+
+        protected static void Send(Rc rc, EOperationCode code, int accId, Action<IOperationHandler, EOpRet> callback)
+        {
+            rc.SendOperation(code, new Request { m_accId = accId }, new Handler(), callback);
         }
     }
 }

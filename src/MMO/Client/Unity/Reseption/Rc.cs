@@ -13,7 +13,7 @@ namespace MMO.Client.Unity.Reseption
         Disconnected,
         Connecting,
         Connected,
-        Managed,
+        Managed = Connected,
         eDisconnected = Disconnected,
     }
 
@@ -33,6 +33,7 @@ namespace MMO.Client.Unity.Reseption
             Items = new List<StaticData.item>();
             Tasks = new List<Rc2Cl_QuestionTask>();
             Rewards = new List<Rc2Cl_HaveReward>();
+            Top5Info = new Top5Info();
             GameServers = new List<GameServerInfo>();
         }
 
@@ -55,6 +56,7 @@ namespace MMO.Client.Unity.Reseption
         public ActiveUpgradeInfo ActiveUpgrade { get; internal set; }
         public SalesInfo SalesInfo { get; set; }
         public List<Rc2Cl_HaveReward> Rewards { get; private set; }
+        public Top5Info Top5Info { get; private set; }
 
         public Action<Rc2Cl_ChangeGroupState> OnChangeGroupState;
         public Action<Rc2Cl_QuestionTask> OnServerQuestionTask;
@@ -121,7 +123,6 @@ namespace MMO.Client.Unity.Reseption
         {
             AccountId = iAccountId;
             LoginTime = UnityEngine.Time.time;
-            ConnectState = ERcConnectState.Managed;
             m_listener.OnLogining(iAccountId, strToken);
         }
 

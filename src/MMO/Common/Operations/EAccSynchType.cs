@@ -1,0 +1,7 @@
+namespace MMO.Common.Operations
+{
+    public enum EAccSynchType
+    {
+        AccSynchType_ChangeAccount,
+    }
+}
