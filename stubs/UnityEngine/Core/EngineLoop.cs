@@ -270,8 +270,10 @@ namespace UnityEngine
             {
                 List<GameObject> tree = new List<GameObject>();
                 go.transform.Walk(t => tree.Add(t.gameObject));
-                foreach (GameObject g in tree)
-                    foreach (Component c in g.m_components.ToArray()) DestroyComponent(c);
+                // As in Unity, every component still answers while the tree's OnDisable and OnDestroy run.
+                List<Component> components = tree.SelectMany(g => g.m_components).ToList();
+                foreach (Component c in components) SendDestroyMessages(c);
+                foreach (Component c in components) DestroyComponent(c);
                 foreach (GameObject g in tree) { g.m_destroyed = true; s_objects.Remove(g); }
                 if (go.transform.m_parent != null) go.transform.m_parent.m_children.Remove(go.transform);
             }
@@ -290,15 +292,18 @@ namespace UnityEngine
             }
         }
 
+        static void SendDestroyMessages(Component c)
+        {
+            if (c.m_destroyed || !(c is Behaviour b)) return;
+            if (b.m_onEnabled) { b.m_onEnabled = false; SendMessage(b, "OnDisable"); }
+            if (b.m_awoken) { b.m_awoken = false; SendMessage(b, "OnDestroy"); }
+        }
+
         static void DestroyComponent(Component c)
         {
             if (c.m_destroyed) return;
-            if (c is Behaviour b)
-            {
-                if (b.m_onEnabled) { b.m_onEnabled = false; SendMessage(b, "OnDisable"); }
-                if (b.m_awoken) SendMessage(b, "OnDestroy");
-                if (b is MonoBehaviour mb) { StopCoroutines(mb, co => true); CancelInvoke(mb, null); }
-            }
+            SendDestroyMessages(c);
+            if (c is MonoBehaviour mb) { StopCoroutines(mb, co => true); CancelInvoke(mb, null); }
             c.m_destroyed = true;
         }
 
