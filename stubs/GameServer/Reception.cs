@@ -117,6 +117,7 @@ namespace GameServer
                     default:
                         response = null;
                         OnSocialRequest(peer, account, request, ref response);
+                        OnLobbyRequest(peer, account, request, ref response);
                         if (response == null)
                         {
                             peer.SendOperationResponse(new OperationResponse { OperationCode = request.OperationCode, ReturnCode = (short)EOpRet.Error, DebugMessage = "Unknown operation" });
@@ -194,6 +195,9 @@ namespace GameServer
 
         // The social operations: chat, friends, groups and clans.
         partial void OnSocialRequest(ServerPeer peer, Account account, OperationRequest request, ref object response);
+
+        // The way into a battle: game servers, matchmaking and custom games.
+        partial void OnLobbyRequest(ServerPeer peer, Account account, OperationRequest request, ref object response);
 
         // Takes the price and adds the item to the account; false when short.
         bool TryBuy(ServerPeer peer, Account account, int price, bool bHard, StaticData.item item)
