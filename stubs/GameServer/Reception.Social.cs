@@ -9,7 +9,7 @@ using MMO.Client.Unity.Operations;
 using MMO.Common;
 using MMO.Common.NetData;
 using MMO.Common.Operations;
-using EGroupStateCommand = MMO.Common.Operations.EGroupStateCommand;
+using EGroupStateCommand = MMO.Common.NetData.EGroupStateCommand;
 
 namespace GameServer
 {

@@ -284,7 +284,7 @@ namespace Tests
             Assert.True(other.Event<Rc2Cl_ChangeGroupState>(EEventCode.ChangeGroupState, s => s.m_members != null && s.m_members[1] != null && s.m_members[1].ready).m_members[1].name == "Player1");
             Assert.True(other.Until(() => screen.m_notReadyBtn.gameObject.activeSelf));
             Find<GroupDlg>().OnPressExitGroup();
-            other.Event<Rc2Cl_ChangeGroupState>(EEventCode.ChangeGroupState, s => s.m_state == (byte)MMO.Common.Operations.EGroupStateCommand.Delete);
+            other.Event<Rc2Cl_ChangeGroupState>(EEventCode.ChangeGroupState, s => s.m_state == (byte)MMO.Common.NetData.EGroupStateCommand.Delete);
             Assert.True(other.Until(() => RcClient.Instance.Rc.Group == null && screen.m_startBtn.gameObject.activeSelf));
         }
 

@@ -6,12 +6,12 @@ namespace MMO.Common.NetData
         public string m_name;
     }
 
-    // The group state commands as GroupDlg names them, with the values of MMO.Common.Operations.EGroupStateCommand.
+    // The command of a group state change (Rc2Cl_ChangeGroupState.m_state).
     public enum EGroupStateCommand : byte
     {
-        Create = MMO.Common.Operations.EGroupStateCommand.Create,
-        Delete = MMO.Common.Operations.EGroupStateCommand.Delete,
-        Change = MMO.Common.Operations.EGroupStateCommand.Change,
-        GAME_CREATED = MMO.Common.Operations.EGroupStateCommand.GAME_CREATED,
+        Create,
+        Delete,
+        Change,
+        GAME_CREATED,
     }
 }

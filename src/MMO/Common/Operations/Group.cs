@@ -8,17 +8,8 @@ namespace MMO.Common.Operations
         Leave,
     }
 
-    // The command of a group state change (Rc2Cl_ChangeGroupState.m_state).
-    public enum EGroupStateCommand : byte
-    {
-        Create,
-        Delete,
-        Change,
-        GAME_CREATED,
-    }
-
     public enum EGroupState : byte
     {
-        GAME_CREATED = EGroupStateCommand.GAME_CREATED,
+        GAME_CREATED = MMO.Common.NetData.EGroupStateCommand.GAME_CREATED,
     }
 }

@@ -167,7 +167,7 @@ namespace MMO.Client.Unity.Reseption
                     break;
                 case EEventCode.ChangeGroupState:
                     Rc2Cl_ChangeGroupState groupState = OperationCodec.Read<Rc2Cl_ChangeGroupState>(eventData.Parameters);
-                    Group = groupState.m_state == (byte)MMO.Common.Operations.EGroupStateCommand.Delete ? null : new Group { Members = groupState.m_members };
+                    Group = groupState.m_state == (byte)EGroupStateCommand.Delete ? null : new Group { Members = groupState.m_members };
                     if (OnChangeGroupState != null)
                     {
                         OnChangeGroupState(groupState);
