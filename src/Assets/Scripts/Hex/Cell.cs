@@ -77,11 +77,11 @@ namespace Hex
         {
             float dx = Mathf.Abs(vPoint.x - WorldPos.x);
             float dz = Mathf.Abs(vPoint.z - WorldPos.z);
-            if (dz > m_fVertival * 2f)
+            if (dx > m_fVertival * 2f || dz > m_fHorizontal)
             {
                 return false;
             }
-            return 2f * m_fVertival * m_fHorizontal - m_fVertival * dx - m_fHorizontal * dz >= 0f;
+            return 2f * m_fVertival * m_fHorizontal - m_fHorizontal * dx - m_fVertival * dz >= 0f;
         }
 
         public void Lock()

@@ -39,7 +39,10 @@ namespace Hex
 
         private void Start()
         {
-            Load();
+            if (Load() == null)
+            {
+                Generate();
+            }
         }
 
         public static List<CellId> GetNeighboringCellsIndex(int x, int y, int iWidth, int iHeight)
