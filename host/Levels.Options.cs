@@ -44,8 +44,6 @@ public static partial class Levels
         Child<Button>(screen.m_header, "SupportBtn").gameObject.AddComponent<UI.Buttons.Support>();
 
         Child<MessageBox>(screen.m_mainPage, "Messages");
-        BrifingScreen briefing = Child<BrifingScreen>(screen.m_mainPage, "Briefing");
-        briefing.m_arSlides = Children(briefing, "Slide", 3);
 
         TopPlayerView top = Child<TopPlayerView>(screen.m_mainPage, "TopPlayers");
         top.m_itemsTop5 = Enumerable.Range(1, 5).Select(i => Child<TopPlayerViewItem>(top, "Top" + i)).ToArray();

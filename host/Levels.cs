@@ -21,6 +21,9 @@ public static partial class Levels
         { "MechAngar", Hangar },
         { "SelectCharacter", Hangar },
         { "SaleRoom", SaleRoom },
+        { "Lobby", Lobby },
+        { "Map", Battle },
+        { "Map2", Battle },
     };
 
     public static void Build(string name)
@@ -121,6 +124,7 @@ public static partial class Levels
         HangarSocial(screen);
         HangarMoney(screen);
         HangarOptions(screen);
+        HangarCustomGame(screen);
         Hide(screen.m_arsenal, screen.m_garage, screen.m_social, screen.m_changeNameDlg, screen.m_socialDlg, screen.m_rateUsDlg,
             screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn,
             loadout);

@@ -1,4 +1,5 @@
-// Plain stand-in of the game's servers (stubs/GameServer): starts the reception server on 127.0.0.1:5041.
+// Plain stand-in of the game's servers (stubs/GameServer): starts the reception server on 127.0.0.1:5041 and the battle
+// server on 127.0.0.1:5055 (arguments: [reception port [battle port]]).
 using System;
 using System.Linq;
 using System.Threading;
@@ -10,8 +11,10 @@ namespace GameServer
         static void Main(string[] args)
         {
             Reception reception = new Reception(args.Length > 0 ? int.Parse(args[0]) : 5041);
+            if (args.Length > 1) reception.BattlePort = int.Parse(args[1]);
             reception.Start();
             Console.WriteLine("Reception server listening on 127.0.0.1:" + reception.Port);
+            Console.WriteLine("Battle server listening on 127.0.0.1:" + reception.BattlePort);
             // Commands: "ask <account id> <question>" asks a player a yes/no question;
             // "reward <account id> <money> <golds> <xp>" rewards a player as a battle does.
             string line;

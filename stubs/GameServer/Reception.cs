@@ -72,12 +72,13 @@ namespace GameServer
 
         public int Port { get { return m_listener.Port; } }
 
-        public void Start() { m_listener.Start(); }
+        public void Start() { StartLobby(); m_listener.Start(); }
 
         // Stops listening and drops every connection, as a server that goes down.
         public void Stop()
         {
             m_listener.Stop();
+            StopLobby();
             lock (m_lock)
             {
                 foreach (ServerPeer peer in m_peers) peer.Disconnect();

@@ -184,7 +184,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SmallScreensSizeTheStripCycleSlidesAndShowVip()
+        public void SmallScreensSizeTheStripAndShowVip()
         {
             SelectCharacterScreen screen = Play.Hangar(m_server);
             MessageBox messages = screen.GetComponentInChildren<MessageBox>();
@@ -192,12 +192,6 @@ namespace Tests
             new GameObject("b").transform.SetParent(messages.m_messages);
             Play.Frames(1);
             Assert.Equal(388f, messages.m_bg.sizeDelta.x);
-
-            BrifingScreen briefing = screen.GetComponentInChildren<BrifingScreen>();
-            briefing.OnPressPrev();
-            Assert.Equal(new[] { false, false, true }, briefing.m_arSlides.Select(s => s.gameObject.activeSelf));
-            briefing.OnPressNext();
-            Assert.Equal(new[] { true, false, false }, briefing.m_arSlides.Select(s => s.gameObject.activeSelf));
 
             Play.Frames(2);
             Assert.False(screen.GetComponentInChildren<ShowIfVip>().m_object.gameObject.activeSelf);

@@ -43,7 +43,7 @@ namespace MMO.Client.Unity.Reseption
 
         public int AccountId { get; private set; }
         public string UserName { get; set; }
-        public int Money { get; private set; }
+        public int Money { get; set; }
         public int Golds { get; set; }
         public int Xp { get; private set; }
         public int AccountCreateSecondsTime { get; private set; }
