@@ -1,7 +1,6 @@
 // Plain stand-in of the reception server's way into a battle (stubs/GameServer): the game servers, each answering
 // /ping.txt over HTTP at its own address; matchmaking and custom games (rooms), kept in memory; and the battle listener
-// that takes the battle connection. What happens inside the battle is not here yet: the listener only keeps the
-// connection and answers each of its operations with an empty response.
+// that takes the battle connection and hands its operations to the battles (BattleServer.cs, Battle.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -356,12 +355,13 @@ namespace GameServer
             Console.WriteLine("Battle: connection " + peer.Id);
             peer.OperationRequest += OnBattleRequest;
             peer.Disconnected += p => { lock (m_lock) m_battlePeers.Remove(p); };
+            peer.Disconnected += Battles.OnDisconnected;
         }
 
-        // Every battle operation is answered with its code and success, without parameters (see EGameOperationCode).
+        // Every battle operation goes to the battles, which answer it with its code and EOpRet (see EGameOperationCode).
         void OnBattleRequest(ServerPeer peer, OperationRequest request)
         {
-            peer.SendOperationResponse(new OperationResponse { OperationCode = request.OperationCode, Parameters = new Dictionary<byte, object>() });
+            Battles.OnRequest(peer, request);
         }
     }
 }

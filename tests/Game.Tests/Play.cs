@@ -41,7 +41,7 @@ namespace Tests
             {
                 if (condition()) return true;
                 EngineLoop.Frame();
-                Thread.Sleep(5);
+                Thread.Sleep((int)(EngineLoop.FrameTime * 1000));
             }
             return condition();
         }

@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ExitGames.Client.Photon;
+using MMO.Client.Unity;
+using MMO.Client.Unity.Items;
+using MMO.Client.Unity.Operations;
+using MMO.Common;
+using MMO.Common.Mathv;
+using MMO.Common.NetData;
+using MMO.Common.Operations;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // A second player's battle connection, as a small Photon client.
+    class BattleClient : IPhotonPeerListener
+    {
+        readonly PhotonPeer m_peer;
+        readonly Dictionary<byte, OperationResponse> m_responses = new Dictionary<byte, OperationResponse>();
+        readonly List<EventData> m_events = new List<EventData>();
+        bool m_connected;
+
+        public BattleClient(GameServer.Reception server)
+        {
+            m_peer = new PhotonPeer(this, ConnectionProtocol.Tcp);
+            m_peer.Connect(server.BattleHost, "MMO");
+            Assert.True(Until(() => m_connected));
+        }
+
+        public bool Until(Func<bool> condition)
+        {
+            return Play.Until(() => { m_peer.Service(); return condition(); });
+        }
+
+        public EOpRet Send(EGameOperationCode code, object request)
+        {
+            m_responses.Remove((byte)code);
+            m_peer.OpCustom((byte)code, OperationCodec.Write(request), true);
+            Assert.True(Until(() => m_responses.ContainsKey((byte)code)));
+            return (EOpRet)m_responses[(byte)code].ReturnCode;
+        }
+
+        public T Event<T>(EGameEventCode code, Func<T, bool> match)
+        {
+            T found = default(T);
+            Assert.True(Until(() =>
+            {
+                found = m_events.Where(e => e.Code == (byte)code).Select(e => OperationCodec.Read<T>(e.Parameters)).LastOrDefault(match);
+                return found != null;
+            }));
+            return found;
+        }
+
+        public void Disconnect()
+        {
+            m_peer.Disconnect();
+        }
+
+        public void DebugReturn(DebugLevel level, string message) { }
+        public void OnOperationResponse(OperationResponse operationResponse) { m_responses[operationResponse.OperationCode] = operationResponse; }
+        public void OnStatusChanged(StatusCode statusCode) { m_connected = statusCode == StatusCode.Connect; }
+        public void OnEvent(EventData eventData) { m_events.Add(eventData); }
+    }
+
+    public class BattleTests : ServerTest, IDisposable
+    {
+        void IDisposable.Dispose()
+        {
+            Core.Game.Instance.EndGame();
+            Dispose();
+        }
+
+        // Matched from the hangar into a battle; once its level is loaded, enters the world with that vehicle.
+        static MyItem Enter(GameServer.Reception server, int iVehicleId, int[] arWeapons = null)
+        {
+            server.SetGameServers("EU");
+            Play.Hangar(server);
+            Play.Click("SelectCharacterScreen/m_startBtn");
+            Assert.True(Play.Until(() => Application.loadedLevelName.StartsWith("Map") && NetGame.Instance != null && NetGame.Instance.IsConnected));
+            Core.LocalStorage.Instance.m_selectedMech = iVehicleId;
+            Core.LocalStorage.Instance.m_mechSlots = arWeapons ?? new[] { -1, -1, -1, 0, -1, -1, -1 };
+            Core.Game.Instance.OnLoadingWorldComplite();
+            Assert.True(Play.Until(() => NetGame.Instance.Avatar != null));
+            return NetGame.Instance.Avatar;
+        }
+
+        static int Int(Item item, string name)
+        {
+            return (int)item.Property[name];
+        }
+
+        [Fact]
+        public void AMatchedPlayerEntersTheWorldWithItsLoadoutsVehicle()
+        {
+            MyItem avatar = Enter(m_server, 2);
+            Assert.True(avatar.IsMine);
+            Assert.Equal(EItemStates.Alive, avatar.State);
+            Assert.Equal(2, Int(avatar, "vehicleId"));
+            Assert.Equal(StaticDb.Instance.vehicle[2].hardness.Value, Int(avatar, "hp"));
+            Assert.Equal(Int(avatar, "hp"), Int(avatar, "hp.max"));
+            Assert.InRange(avatar.Team, 1, 2);
+            Assert.Equal(0, avatar.Weapons[3].Id);
+            Assert.Equal(0, avatar.ActiveWeaponId);
+            Assert.Equal(Core.LocalStorage.Instance.m_primaryColor.r, ((Vec4)avatar.Property["c0"]).x);
+        }
+
+        [Fact]
+        public void AnUnknownVehicleIdFallsBackToTheFirstVehicle()
+        {
+            MyItem avatar = Enter(m_server, 99);
+            int first = StaticDb.Instance.vehicle.Keys.Min();
+            Assert.Equal(first, Int(avatar, "vehicleId"));
+            Assert.Equal(StaticDb.Instance.vehicle[first].hardness.Value, Int(avatar, "hp"));
+        }
+
+        [Fact]
+        public void BotsAppearAsAiPlayersWithHp()
+        {
+            Enter(m_server, 1);
+            Item[] bots = NetGame.Instance.Items[EItemType.Player].Values.Where(i => i.IsAiUser).ToArray();
+            Assert.Equal(GameServer.Battle.BOTS, bots.Length);
+            Assert.All(bots, b => Assert.IsType<ForeignItem>(b));
+            Assert.All(bots, b => Assert.True(Int(b, "hp") > 0 && Int(b, "hp") == StaticDb.Instance.vehicle[Int(b, "vehicleId")].hardness.Value));
+            Assert.False(NetGame.Instance.Avatar.IsAiUser);
+        }
+
+        [Fact]
+        public void SpawnTakesTheChosenVehicleAndWeapons()
+        {
+            MyItem avatar = Enter(m_server, 0);
+            Cl2Sv_TryChangeVehicle.SendRequest(NetGame.Instance, 2, Color.red, Color.blue);
+            Cl2Sv_EquipWeapon.SendRequest(NetGame.Instance, 1, 3);
+            EOpRet? ret = null;
+            Cl2Sv_TrySpawn.SendRequest(NetGame.Instance, (h, r) => ret = r);
+            Assert.True(Play.Until(() => ret != null));
+            Assert.Equal(EOpRet.Success, ret);
+            Assert.Equal(2, Int(avatar, "vehicleId"));
+            Assert.Equal(StaticDb.Instance.vehicle[2].hardness.Value, Int(avatar, "hp.max"));
+            Assert.Equal(1f, ((Vec4)avatar.Property["c0"]).x);
+            Assert.Equal(1, avatar.Weapons[3].Id);
+        }
+
+        [Fact]
+        public void ASecondPlayerSeesTheFirstAndItsMoveAndTheFirstSeesTheSecond()
+        {
+            MyItem avatar = Enter(m_server, 2);
+            OtherPlayer other = new OtherPlayer(m_server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            BattleClient battle = new BattleClient(m_server);
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
+            {
+                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, 0, -1, -1, -1 },
+            }));
+            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            ItemReplicationSnapshot first = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_itemId == avatar.Id);
+            Assert.False(first.m_isMine);
+            Assert.Equal(2, PropertyValue.ToTable(first.m_properties)["vehicleId"]);
+
+            // The first player moves through its own client; the second sees it.
+            avatar.RequestMove(1f, 0.5f, new Vector3(3f, 1f, 7f));
+            ItemMoved moved = battle.Event<ItemMoved>(EGameEventCode.ItemMoved, m => m.m_itemId == avatar.Id);
+            Assert.Equal(7f, moved.m_position.z);
+            Assert.Equal(0.5f, moved.m_rotation);
+            Assert.Equal(1f, Flt.UnPackSByte(moved.m_requestVel), 2);
+
+            // The first sees the second, its move, and its leaving.
+            Item second = null;
+            Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, mine.m_itemId, out second)));
+            Assert.IsType<ForeignItem>(second);
+            Assert.False(second.IsAiUser);
+            Assert.Equal(1, Int(second, "vehicleId"));
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = mine.m_itemId, m_move = 1f, m_position = new Vec3(-5f, 1f, 2f) }));
+            Assert.True(battle.Until(() => second.Position == new Vector3(-5f, 1f, 2f)));
+            // Nobody moves another player's item.
+            Assert.Equal(EOpRet.Error, battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = avatar.Id, m_move = 1f, m_position = new Vec3(0f, 0f, 0f) }));
+            battle.Disconnect();
+            Assert.True(Play.Until(() => !NetGame.Instance.TryGetItem(EItemType.Player, mine.m_itemId, out second)));
+        }
+    }
+}
