@@ -15,53 +15,22 @@ using Xunit;
 namespace Tests
 {
     // A second player's battle connection, as a small Photon client.
-    class BattleClient : IPhotonPeerListener
+    class BattleClient : PhotonClient
     {
-        readonly PhotonPeer m_peer;
-        readonly Dictionary<byte, OperationResponse> m_responses = new Dictionary<byte, OperationResponse>();
-        readonly List<EventData> m_events = new List<EventData>();
-        bool m_connected;
-
         public BattleClient(GameServer.Reception server)
+            : base(server.BattleHost)
         {
-            m_peer = new PhotonPeer(this, ConnectionProtocol.Tcp);
-            m_peer.Connect(server.BattleHost, "MMO");
-            Assert.True(Until(() => m_connected));
-        }
-
-        public bool Until(Func<bool> condition)
-        {
-            return Play.Until(() => { m_peer.Service(); return condition(); });
         }
 
         public EOpRet Send(EGameOperationCode code, object request)
         {
-            m_responses.Remove((byte)code);
-            m_peer.OpCustom((byte)code, OperationCodec.Write(request), true);
-            Assert.True(Until(() => m_responses.ContainsKey((byte)code)));
-            return (EOpRet)m_responses[(byte)code].ReturnCode;
+            return (EOpRet)Request((byte)code, request).ReturnCode;
         }
 
         public T Event<T>(EGameEventCode code, Func<T, bool> match)
         {
-            T found = default(T);
-            Assert.True(Until(() =>
-            {
-                found = m_events.Where(e => e.Code == (byte)code).Select(e => OperationCodec.Read<T>(e.Parameters)).LastOrDefault(match);
-                return found != null;
-            }));
-            return found;
+            return Event((byte)code, match);
         }
-
-        public void Disconnect()
-        {
-            m_peer.Disconnect();
-        }
-
-        public void DebugReturn(DebugLevel level, string message) { }
-        public void OnOperationResponse(OperationResponse operationResponse) { m_responses[operationResponse.OperationCode] = operationResponse; }
-        public void OnStatusChanged(StatusCode statusCode) { m_connected = statusCode == StatusCode.Connect; }
-        public void OnEvent(EventData eventData) { m_events.Add(eventData); }
     }
 
     public class BattleTests : ServerTest, IDisposable

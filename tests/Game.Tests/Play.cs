@@ -102,3 +102,58 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    // Another player's connection in a test: a plain Photon client that sends operations and keeps the events.
+    public class PhotonClient : ExitGames.Client.Photon.IPhotonPeerListener
+    {
+        readonly ExitGames.Client.Photon.PhotonPeer m_peer;
+        readonly System.Collections.Generic.Dictionary<byte, ExitGames.Client.Photon.OperationResponse> m_responses = new System.Collections.Generic.Dictionary<byte, ExitGames.Client.Photon.OperationResponse>();
+        readonly System.Collections.Generic.List<ExitGames.Client.Photon.EventData> m_events = new System.Collections.Generic.List<ExitGames.Client.Photon.EventData>();
+        bool m_connected;
+
+        public PhotonClient(string address)
+        {
+            m_peer = new ExitGames.Client.Photon.PhotonPeer(this, ExitGames.Client.Photon.ConnectionProtocol.Tcp);
+            m_peer.Connect(address, "MMO");
+            Xunit.Assert.True(Until(() => m_connected));
+        }
+
+        // Runs the game's frames while this client takes what has arrived.
+        public bool Until(System.Func<bool> condition)
+        {
+            return Play.Until(() => { m_peer.Service(); return condition(); });
+        }
+
+        protected ExitGames.Client.Photon.OperationResponse Request(byte code, object request)
+        {
+            m_responses.Remove(code);
+            m_peer.OpCustom(code, MMO.Common.OperationCodec.Write(request), true);
+            Xunit.Assert.True(Until(() => m_responses.ContainsKey(code)));
+            return m_responses[code];
+        }
+
+        // Waits for an event of that code that matches.
+        protected T Event<T>(byte code, System.Func<T, bool> match)
+        {
+            T found = default(T);
+            Xunit.Assert.True(Until(() =>
+            {
+                found = m_events.Where(e => e.Code == code).Select(e => MMO.Common.OperationCodec.Read<T>(e.Parameters)).LastOrDefault(match);
+                return found != null;
+            }));
+            return found;
+        }
+
+        public void Disconnect()
+        {
+            m_peer.Disconnect();
+        }
+
+        public void DebugReturn(ExitGames.Client.Photon.DebugLevel level, string message) { }
+        public void OnOperationResponse(ExitGames.Client.Photon.OperationResponse operationResponse) { m_responses[operationResponse.OperationCode] = operationResponse; }
+        public void OnStatusChanged(ExitGames.Client.Photon.StatusCode statusCode) { m_connected = statusCode == ExitGames.Client.Photon.StatusCode.Connect; }
+        public void OnEvent(ExitGames.Client.Photon.EventData eventData) { m_events.Add(eventData); }
+    }
+}

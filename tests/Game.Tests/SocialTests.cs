@@ -19,66 +19,33 @@ using Object = UnityEngine.Object;
 namespace Tests
 {
     // The second player: a plain Photon client that logs in and sends the reception's operations.
-    class OtherPlayer : IPhotonPeerListener
+    class OtherPlayer : PhotonClient
     {
-        readonly PhotonPeer m_peer;
-        readonly Dictionary<byte, OperationResponse> m_responses = new Dictionary<byte, OperationResponse>();
-        readonly List<EventData> m_events = new List<EventData>();
-        bool m_connected;
-
         public OtherPlayer(GameServer.Reception server, string token)
+            : base("127.0.0.1:" + server.Port)
         {
-            m_peer = new PhotonPeer(this, ConnectionProtocol.Tcp);
-            m_peer.Connect("127.0.0.1:" + server.Port, "MMO");
-            Assert.True(Until(() => m_connected));
             AccountId = Send<MMO.Common.Operations.Login.Response>(EOperationCode.Login,
                 new MMO.Common.Operations.Login.Request { m_accessToken = token, m_protocolId = MMO.Common.Operations.Login.PROTOCOL_ID }).m_iAccountId;
         }
 
         public int AccountId { get; private set; }
 
-        // Runs the game's frames while this client takes what has arrived.
-        public bool Until(Func<bool> condition)
-        {
-            return Play.Until(() => { m_peer.Service(); return condition(); });
-        }
-
         // The response, or null when the server answers an error.
         public TResponse Send<TResponse>(EOperationCode code, object request) where TResponse : class
         {
-            m_responses.Remove((byte)code);
-            m_peer.OpCustom((byte)code, OperationCodec.Write(request), true);
-            Assert.True(Until(() => m_responses.ContainsKey((byte)code)));
-            OperationResponse response = m_responses[(byte)code];
+            OperationResponse response = Request((byte)code, request);
             return response.ReturnCode == (short)EOpRet.Success ? OperationCodec.Read<TResponse>(response.Parameters) : null;
         }
 
-        // Waits for an event of that code that matches.
         public T Event<T>(EEventCode code, Func<T, bool> match)
         {
-            T found = default(T);
-            Assert.True(Until(() =>
-            {
-                found = m_events.Where(e => e.Code == (byte)code).Select(e => OperationCodec.Read<T>(e.Parameters)).LastOrDefault(match);
-                return found != null;
-            }));
-            return found;
+            return Event((byte)code, match);
         }
 
         public SChatMessage Chat(string text)
         {
             return Event<Rc2Cl_ChatMessage>(EEventCode.ChatMessage, e => e.m_messages.Any(m => m.m_strMessage == text)).m_messages.First(m => m.m_strMessage == text);
         }
-
-        public void Disconnect()
-        {
-            m_peer.Disconnect();
-        }
-
-        public void DebugReturn(DebugLevel level, string message) { }
-        public void OnOperationResponse(OperationResponse operationResponse) { m_responses[operationResponse.OperationCode] = operationResponse; }
-        public void OnStatusChanged(StatusCode statusCode) { m_connected = statusCode == StatusCode.Connect; }
-        public void OnEvent(EventData eventData) { m_events.Add(eventData); }
     }
 
     public class SocialTests : ServerTest
