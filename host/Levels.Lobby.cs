@@ -1,5 +1,5 @@
 // The host's level table: the way into a battle. The matchmaking lobby with its briefing slides, the hangar's
-// custom-game dialog, and the battle levels that the server sends the players to (empty until the battle is here).
+// custom-game dialog. The battle levels that the server sends the players to are in Levels.Battle.cs.
 using System.Collections.Generic;
 using System.Linq;
 using UI;
@@ -18,11 +18,6 @@ public static partial class Levels
         Hide(brifing.m_arSlides.Skip(1).ToArray());
         Button(brifing, "PrevBtn", brifing.OnPressPrev);
         Button(brifing, "NextBtn", brifing.OnPressNext);
-    }
-
-    // "Map" and each level that the server names: the battle world comes with the battle.
-    static void Battle()
-    {
     }
 
     // The custom-game dialog on the hangar: the open rooms' page with the row prefab, the new game's page, and the

@@ -22,8 +22,8 @@ public static partial class Levels
         { "SelectCharacter", Hangar },
         { "SaleRoom", SaleRoom },
         { "Lobby", Lobby },
-        { "Map", Battle },
-        { "Map2", Battle },
+        { "Map", () => BattleLevel("Map") },
+        { "Map2", () => BattleLevel("Map2") },
     };
 
     public static void Build(string name)

@@ -460,6 +460,8 @@ namespace Core
             }
             else
             {
+                // A view without its item stops at once: its own Update would read the item before the frame's end.
+                data.m_unityObject.gameObject.SetActive(fDelay > 0);
                 EntryPoint.AppEntry.DestroyGameObject(data.m_unityObject.gameObject, fDelay);
             }
         }

@@ -128,6 +128,8 @@ namespace GameServer
             item.m_properties["parId"] = iParachuteId;
             item.m_properties["hp"] = hp;
             item.m_properties["hp.max"] = hp;
+            // Metres a second at full move, as the client reckons it from the vehicle's speed (1 to 8).
+            item.m_properties["move_speed"] = (int)(1f + 7f * StaticDb.Instance.vehicle[vehicleId].speed.Value / 100f);
             item.m_weapons = Enumerable.Range(0, SLOTS).Select(i => weapons != null && i < weapons.Length ? ValidWeapon(weapons[i]) : -1).ToArray();
             int active = item.m_weapons[DEFAULT_ACTIVE_SLOT] >= 0 ? item.m_weapons[DEFAULT_ACTIVE_SLOT] : item.m_weapons.FirstOrDefault(id => id >= 0, -1);
             item.m_activeWeaponId = active;
@@ -219,7 +221,7 @@ namespace GameServer
                 return false;
             }
             SetLoadout(avatar, avatar.m_nextVehicleId, avatar.m_nextPrimary, avatar.m_nextSecondary, (int)avatar.m_properties["hatId"], (int)avatar.m_properties["parId"], avatar.m_nextWeapons);
-            foreach (string name in new[] { "vehicleId", "c0", "c1", "hp.max", "hp" })
+            foreach (string name in new[] { "vehicleId", "c0", "c1", "hp.max", "hp", "move_speed" })
             {
                 SendAll(EGameEventCode.ItemPropertyChanged, new Sv2Cl_ItemProperty { m_itemId = avatar.m_id, m_property = PropertyValue.Create(name, avatar.m_properties[name]) });
             }

@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using MMO.Client.Unity;
+using MMO.Client.Unity.Items;
+using MMO.Client.Unity.Operations;
+using MMO.Common;
+using MMO.Common.NetData;
+using MMO.Common.Operations;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // The host's battle level: its rules, the world entered by itself, the avatar's view, and moves with the keys.
+    public class BattleLevelTests : ServerTest, IDisposable
+    {
+        void IDisposable.Dispose()
+        {
+            Input.Set("Vertical", 0f);
+            Core.Game.Instance.EndGame();
+            Dispose();
+        }
+
+        // Matched from the hangar into a battle; the level enters the world by itself.
+        MyItem Enter()
+        {
+            m_server.SetGameServers("EU");
+            Play.Hangar(m_server);
+            Play.Click("SelectCharacterScreen/m_startBtn");
+            Assert.True(Play.Until(() => Application.loadedLevelName.StartsWith("Map") && NetGame.Instance != null && NetGame.Instance.Avatar != null));
+            return NetGame.Instance.Avatar;
+        }
+
+        static LevelObjects.Player View(Item item)
+        {
+            Core.ItemUserData data = item.UserData as Core.ItemUserData;
+            return data == null || data.m_unityObject == null ? null : data.m_unityObject.GetComponent<LevelObjects.Player>();
+        }
+
+        [Fact]
+        public void TheBattleLevelLoadsWithItsRulesAndEntersTheWorldByItself()
+        {
+            MyItem avatar = Enter();
+            Rules.GameRules rules = UnityEngine.Object.FindObjectOfType<Rules.GameRules>();
+            Assert.IsType<Rules.Deathmatch>(rules);
+            Assert.Same(rules, Core.Game.Instance.Rules);
+            Assert.NotNull(Camera.main);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<LevelObjects.EnterToWorldListener>());
+            Assert.True(avatar.IsMine);
+        }
+
+        [Fact]
+        public void TheAvatarsViewIsInTheLevel()
+        {
+            MyItem avatar = Enter();
+            Assert.True(Play.Until(() => Core.Game.Instance.Rules.LocalPlayer != null));
+            LevelObjects.Player player = Core.Game.Instance.Rules.LocalPlayer;
+            Assert.Same(player, View(avatar));
+            Assert.Same(avatar, player.Item);
+            Assert.Same(Core.Game.Instance.Rules.transform, player.transform.parent);
+            Assert.NotNull(player.GetComponent<CharacterController>());
+            Assert.NotNull(player.GetComponent<Build3D.Camera3d>());
+            Assert.NotNull(player.View);
+        }
+
+        [Fact]
+        public void AKeyPressMovesThePlayerAndTheServersItem()
+        {
+            MyItem avatar = Enter();
+            Assert.True(Play.Until(() => Core.Game.Instance.Rules.LocalPlayer != null));
+            LevelObjects.Player player = Core.Game.Instance.Rules.LocalPlayer;
+            Play.Frames(10);
+            Vector3 start = player.transform.position;
+
+            Input.Set("Vertical", 1f);
+            Play.Until(() => false, 1f);
+            Input.Set("Vertical", 0f);
+            Vector3 moved = player.transform.position;
+            Vector3 step = new Vector3(moved.x - start.x, 0f, moved.z - start.z);
+            Assert.True(step.magnitude > 1f, "moved " + start + " -> " + moved);
+            Play.Until(() => false, 1.5f);
+            moved = player.transform.position;
+
+            // A second player, matched into the same battle, finds the avatar where the server keeps it.
+            OtherPlayer other = new OtherPlayer(m_server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            BattleClient battle = new BattleClient(m_server);
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
+            {
+                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, 0, -1, -1, -1 },
+            }));
+            ItemReplicationSnapshot first = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_itemId == avatar.Id);
+            Assert.Equal(moved.x, first.m_position.x, 1);
+            Assert.Equal(moved.z, first.m_position.z, 1);
+
+            // And sees the next move as it happens.
+            Input.Set("Vertical", 1f);
+            // The move's first request leaves from where the player stands; those that follow, each second, carry it on.
+            battle.Event<ItemMoved>(EGameEventCode.ItemMoved, m => m.m_itemId == avatar.Id
+                && Mathf.Abs(m.m_position.x - first.m_position.x) + Mathf.Abs(m.m_position.z - first.m_position.z) > 1f);
+            Input.Set("Vertical", 0f);
+            battle.Disconnect();
+        }
+
+        // A second player's moves, a few metres at a time, move its view in the level: it walks there at the
+        // vehicle's move_speed rather than standing until it is far enough off to be snapped.
+        [Fact]
+        public void ASecondPlayersViewWalksWithItsMoves()
+        {
+            Enter();
+            Assert.True(Play.Until(() => Core.Game.Instance.Rules.LocalPlayer != null));
+            OtherPlayer other = new OtherPlayer(m_server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            BattleClient battle = new BattleClient(m_server);
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
+            {
+                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, 0, -1, -1, -1 },
+            }));
+            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            Item second = null;
+            Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, mine.m_itemId, out second) && View(second) == null && second.UserData != null));
+            Transform view = ((Core.ItemUserData)second.UserData).m_unityObject;
+            Assert.NotNull(view.GetComponent<LevelObjects.ForeignPlayer>());
+            Assert.True(((int)second.Property["move_speed"]) > 0);
+            float startZ = view.position.z;
+
+            for (int i = 0; i <= 3; i++)
+            {
+                Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request
+                {
+                    m_itemId = mine.m_itemId, m_move = 1f, m_rotate = 0f,
+                    m_position = new MMO.Common.Mathv.Vec3(mine.m_position.x, mine.m_position.y, mine.m_position.z + i),
+                }));
+                Play.Until(() => false, 0.3f);
+            }
+            Assert.True(Play.Until(() => view.position.z > startZ + 2.5f, 2f), "at " + view.position);
+            battle.Disconnect();
+            Assert.True(Play.Until(() => view == null));
+        }
+    }
+}
