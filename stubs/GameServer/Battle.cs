@@ -54,7 +54,7 @@ namespace GameServer
     }
 
     // The world of one game.
-    public class Battle
+    public partial class Battle
     {
         public const int BOTS = 3;
         public const int SLOTS = 7;
@@ -174,6 +174,7 @@ namespace GameServer
                 Send(peer, EGameEventCode.ItemCreated, other.Snapshot(false));
             }
             SendOthers(peer, EGameEventCode.ItemCreated, avatar.Snapshot(false));
+            OnEntered(avatar);
             return true;
         }
 

@@ -9,10 +9,12 @@ using MMO.Common.Operations;
 
 namespace GameServer
 {
-    public class BattleServer
+    public partial class BattleServer
     {
         readonly object m_lock;
         readonly Func<string, Tuple<Account, GameRoom>> m_findPlayer;
+        // The reception's reward of an account: money, golds, xp.
+        internal Action<int, int, int, int> m_giveReward;
         // By game guid.
         readonly Dictionary<string, Battle> m_battles = new Dictionary<string, Battle>();
         readonly Dictionary<ServerPeer, Battle> m_battleOfPeer = new Dictionary<ServerPeer, Battle>();
@@ -81,9 +83,10 @@ namespace GameServer
             Battle battle;
             if (!m_battles.TryGetValue(player.Item2.m_guid, out battle))
             {
-                battle = m_battles[player.Item2.m_guid] = new Battle(player.Item2.m_map);
+                battle = m_battles[player.Item2.m_guid] = new Battle(player.Item2.m_map) { Lock = m_lock, RoundSeconds = RoundSeconds, SyncSeconds = SyncSeconds, GiveReward = m_giveReward };
             }
             m_battleOfPeer[peer] = battle;
+            peer.UserData = player.Item1;
             return battle.EnterToWorld(peer, player.Item1.m_name ?? "Player " + player.Item1.m_id, request);
         }
 
@@ -122,7 +125,7 @@ namespace GameServer
                         Account account;
                         GameRoom game = m_accounts.TryGetValue(token, out account) ? GameOf(account.m_id) : null;
                         return game == null ? null : Tuple.Create(account, game);
-                    }));
+                    }) { m_giveReward = GiveReward });
                 }
             }
         }

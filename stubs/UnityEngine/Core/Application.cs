@@ -56,7 +56,10 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time { get; private set; }
+        // Kept as a double, as Unity does, so that long runs don't gather float rounding.
+        static double s_time;
+
+        public static float time { get { return (float)s_time; } }
         public static float deltaTime { get; private set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
         public static int frameCount { get; private set; }
@@ -64,7 +67,7 @@ namespace UnityEngine
         internal static void Advance(float dt)
         {
             deltaTime = dt;
-            time += dt;
+            s_time += dt;
             frameCount++;
         }
     }
