@@ -119,6 +119,8 @@ namespace Tests
             Assert.True(banner.gameObject.activeSelf);
             banner.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(screen.m_garagePage.gameObject.activeSelf);
+            Play.Frames(2);
+            Assert.Equal(new[] { "m_tanks_2(Clone)" }, screen.m_tankPivot.Cast<Transform>().Select(t => t.name));
 
             PlayerPrefs.SetInt("P1.showCount" + RemoteSettings.GetString("P1.token"), 4);
             Play.Load("MechAngar");

@@ -47,6 +47,7 @@ namespace UI.Garage
 		public enum EPage { SKINS, HATS,PATACHUTES };
 		private EPage m_page;
 		private int m_selectCustomItemId;
+		private int m_showVehicleId = -1;
 
 		public void OnPressSelectCurrVehicle () {
 			
@@ -235,6 +236,7 @@ namespace UI.Garage
 		void Start () {
 			m_startCameraPos = m_camera.transform.localPosition;
 			m_selectVehicleId = m_root.SelectedVehicle;
+			if (m_showVehicleId >= 0) m_selectVehicleId = m_showVehicleId;
 			m_parachuteMaterial = new Material (m_parachuteMaterial);
 			m_parachute.GetComponent<Renderer> ().material = m_parachuteMaterial;
 			OpenPage (EPage.SKINS);
@@ -248,6 +250,7 @@ namespace UI.Garage
 		public void ShowVehicle(int vehicleId)
 		{
 			m_selectVehicleId = vehicleId;
+			m_showVehicleId = vehicleId;
 		}
 
 		public bool IsActive(int iDbVhicleId) {
