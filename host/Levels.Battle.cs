@@ -1,4 +1,5 @@
-// The battle levels that the server names: the rules component of the level's mode, the level objects (the world
+// The battle levels that the server names: the rules component of the level's mode with its objects (the aircraft and
+// the air zone where the players may jump from it, the domination points, the bases), the level objects (the world
 // reports itself loaded), the main camera and the ground that the players stand on.
 using System;
 using System.Collections.Generic;
@@ -9,18 +10,55 @@ public static partial class Levels
     // The mode that each battle level plays.
     static readonly Dictionary<string, Func<Rules.GameRules>> s_battleRules = new Dictionary<string, Func<Rules.GameRules>>
     {
-        { "Map", () => Root<Rules.Deathmatch>() },
-        { "Map2", () => Root<Rules.Deathmatch>() },
+        { "Map", Deathmatch },
+        { "Map2", Deathmatch },
+        { "MapDomination", Domination },
+        { "MapDestroyBase", DestroyBase },
     };
+
+    static Rules.GameRules Deathmatch()
+    {
+        Rules.Deathmatch deathmatch = Root<Rules.Deathmatch>();
+        deathmatch.m_aircraftPref = Prefab<LevelObjects.Aircraft>(deathmatch.m_aircraftPref);
+        deathmatch.m_aircraftPref.m_speed = 20f;
+        deathmatch.m_aircraftPref.gameObject.AddComponent<BoxCollider>().size = new Vector3(10f, 4f, 10f);
+        deathmatch.m_aircraftPref.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+        // The air zone (layer 20) over the level: the aircraft inside it lets the players jump, and drops them as it leaves.
+        BoxCollider airZone = new GameObject("AirZone").AddComponent<BoxCollider>();
+        airZone.gameObject.layer = 20;
+        airZone.isTrigger = true;
+        airZone.size = new Vector3(200f, 200f, 240f);
+        return deathmatch;
+    }
+
+    static Rules.GameRules Domination()
+    {
+        Rules.Domination domination = Root<Rules.Domination>();
+        domination.m_dominationPointsPref = Prefab<UI.DominationPointView>(domination.m_dominationPointsPref);
+        foreach (KeyValuePair<string, Vector3> point in new Dictionary<string, Vector3> {
+            { "A", new Vector3(0f, 0f, -40f) }, { "B", Vector3.zero }, { "C", new Vector3(0f, 0f, 40f) } })
+        {
+            MMO.Server.World.Objects.DominationPoint p = Child<MMO.Server.World.Objects.DominationPoint>(domination, point.Key);
+            p.m_name = point.Key;
+            p.transform.position = point.Value;
+        }
+        return domination;
+    }
+
+    static Rules.GameRules DestroyBase()
+    {
+        Rules.DestroyBase destroyBase = Root<Rules.DestroyBase>();
+        destroyBase.m_redFlag = Child<MMO.Client.Unity.World.Objects.Destroyable>(destroyBase, "RedBase");
+        destroyBase.m_blueFlag = Child<MMO.Client.Unity.World.Objects.Destroyable>(destroyBase, "BlueBase");
+        destroyBase.m_redFlag.transform.position = new Vector3(-40f, 0f, 0f);
+        destroyBase.m_blueFlag.transform.position = new Vector3(40f, 0f, 0f);
+        return destroyBase;
+    }
 
     static void BattleLevel(string name)
     {
         Rules.GameRules rules = s_battleRules[name]();
-        Rules.Deathmatch deathmatch = rules as Rules.Deathmatch;
-        if (deathmatch != null)
-        {
-            deathmatch.m_aircraftPref = Prefab<LevelObjects.Aircraft>(deathmatch.m_aircraftPref);
-        }
+        rules.m_canvas.m_finalDlgPref = Prefab<UI.Battle.GameFinalDlg>(rules.m_canvas.m_finalDlgPref);
 
         Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
         camera.gameObject.tag = "MainCamera";

@@ -24,6 +24,8 @@ public static partial class Levels
         { "Lobby", Lobby },
         { "Map", () => BattleLevel("Map") },
         { "Map2", () => BattleLevel("Map2") },
+        { "MapDomination", () => BattleLevel("MapDomination") },
+        { "MapDestroyBase", () => BattleLevel("MapDestroyBase") },
     };
 
     public static void Build(string name)

@@ -1,7 +1,7 @@
 // Plain stand-in of the battle server's world (stubs/GameServer): one Battle per game, made when its first player enters.
 // Its items are the players' avatars and a few bots (items with the "ai" property, which each client's AiControll
-// drives), each with an id, a type, a team, hp and properties. It applies the loadout operations, moves, looks and jumps,
-// and relays them to the other players. No physics and no damage: combat and the rules of each mode come later.
+// drives), each with an id, a type, a team, hp and properties, and the level's objects of the mode (BattleModes.cs). It applies the loadout operations, moves, looks and jumps,
+// and relays them to the other players. No physics and no damage: combat comes later.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,6 +77,7 @@ namespace GameServer
                 SetLoadout(bot, vehicles[i % vehicles.Length], new Vec4(0.5f, 0.5f, 0.5f, 1f), new Vec4(0.2f, 0.2f, 0.2f, 1f), -1, -1, weapons);
                 m_items.Add(bot);
             }
+            AddSceneObjects();
         }
 
         public string Level { get; private set; }
@@ -168,11 +169,13 @@ namespace GameServer
             SetLoadout(avatar, request.m_vehicleId, request.m_primaryColor, request.m_secondaryColor, request.m_hatId, request.m_parachuteId, request.m_weapons);
             m_items.Add(avatar);
             Console.WriteLine("Battle (" + Level + "): " + name + " enters as item " + avatar.m_id + ", team " + avatar.Team + ", vehicle " + avatar.m_properties["vehicleId"]);
+            SendRulesProperties(peer);
             Send(peer, EGameEventCode.ItemCreated, avatar.Snapshot(true));
             foreach (BattleItem other in m_items.Where(i => i != avatar))
             {
                 Send(peer, EGameEventCode.ItemCreated, other.Snapshot(false));
             }
+            SendSceneObjects(peer);
             SendOthers(peer, EGameEventCode.ItemCreated, avatar.Snapshot(false));
             OnEntered(avatar);
             return true;
@@ -231,8 +234,7 @@ namespace GameServer
             SendAll(EGameEventCode.ItemTeleported, new Sv2Cl_ItemTeleported { m_itemId = avatar.m_id, m_position = avatar.m_position, m_rotation = avatar.m_rotation });
             if (avatar.m_state != EItemStates.Alive)
             {
-                avatar.m_state = EItemStates.Alive;
-                SendAll(EGameEventCode.ItemStateChanged, new Sv2Cl_ItemState { m_itemId = avatar.m_id, m_state = (byte)avatar.m_state });
+                SetState(avatar, EItemStates.Alive);
             }
             return true;
         }

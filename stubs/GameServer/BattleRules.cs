@@ -1,5 +1,5 @@
 // Plain stand-in of the battle server's rules of the round (stubs/GameServer): the deathmatch drop when the game starts
-// (its first player enters), the round timer and the alive count every few seconds, and the end of the round, with each
+// (its first player enters), where the players ride the aircraft until they jump, the round timer and the alive count every few seconds, and the end of the round, with each
 // player's result, its reward through the reception, and the battle's result.
 using System;
 using System.Collections.Generic;
@@ -9,6 +9,7 @@ using ExitGames.Client.Photon;
 using MMO.Common;
 using MMO.Common.Mathv;
 using MMO.Common.NetData;
+using MMO.Common.Operations;
 using MMO.Common.World.Rules;
 
 namespace GameServer
@@ -19,6 +20,8 @@ namespace GameServer
         public int RoundSeconds { get; set; } = 120;
         // Seconds between two round timer syncs.
         public int SyncSeconds { get; set; } = 5;
+        // The score that wins a domination game.
+        public int MaxScore { get; set; } = 100;
     }
 
     public partial class Battle
@@ -37,6 +40,7 @@ namespace GameServer
 
         Timer m_timer;
         int m_timeLeft = -1;
+        readonly HashSet<BattleItem> m_inAircraft = new HashSet<BattleItem>();
 
         public bool Started { get { return m_timeLeft >= 0; } }
         public bool Ended { get; private set; }
@@ -68,11 +72,16 @@ namespace GameServer
                 Stop();
                 return;
             }
-            if (m_timeLeft == RoundSeconds)
+            if (m_timeLeft == RoundSeconds && Mode == EGameMode.Deathmatch)
             {
-                SendRulesEvent(null, GRE_START_GAME, new Dictionary<string, object> { { "startpos", DropStart }, { "targetpos", DropTarget } });
+                Drop();
             }
             m_timeLeft = Math.Max(0, m_timeLeft - 1);
+            TickMode();
+            if (Ended)
+            {
+                return;
+            }
             if (m_timeLeft == 0)
             {
                 EndRound();
@@ -87,11 +96,43 @@ namespace GameServer
 
         void SendAlive()
         {
-            SendRulesEvent(null, (int)GameRulesEvent.GRE_SYNK_ALIVE_PLAYERS, new Dictionary<string, object> { { "alive", m_items.Count(i => i.m_state == EItemStates.Alive) } });
+            SendRulesEvent(null, (int)GameRulesEvent.GRE_SYNK_ALIVE_PLAYERS, new Dictionary<string, object> { { "alive", m_items.Count(i => i.m_state == EItemStates.Alive || m_inAircraft.Contains(i)) } });
+        }
+
+        // The players board the aircraft: out of the world (Dead) until they jump from it.
+        void Drop()
+        {
+            SendRulesEvent(null, GRE_START_GAME, new Dictionary<string, object> { { "startpos", DropStart }, { "targetpos", DropTarget } });
+            foreach (BattleItem player in m_items.Where(i => i.m_peer != null && i.m_state == EItemStates.Alive))
+            {
+                m_inAircraft.Add(player);
+                SetState(player, EItemStates.Dead);
+            }
+        }
+
+        // The player's jump from the aircraft (BattleUi.OnPressJumpFromAir) brings it into the world.
+        public bool SendGameRulesEvent(ServerPeer peer, SendGameRulesEvent.Request request)
+        {
+            BattleItem avatar = AvatarOf(peer);
+            if (avatar == null)
+            {
+                return false;
+            }
+            if (request.m_input == (byte)EWeaponInput.WI_JUMP && m_inAircraft.Remove(avatar))
+            {
+                SetState(avatar, EItemStates.Alive);
+            }
+            return true;
+        }
+
+        void SetState(BattleItem item, EItemStates state)
+        {
+            item.m_state = state;
+            SendAll(EGameEventCode.ItemStateChanged, new Sv2Cl_ItemState { m_itemId = item.m_id, m_state = (byte)state });
         }
 
         // The places go by kills; each player gets its result and its reward, and everyone the battle's result.
-        public void EndRound()
+        public void EndRound(int winTeam = 0)
         {
             if (Ended)
             {
@@ -120,7 +161,7 @@ namespace GameServer
             IEnumerable<BattleItem> ranked = m_items.OrderByDescending(i => (int)i.m_properties[ItemPropertiesName.Kills]);
             SendAll(EGameEventCode.GameEndResult, new Sv2Cl_GameEndResult
             {
-                m_winTeam = 0,
+                m_winTeam = winTeam,
                 m_players = ranked.Select(i => new PlayerScore
                 {
                     m_name = (string)i.m_properties[ItemPropertiesName.Name], m_kills = (int)i.m_properties[ItemPropertiesName.Kills],

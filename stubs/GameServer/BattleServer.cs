@@ -1,6 +1,6 @@
 // Plain stand-in of the battle server's operations (stubs/GameServer): the battle listener's connections enter the
 // Battle of their player's game (found by the access token of EnterToWorld), and each operation is answered with its code
-// and EOpRet (see EGameOperationCode). Operations of combat and rules are not here yet: they get an empty success.
+// and EOpRet (see EGameOperationCode). Operations of combat are not here yet: they get an empty success.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -54,6 +54,7 @@ namespace GameServer
                     case EGameOperationCode.LookToPoint: bOk = battle != null && battle.LookToPoint(peer, OperationCodec.Read<LookToPoint.Request>(p)); break;
                     case EGameOperationCode.Jump: bOk = battle != null && battle.Jump(peer, OperationCodec.Read<Jump.Request>(p)); break;
                     case EGameOperationCode.ChangeActiveWeapon: bOk = battle != null && battle.ChangeActiveWeapon(peer, OperationCodec.Read<ChangeActiveWeapon.Request>(p)); break;
+                    case EGameOperationCode.SendGameRulesEvent: bOk = battle != null && battle.SendGameRulesEvent(peer, OperationCodec.Read<SendGameRulesEvent.Request>(p)); break;
                     case EGameOperationCode.AiRequest: bOk = battle != null && battle.AiRequest(peer, OperationCodec.Read<Cl2Sv_AiRequest.Request>(p)); break;
                 }
                 peer.SendOperationResponse(new OperationResponse
@@ -83,7 +84,7 @@ namespace GameServer
             Battle battle;
             if (!m_battles.TryGetValue(player.Item2.m_guid, out battle))
             {
-                battle = m_battles[player.Item2.m_guid] = new Battle(player.Item2.m_map) { Lock = m_lock, RoundSeconds = RoundSeconds, SyncSeconds = SyncSeconds, GiveReward = m_giveReward };
+                battle = m_battles[player.Item2.m_guid] = new Battle(player.Item2.m_map) { Lock = m_lock, RoundSeconds = RoundSeconds, SyncSeconds = SyncSeconds, MaxScore = MaxScore, GiveReward = m_giveReward };
             }
             m_battleOfPeer[peer] = battle;
             peer.UserData = player.Item1;

@@ -47,8 +47,8 @@ namespace GameServer
         const int MIN_PLAYERS = 2;
 
         static readonly string[] s_gameServerNames = { "EU", "US" };
-        // The battle levels, taken in turn by new games.
-        static readonly string[] s_maps = { "Map", "Map2" };
+        // The battle levels, taken in turn by new games (each plays the mode of Battle.Modes).
+        public string[] Maps { get; set; } = { "Map", "Map2", "MapDomination", "MapDestroyBase" };
 
         readonly List<GameRoom> m_games = new List<GameRoom>();
         // Account id to its ping (ms) to each game server, by name.
@@ -239,8 +239,8 @@ namespace GameServer
 
         GameRoom NewGame(string region, int maxPlayers, bool bCustom)
         {
-            m_lastMap = (m_lastMap + 1) % s_maps.Length;
-            GameRoom game = new GameRoom { m_guid = Guid.NewGuid().ToString(), m_map = s_maps[m_lastMap], m_region = region, m_maxPlayers = maxPlayers, m_custom = bCustom };
+            m_lastMap = (m_lastMap + 1) % Maps.Length;
+            GameRoom game = new GameRoom { m_guid = Guid.NewGuid().ToString(), m_map = Maps[m_lastMap], m_region = region, m_maxPlayers = maxPlayers, m_custom = bCustom };
             m_games.Add(game);
             return game;
         }

@@ -21,9 +21,11 @@ namespace Tests
             Dispose();
         }
 
-        // Matched from the hangar into a battle; the level enters the world by itself.
+        // Matched from the hangar into a battle of the destroy-the-base mode (no drop: the players stand on the ground
+        // from the start); the level enters the world by itself.
         MyItem Enter()
         {
+            m_server.Maps = new[] { "MapDestroyBase" };
             m_server.SetGameServers("EU");
             Play.Hangar(m_server);
             Play.Click("SelectCharacterScreen/m_startBtn");
@@ -38,15 +40,17 @@ namespace Tests
         }
 
         [Fact]
-        public void TheBattleLevelLoadsWithItsRulesAndEntersTheWorldByItself()
+        public void TheBattleLevelLoadsWithItsRulesAndEntersTheWorldByItselfWhereTheBasesHpShow()
         {
             MyItem avatar = Enter();
-            Rules.GameRules rules = UnityEngine.Object.FindObjectOfType<Rules.GameRules>();
-            Assert.IsType<Rules.Deathmatch>(rules);
+            Rules.DestroyBase rules = Assert.IsType<Rules.DestroyBase>(UnityEngine.Object.FindObjectOfType<Rules.GameRules>());
             Assert.Same(rules, Core.Game.Instance.Rules);
             Assert.NotNull(Camera.main);
             Assert.Null(UnityEngine.Object.FindObjectOfType<LevelObjects.EnterToWorldListener>());
             Assert.True(avatar.IsMine);
+            // Each base's bar is filled from the hp of the server's object of its name.
+            Assert.True(Play.Until(() => rules.m_redFlagHpView.fillAmount == 1f && rules.m_blueFlagHpView.fillAmount == 1f));
+            Assert.Equal(GameServer.Battle.BASE_HP, rules.m_redFlag.hpMax);
         }
 
         [Fact]
@@ -136,6 +140,37 @@ namespace Tests
             Assert.True(Play.Until(() => view.position.z > startZ + 2.5f, 2f), "at " + view.position);
             battle.Disconnect();
             Assert.True(Play.Until(() => view == null));
+        }
+   
+        // A move far off the view's place is not walked: the view is snapped there.
+        [Fact]
+        public void AMoveFarOffSnapsTheViewThere()
+        {
+            Enter();
+            BattleClient battle = new BattleClient(m_server);
+            OtherPlayer other = new OtherPlayer(m_server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1 });
+            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            Item second = null;
+            Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, mine.m_itemId, out second) && second.UserData != null));
+            Transform view = ((Core.ItemUserData)second.UserData).m_unityObject;
+            Vector3 far = view.position + new Vector3(0f, 0f, 30f);
+            battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = mine.m_itemId, m_position = new MMO.Common.Mathv.Vec3(far.x, far.y, far.z) });
+            Assert.True(Play.Until(() => Vector3.Distance(view.position, far) < 0.5f, 2f), "at " + view.position);
+            battle.Disconnect();
+        }
+
+        // The battle server goes away: the connection lost dialog, whose exit goes back to the start and the hangar.
+        [Fact]
+        public void ALostBattleConnectionShowsItsDialogWhoseExitGoesBackToTheHangar()
+        {
+            Enter();
+            UI.Battle.BattleUi ui = Core.Game.Instance.Rules.m_canvas;
+            m_server.StopBattle();
+            Assert.True(Play.Until(() => ui.m_connectionLostDlg.gameObject.activeSelf));
+            ui.OnPressGameExit();
+            Assert.True(Play.Until(() => Application.loadedLevelName == "MechAngar"));
         }
     }
 }

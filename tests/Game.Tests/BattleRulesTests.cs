@@ -2,6 +2,10 @@ using System;
 using System.Linq;
 using MMO.Client.Unity;
 using MMO.Client.Unity.Items;
+using MMO.Client.Unity.Operations;
+using MMO.Common;
+using MMO.Common.NetData;
+using MMO.Common.Operations;
 using UI;
 using UI.Battle;
 using UnityEngine;
@@ -34,25 +38,31 @@ namespace Tests
         }
 
         [Fact]
-        public void TheDropAtTheStartFliesTheAircraftThatCarriesThePlayerOutUnderAParachute()
+        public void TheDropAtTheStartCarriesThePlayerInTheAircraftUntilItJumpsUnderAParachute()
         {
             LevelObjects.Player player = Enter(120);
             Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<LevelObjects.Aircraft>() != null));
             LevelObjects.Aircraft aircraft = UnityEngine.Object.FindObjectOfType<LevelObjects.Aircraft>();
-            Play.Frames(2);
-            // The player was carried up to the aircraft's seat, at the drop's start, and dropped from it under a parachute
-            // (the avatar is ACTIVE, so the Aircraft lets it jump at once) with the camera's offset given back.
-            Vector3 start = new Vector3(GameServer.Battle.DropStart.x, GameServer.Battle.DropStart.y, GameServer.Battle.DropStart.z);
-            Assert.True(Core.Game.Instance.Rules.transform == player.transform.parent, "parent " + (player.transform.parent == null ? "null" : player.transform.parent.name) + " at " + player.transform.position + " aircraft " + aircraft.transform.position);
+            BattleUi ui = Core.Game.Instance.Rules.m_canvas;
+            // The aircraft flies from the start toward the target; in the air zone the jump controls show. The player
+            // rides its seat, out of the world until it jumps, and the camera looks from afar.
+            Assert.True(Play.Until(() => ui.m_airControlls.gameObject.activeSelf));
+            Assert.True(aircraft.transform.forward.z > 0.99f);
+            Assert.Same(aircraft.m_playerPos, player.transform.parent);
+            Assert.Equal(new Vector3(0f, 0f, 50f), player.GetComponent<Build3D.Camera3d>().Offset);
+            Vector3 seat = player.transform.position;
+            Play.Frames(10);
+            Assert.True(player.transform.position.z > seat.z, seat + " -> " + player.transform.position);
+            Assert.Same(aircraft.m_playerPos, player.transform.parent);
+            // The jump: the server brings the player into the world, and it drops from the seat under a parachute with
+            // the camera's offset given back.
+            ui.OnPressJumpFromAir();
+            Assert.True(Play.Until(() => player.transform.parent == Core.Game.Instance.Rules.transform));
+            Assert.Equal(EItemStates.Alive, player.State);
             Assert.True(player.transform.position.y > 20f, "player at " + player.transform.position);
-            Assert.True(Mathf.Abs(player.transform.position.x - start.x) < 5f && Mathf.Abs(player.transform.position.z - start.z) < 10f, "player at " + player.transform.position);
             Assert.NotEqual(new Vector3(0f, 0f, 50f), player.GetComponent<Build3D.Camera3d>().Offset);
             Assert.True(((Core.BaseVehicleMovement)player.MovementCtrl).InParachuteMode);
-            // The aircraft flies on from the start toward the target.
-            Vector3 first = aircraft.transform.position;
-            Play.Frames(10);
-            Assert.True(aircraft.transform.position.z >= first.z, first + " -> " + aircraft.transform.position);
-            Assert.True(aircraft.transform.forward.z > 0.99f);
+            Assert.True(ui.m_gameControlls.gameObject.activeSelf);
         }
 
         [Fact]
@@ -89,6 +99,40 @@ namespace Tests
             Assert.True(Play.Until(() => Rc.Rewards.Count == 2));
             UnityEngine.Object.FindObjectOfType<RewardEndGameDlg>().OnPressGetReward();
             Assert.True(Play.Until(() => Rc.Money == money + 100), "money " + Rc.Money);
+        }
+   
+        [Fact]
+        public void TheDominationPointsShowTheirMarkersAndTheTeamStandingInOneCapturesItAndWinsOnScore()
+        {
+            m_server.Maps = new[] { "MapDomination" };
+            m_server.Battles.MaxScore = 2;
+            Enter(120);
+            Rules.Domination rules = Assert.IsType<Rules.Domination>(Core.Game.Instance.Rules);
+            int winTeam = -1;
+            Core.Game.Instance.OnGameEndResult += (team, players) => winTeam = team;
+            // A world label and a HUD marker for each point.
+            UI.DominationPointView[] views = UnityEngine.Object.FindObjectsOfType<UI.DominationPointView>().Where(v => v != rules.m_dominationPointsPref).ToArray();
+            Assert.Equal(6, views.Length);
+            Assert.Equal(3, views.Count(v => v.UiMode));
+            Assert.Equal(new[] { "A", "B", "C" }, views.Where(v => v.UiMode).Select(v => v.m_pointName.text).OrderBy(n => n));
+
+            // A second player, of the other team, stands alone in point B: its team fills the capture and holds B.
+            OtherPlayer other = new OtherPlayer(m_server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            BattleClient battle = new BattleClient(m_server);
+            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1 });
+            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            int team = (int)PropertyValue.ToTable(mine.m_properties)["team"];
+            Assert.NotEqual(NetGame.Instance.Avatar.Team, team);
+            battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = mine.m_itemId, m_position = new MMO.Common.Mathv.Vec3(1f, 1f, 0f) });
+            MMO.Server.World.Objects.DominationPoint b = rules.GetComponentsInChildren<MMO.Server.World.Objects.DominationPoint>().Single(p => p.m_name == "B");
+            Assert.True(Play.Until(() => b.captureTeam == team && b.captureProgress > 0f && b.captureProgress < 1f, 5f));
+            Assert.True(Play.Until(() => b.teamId == team, 6f));
+            Assert.All(views.Where(v => v.DominationPoint == b), v => Assert.Equal(1f, v.m_progress.fillAmount));
+            // Holding it scores a point a second: the first to the maximum wins.
+            Assert.True(Play.Until(() => winTeam == team, 5f));
+            Assert.Equal(2, ((MMO.Client.Unity.World.Objects.SceneObjectWrapper)NetGame.Instance.Scene.RulesImpl).GetProperty(team == 1 ? MMO.Common.World.Rules.Domination.ScoreTeam1 : MMO.Common.World.Rules.Domination.ScoreTeam2));
+            battle.Disconnect();
         }
     }
 }

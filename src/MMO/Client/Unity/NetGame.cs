@@ -10,6 +10,7 @@ using MMO.Common.NetData;
 using MMO.Client.Unity.Items;
 using MMO.Client.Unity.Operations;
 using MMO.Client.Unity.World.Rules;
+using MMO.Client.Unity.World.Objects;
 
 namespace MMO.Client.Unity
 {
@@ -34,6 +35,7 @@ namespace MMO.Client.Unity
             m_peer = NetSettings.IsLocalGame
                 ? new MMO.Client.Unity.LocalGame.PeerLocalServer(this, ConnectionProtocol.Udp, true)
                 : new Peer(this, ConnectionProtocol.Udp, true);
+            Scene = new Scene();
             Items = new Dictionary<EItemType, Dictionary<int, Item>>();
             foreach (EItemType type in Enum.GetValues(typeof(EItemType)))
             {
@@ -57,6 +59,8 @@ namespace MMO.Client.Unity
         public MyItem Avatar { get; private set; }
         // The items of the world by kind, each by id.
         public Dictionary<EItemType, Dictionary<int, Item>> Items { get; private set; }
+        // The server objects of the level and the rules' properties.
+        public Scene Scene { get; private set; }
 
         public Action<bool> OnConnectingResult;
         public Action<Item> OnItemCreated;
@@ -327,6 +331,7 @@ namespace MMO.Client.Unity
                 case EGameEventCode.GameRulesProperty:
                 {
                     PropertyValue ev = OperationCodec.Read<PropertyValue>(data);
+                    ((SceneObjectWrapper)Scene.RulesImpl).SetProperty(ev.m_name, ev.Value);
                     if (OnGameRulesPropertyChanged != null)
                     {
                         OnGameRulesPropertyChanged(ev.m_name, ev.Value);
@@ -411,6 +416,10 @@ namespace MMO.Client.Unity
             if (item is MyItem)
             {
                 Avatar = (MyItem)item;
+            }
+            if (item.Type == EItemType.SceneObject)
+            {
+                Scene.Attach(item);
             }
 
             // The game attaches the item's view here; the view then learns all the properties.

@@ -1,6 +1,7 @@
 using UnityEngine;
 using LevelObjects;
 using MMO.Server.World.Objects;
+using UI;
 using UI.Battle;
 
 namespace Rules
