@@ -26,6 +26,7 @@ public static partial class Levels
         { "Map2", () => BattleLevel("Map2") },
         { "MapDomination", () => BattleLevel("MapDomination") },
         { "MapDestroyBase", () => BattleLevel("MapDestroyBase") },
+        { "HexGrid", HexGrid },
     };
 
     public static void Build(string name)

@@ -17,9 +17,8 @@ namespace Tests
         static Hex.Grid LoadedGrid()
         {
             Play.Load("HexGrid");
-            Hex.Grid grid = new GameObject("Grid").AddComponent<Hex.Grid>();
             EngineLoop.Frame();
-            return grid;
+            return Object.FindObjectOfType<Hex.Grid>();
         }
 
         static Path Finished(Path path)
@@ -167,21 +166,12 @@ namespace Tests
         public void ActorWalksThePathToTheClickedCell()
         {
             Hex.Grid grid = LoadedGrid();
-            GameObject ground = new GameObject("Ground");
-            ground.transform.position = new Vector3(5f, -0.5f, 5f);
-            ground.AddComponent<BoxCollider>().size = new Vector3(40f, 1f, 40f);
-            GameObject eye = new GameObject("Main Camera") { tag = "MainCamera" };
-            eye.transform.position = new Vector3(5f, 20f, 4f);
-            eye.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-            Camera camera = eye.AddComponent<Camera>();
-            Actor actor = new GameObject("Actor").AddComponent<Actor>();
-            actor.m_greed = grid;
-            actor.m_fSpeed = 6f;
-            actor.transform.position = grid.Cells[2, 0].WorldPos;
-            EngineLoop.Frame();
+            Actor actor = Object.FindObjectOfType<Actor>();
+            Assert.Same(grid, actor.m_greed);
+            Assert.Same(grid.Cells[2, 0], grid.GetCell(actor.transform.position));
 
             Cell target = grid.Cells[6, 0];
-            Vector3 click = camera.WorldToScreenPoint(target.WorldPos);
+            Vector3 click = Camera.main.WorldToScreenPoint(target.WorldPos);
             Input.Set("mouseX", click.x);
             Input.Set("mouseY", click.y);
             Input.Set("Mouse0", 1f);
