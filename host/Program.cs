@@ -72,6 +72,9 @@ static class Program
             case "key":
                 Input.Set(words[1], float.Parse(words[2], CultureInfo.InvariantCulture));
                 break;
+            case "load":
+                Application.LoadLevel(words[1]);
+                break;
             case "show":
                 foreach (GameObject go in Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null)) Show(go.transform, 0);
                 break;
