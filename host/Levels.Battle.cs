@@ -1,6 +1,6 @@
 // The battle levels that the server names: the rules component of the level's mode with its objects (the aircraft and
 // the air zone where the players may jump from it, the domination points, the bases), the level objects (the world
-// reports itself loaded), the main camera and the ground that the players stand on.
+// reports itself loaded), the main camera with its shadows from the sun, and the ground that the players stand on.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -63,6 +63,16 @@ public static partial class Levels
         Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
         camera.gameObject.tag = "MainCamera";
         camera.transform.position = new Vector3(0f, 10f, -10f);
+        // The sun carries the shadow settings that the camera's shadows take: two cascades, to 20 and 60 m, unblurred.
+        Shadows.ShadowCollector sun = new GameObject("Sun").AddComponent<Shadows.ShadowCollector>();
+        sun.gameObject.AddComponent<Light>().shadows = LightShadows.Soft;
+        sun.transform.rotation = Quaternion.Euler(50f, -30f, 0f);
+        sun._lods = new[] { new Shadows.ShadowCollector.LOD { shadowRange0 = 20f, shadowRange1 = 60f, shadowMapCascadeWidth = 1024,
+            shadowMapCascadeHeight = 1024, shadowCastersLayerMask = -1, shadowRecieversLayerMask = -1, shadowMapShader = Shader.Find("Custom/ShadowMap"),
+            screenShadowShader = Shader.Find("Custom/ScreenShadow"), screenShadowBlurPassIndex0 = -2, shadowColor = new Color(0f, 0f, 0f, 0.5f) } };
+        sun._sceneBoundsMin = new Vector3(-500f, -10f, -500f);
+        sun._sceneBoundsMax = new Vector3(500f, 60f, 500f);
+        camera.gameObject.AddComponent<Shadows.CameraShadows>();
 
         // The ground: a wide box whose top is at y = 0.
         BoxCollider ground = new GameObject("Ground").AddComponent<BoxCollider>();

@@ -46,6 +46,9 @@ namespace Tests
             Rules.DestroyBase rules = Assert.IsType<Rules.DestroyBase>(UnityEngine.Object.FindObjectOfType<Rules.GameRules>());
             Assert.Same(rules, Core.Game.Instance.Rules);
             Assert.NotNull(Camera.main);
+            // The camera's shadows render each frame: the screen shadow map that their camera draws is the shaders' own.
+            Texture screenShadow = Shader.GetGlobalTexture("_CustomScreenShadow");
+            Assert.True(screenShadow != null && screenShadow == UnityEngine.Object.FindObjectsOfType<Camera>().Single(c => c.name == "ScreenShadowMapCamera").targetTexture);
             Assert.Null(UnityEngine.Object.FindObjectOfType<LevelObjects.EnterToWorldListener>());
             Assert.True(avatar.IsMine);
             // Each base's bar is filled from the hp of the server's object of its name.
