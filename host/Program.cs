@@ -110,7 +110,7 @@ static class Program
     {
         if (!t.gameObject.activeInHierarchy) return;
         string text = t.GetComponent<UnityEngine.UI.InputField>()?.text ?? t.GetComponent<UnityEngine.UI.Text>()?.text ?? t.GetComponent<TMPro.TMP_Text>()?.text;
-        Console.WriteLine(new string(' ', depth * 2) + t.name + (string.IsNullOrEmpty(text) ? "" : ": \"" + text + "\""));
+        Console.WriteLine(new string(' ', depth * 2) + t.name + (depth == 0 ? " at " + t.position : "") + (string.IsNullOrEmpty(text) ? "" : ": \"" + text + "\""));
         foreach (Transform child in t) Show(child, depth + 1);
     }
 }

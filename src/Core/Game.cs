@@ -21,6 +21,8 @@ namespace Core
         // The factory's named objects that show players.
         const string PLAYER_OBJECT = "Player";
         const string FOREIGN_PLAYER_OBJECT = "ForeignPlayer";
+        const int LOCAL_PLAYER_LAYER = 11;
+        const int BODY_HIT_LAYER = 18;
         const string LEVEL_NAME_KEY = "level_";
 
         static Game s_instance;
@@ -415,7 +417,9 @@ namespace Core
             }
             else
             {
+                // A bare body: the local player's on the layer that its own rays pass, another's on the body hit layer.
                 view = new GameObject(strName).transform;
+                view.gameObject.layer = typeof(T) == typeof(LevelObjects.Player) ? LOCAL_PLAYER_LAYER : BODY_HIT_LAYER;
                 view.position = vPos;
                 view.rotation = qRot;
                 view.parent = m_rules.transform;
@@ -431,7 +435,12 @@ namespace Core
             }
             if (view.GetComponent<T>() == null)
             {
-                view.gameObject.AddComponent<T>();
+                LevelObjects.Player player = view.gameObject.AddComponent<T>() as LevelObjects.Player;
+                if (player != null)
+                {
+                    // Its aim and shots pass its own body, hidden bodies, the ignored layer and the air zone.
+                    player.m_weaponsRayMode = ~((1 << LOCAL_PLAYER_LAYER) | (1 << 9) | (1 << 2) | (1 << 20));
+                }
             }
             return view;
         }

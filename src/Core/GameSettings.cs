@@ -21,6 +21,14 @@ namespace Core
         public static int MaxDist;
         public static float CameraSens;
 
+        // The saved options hold from the start, before the options dialog first opens.
+        static GameSettings()
+        {
+            ApplyMaxDist();
+            ApplyCameraSens();
+            ApplyAutoAttack();
+        }
+
         public static int GetDefaultRenderQuality()
         {
             return 0;

@@ -1,7 +1,7 @@
 // Plain stand-in of the battle server's world (stubs/GameServer): one Battle per game, made when its first player enters.
 // Its items are the players' avatars and a few bots (items with the "ai" property, which each client's AiControll
 // drives), each with an id, a type, a team, hp and properties, and the level's objects of the mode (BattleModes.cs). It applies the loadout operations, moves, looks and jumps,
-// and relays them to the other players. No physics and no damage: combat comes later.
+// and relays them to the other players; combat is in BattleCombat.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +32,16 @@ namespace GameServer
         public Vec4 m_nextPrimary;
         public Vec4 m_nextSecondary;
         public int[] m_nextWeapons = new int[0];
+        // Bullets left in each slot's weapon; the slots reloading.
+        public int[] m_bullets = new int[0];
+        public bool[] m_reloading = new bool[0];
+        // A bullet: its static data id, its weapon's, the slot it left from, its caster and target (-1 for none).
+        // A weapon lying in the world: m_dbId is the weapon's static data id.
+        public int m_dbId;
+        public int m_weaponDbId;
+        public int m_slotId = -1;
+        public int m_casterId = -1;
+        public int m_targetId = -1;
 
         public int Team { get { return (int)m_properties[ItemPropertiesName.Team]; } }
 
@@ -41,14 +51,15 @@ namespace GameServer
             {
                 m_itemId = m_id, m_type = m_type, m_isMine = bMine, m_state = (byte)m_state, m_position = m_position, m_rotation = m_rotation,
                 m_properties = PropertyValue.FromTable(m_properties), m_weapons = WeaponSnapshots(), m_activeWeaponId = m_activeWeaponId,
+                m_dbId = m_dbId, m_weaponDbId = m_weaponDbId, m_slotId = m_slotId, m_casterId = m_casterId, m_targetId = m_targetId,
             };
         }
 
         public WeaponSnapshot[] WeaponSnapshots()
         {
-            return m_weapons.Select(id => id < 0 ? null : new WeaponSnapshot
+            return m_weapons.Select((id, slot) => id < 0 ? null : new WeaponSnapshot
             {
-                m_weaponId = id, m_state = EWeaponState.READY, m_currBullets = StaticDb.Instance.weapon[id].bullets_count.Value, m_storageBullets = -1,
+                m_weaponId = id, m_state = m_reloading[slot] ? EWeaponState.RELOAD : EWeaponState.READY, m_currBullets = m_bullets[slot], m_storageBullets = -1,
             }).ToArray();
         }
     }
@@ -78,6 +89,7 @@ namespace GameServer
                 m_items.Add(bot);
             }
             AddSceneObjects();
+            AddLoot();
         }
 
         public string Level { get; private set; }
@@ -132,6 +144,8 @@ namespace GameServer
             // Metres a second at full move, as the client reckons it from the vehicle's speed (1 to 8).
             item.m_properties["move_speed"] = (int)(1f + 7f * StaticDb.Instance.vehicle[vehicleId].speed.Value / 100f);
             item.m_weapons = Enumerable.Range(0, SLOTS).Select(i => weapons != null && i < weapons.Length ? ValidWeapon(weapons[i]) : -1).ToArray();
+            item.m_bullets = item.m_weapons.Select(id => id < 0 ? 0 : StaticDb.Instance.weapon[id].bullets_count.Value).ToArray();
+            item.m_reloading = new bool[SLOTS];
             int active = item.m_weapons[DEFAULT_ACTIVE_SLOT] >= 0 ? item.m_weapons[DEFAULT_ACTIVE_SLOT] : item.m_weapons.FirstOrDefault(id => id >= 0, -1);
             item.m_activeWeaponId = active;
             item.m_nextVehicleId = vehicleId;
@@ -176,6 +190,7 @@ namespace GameServer
                 Send(peer, EGameEventCode.ItemCreated, other.Snapshot(false));
             }
             SendSceneObjects(peer);
+            SendLoot(peer);
             SendOthers(peer, EGameEventCode.ItemCreated, avatar.Snapshot(false));
             OnEntered(avatar);
             return true;
@@ -224,19 +239,24 @@ namespace GameServer
             {
                 return false;
             }
+            Spawn(avatar);
+            return true;
+        }
+
+        void Spawn(BattleItem avatar)
+        {
             SetLoadout(avatar, avatar.m_nextVehicleId, avatar.m_nextPrimary, avatar.m_nextSecondary, (int)avatar.m_properties["hatId"], (int)avatar.m_properties["parId"], avatar.m_nextWeapons);
             foreach (string name in new[] { "vehicleId", "c0", "c1", "hp.max", "hp", "move_speed" })
             {
                 SendAll(EGameEventCode.ItemPropertyChanged, new Sv2Cl_ItemProperty { m_itemId = avatar.m_id, m_property = PropertyValue.Create(name, avatar.m_properties[name]) });
             }
-            SendAll(EGameEventCode.ItemWeapons, new Sv2Cl_ItemWeapons { m_itemId = avatar.m_id, m_weapons = avatar.WeaponSnapshots(), m_activeWeaponId = avatar.m_activeWeaponId });
+            SendWeapons(avatar);
             avatar.m_position = SpawnPoint(avatar);
             SendAll(EGameEventCode.ItemTeleported, new Sv2Cl_ItemTeleported { m_itemId = avatar.m_id, m_position = avatar.m_position, m_rotation = avatar.m_rotation });
             if (avatar.m_state != EItemStates.Alive)
             {
                 SetState(avatar, EItemStates.Alive);
             }
-            return true;
         }
 
         // Only the player's own item moves, looks and jumps.
@@ -286,12 +306,6 @@ namespace GameServer
             avatar.m_activeWeaponId = request.m_weaponId;
             SendOthers(peer, EGameEventCode.ItemActiveWeapon, new Sv2Cl_ItemActiveWeapon { m_itemId = avatar.m_id, m_weaponId = request.m_weaponId });
             return true;
-        }
-
-        // A client's AiControll drives the bots; combat is not here yet, so a bot's request is only checked.
-        public bool AiRequest(ServerPeer peer, Cl2Sv_AiRequest.Request request)
-        {
-            return AvatarOf(peer) != null;
         }
 
         static Vec4 ToVec4(float[] v)

@@ -1,6 +1,6 @@
 // Plain stand-in of the battle server's operations (stubs/GameServer): the battle listener's connections enter the
 // Battle of their player's game (found by the access token of EnterToWorld), and each operation is answered with its code
-// and EOpRet (see EGameOperationCode). Operations of combat are not here yet: they get an empty success.
+// and EOpRet (see EGameOperationCode).
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -55,6 +55,11 @@ namespace GameServer
                     case EGameOperationCode.Jump: bOk = battle != null && battle.Jump(peer, OperationCodec.Read<Jump.Request>(p)); break;
                     case EGameOperationCode.ChangeActiveWeapon: bOk = battle != null && battle.ChangeActiveWeapon(peer, OperationCodec.Read<ChangeActiveWeapon.Request>(p)); break;
                     case EGameOperationCode.SendGameRulesEvent: bOk = battle != null && battle.SendGameRulesEvent(peer, OperationCodec.Read<SendGameRulesEvent.Request>(p)); break;
+                    case EGameOperationCode.WeaponAttack: bOk = battle != null && battle.WeaponAttack(peer, OperationCodec.Read<WeaponAttack.Request>(p)); break;
+                    case EGameOperationCode.CreateExplosion: bOk = battle != null && battle.CreateExplosion(peer, OperationCodec.Read<CreateExplosion.Request>(p)); break;
+                    case EGameOperationCode.ChangeWeaponState: bOk = battle != null && battle.ChangeWeaponState(peer, OperationCodec.Read<ChangeWeaponState.Request>(p)); break;
+                    case EGameOperationCode.PickUp: bOk = battle != null && battle.PickUp(peer, OperationCodec.Read<MMO.Client.Unity.Operations.TryPickUp.Request>(p)); break;
+                    case EGameOperationCode.DropWeapon: bOk = battle != null && battle.DropWeapon(peer, OperationCodec.Read<MMO.Client.Unity.Operations.Cl2Sv_DropWeapon.Request>(p)); break;
                     case EGameOperationCode.AiRequest: bOk = battle != null && battle.AiRequest(peer, OperationCodec.Read<Cl2Sv_AiRequest.Request>(p)); break;
                 }
                 peer.SendOperationResponse(new OperationResponse

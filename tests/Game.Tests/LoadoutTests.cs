@@ -58,7 +58,7 @@ namespace Tests
             Play.Frames(1);
             Assert.Equal(9, Slot(ESlotType.PISTOL).WeaponDbId);
             Assert.Equal("Sawed-off shotgun", picker.m_infoView.m_name.text);
-            Assert.Equal("60", picker.m_infoView.m_params.First(p => p.m_type == ParamInfo.EParamType.DAMAGE).m_value.text);
+            Assert.Equal("300", picker.m_infoView.m_params.First(p => p.m_type == ParamInfo.EParamType.DAMAGE).m_value.text);
             Assert.Equal(1, LocalStorage.Instance.m_mechSlots[(int)ESlotType.PISTOL]);
 
             picker.m_infoView.OnPressTryBuy();

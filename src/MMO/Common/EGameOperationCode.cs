@@ -31,5 +31,7 @@ namespace MMO.Common
         EquipWeapon,
         // Spawn with the chosen vehicle and weapons (Spawn).
         TrySpawn,
+        PickUp,
+        DropWeapon,
     }
 }

@@ -364,7 +364,8 @@ namespace UnityEngine
         }
 
         // Fills the still-null serialized fields as a scene would: strings, arrays, lists and serializable classes get
-        // empty values, GameObject and Transform fields a blank child, engine components a child carrying one, and the
+        // empty values, GameObject and Transform fields a blank child, engine components the object's own or a child
+        // carrying one, and the
         // game's own MonoBehaviour types the one object of that type in the level (made a child of its first user).
         internal static void FillReferences(object target, Transform owner, int depth = 0)
         {
@@ -383,7 +384,7 @@ namespace UnityEngine
                     if (typeof(MonoBehaviour).IsAssignableFrom(ft) && IsGameType(ft) && !owner.root.gameObject.m_asset)
                         value = FindShared(ft) ?? ((GameObject)Child(owner, ft.Name)).AddComponent(ft);
                     else
-                        value = ((GameObject)Child(owner, f.Name)).AddComponent(ft);
+                        value = owner.GetComponent(ft) ?? ((GameObject)Child(owner, f.Name)).AddComponent(ft);
                 }
                 else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && ft.IsSerializable && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                 {

@@ -17,7 +17,8 @@ namespace Core.Weapon
 		AUTO2,
 		GRENADE,
 		ARMOR_HEAD,
-		ARMOR_BODY
+		ARMOR_BODY,
+		ITEM
 	}
 
 	public class WeaponSlot : MonoBehaviour

@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using MMO.Client.Unity;
+using MMO.Client.Unity.Items;
+using MMO.Common;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // Fighting in a battle: the player's shots, the bots' attacks, reloads, and weapons dropped and picked up.
+    public class CombatTests : ServerTest, IDisposable
+    {
+        void IDisposable.Dispose()
+        {
+            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            Core.Game.Instance.EndGame();
+            Dispose();
+        }
+
+        // Matched from the hangar into a destroy-the-base battle (no drop), with the player's view and weapon there.
+        LevelObjects.Player Enter()
+        {
+            m_server.Maps = new[] { "MapDestroyBase" };
+            m_server.SetGameServers("EU");
+            Play.Hangar(m_server);
+            // The rifle in the slot that is in hand at spawn, and a grenade.
+            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO2] = 0;
+            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.GRENADE] = 3;
+            Play.Click("SelectCharacterScreen/m_startBtn");
+            Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null
+                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null));
+            return Core.Game.Instance.Rules.LocalPlayer;
+        }
+
+        static Transform View(Item item)
+        {
+            return ((Core.ItemUserData)item.UserData).m_unityObject;
+        }
+
+        // The player turns the camera (the mouse) until its aim is on the item's body.
+        static void AimAt(Item item)
+        {
+            Collider body = View(item).GetComponent<Collider>();
+            Func<bool> onTarget = () =>
+            {
+                Transform camera = LevelObjects.Player.ActiveCamera.transform;
+                RaycastHit hit;
+                return Physics.Raycast(new Ray(camera.position, camera.forward), out hit, 200f, Core.Game.Instance.Rules.LocalPlayer.m_weaponsRayMode.value) && hit.collider == body;
+            };
+            for (int i = 0; i < 300 && !onTarget(); i++)
+            {
+                Transform camera = LevelObjects.Player.ActiveCamera.transform;
+                Vector3 to = camera.InverseTransformPoint(View(item).position);
+                Input.Set("Mouse X", Mathf.Clamp(to.x, -0.2f, 0.2f));
+                Input.Set("Mouse Y", Mathf.Clamp(to.y, -0.2f, 0.2f));
+                Play.Frames(1);
+            }
+            Input.Set("Mouse X", 0f);
+            Input.Set("Mouse Y", 0f);
+            Assert.True(onTarget());
+        }
+
+        [Fact]
+        public void TheHostAimsAtABotAndFiresTheBotsHpDropsAndItDies()
+        {
+            LevelObjects.Player player = Enter();
+            Item bot = NetGame.Instance.Items[EItemType.Player].Values.First(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team);
+            int hp = (int)bot.Property["hp"];
+            AimAt(bot);
+            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            Assert.True(Play.Until(() => (int)bot.Property["hp"] < hp, 5f));
+            Assert.True(Play.Until(() => bot.State != EItemStates.Alive, 10f), "hp " + bot.Property["hp"]);
+            Assert.Equal(0, (int)bot.Property["hp"]);
+        }
+   
+        // Walking up to an enemy bot, the bots' clients aim them at the player, and the server fires for them.
+        [Fact]
+        public void ABotsAttackLowersThePlayersHp()
+        {
+            LevelObjects.Player player = Enter();
+            Item bot = NetGame.Instance.Items[EItemType.Player].Values.First(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team);
+            int hp = (int)player.Item.Property["hp"];
+            AimAt(bot);
+            Input.Set("Vertical", 1f);
+            bool near = Play.Until(() => Vector3.Distance(player.transform.position, View(bot).position) < 25f, 10f);
+            Input.Set("Vertical", 0f);
+            Assert.True(near, "at " + player.transform.position);
+            Assert.True(Play.Until(() => (int)player.Item.Property["hp"] < hp, 5f));
+        }
+    }
+}
