@@ -28,6 +28,8 @@ public static partial class Levels
         airZone.gameObject.layer = 20;
         airZone.isTrigger = true;
         airZone.size = new Vector3(200f, 200f, 240f);
+        // The battle-royale zone, which follows the server's object of its name.
+        new GameObject("GameZone").AddComponent<MMO.Server.World.Objects.GameZone>();
         return deathmatch;
     }
 
@@ -42,6 +44,9 @@ public static partial class Levels
             p.m_name = point.Key;
             p.transform.position = point.Value;
         }
+        // The team scores: the own team's and the enemy's.
+        Child<UI.Battle.TeamScoreProgressView>(domination.m_canvas, "FriendScore").m_isFriend = true;
+        Child<UI.Battle.TeamScoreProgressView>(domination.m_canvas, "EnemyScore").m_isFriend = false;
         return domination;
     }
 
@@ -59,6 +64,15 @@ public static partial class Levels
     {
         Rules.GameRules rules = s_battleRules[name]();
         rules.m_canvas.m_finalDlgPref = Prefab<UI.Battle.GameFinalDlg>(rules.m_canvas.m_finalDlgPref);
+        // The HUD's emoji dialog with a button for each of the factory's emojis, the scoreboard with its row prefab, and the radar.
+        UI.EmojiDlg emoji = Child<UI.EmojiDlg>(rules.m_canvas, "EmojiDlg");
+        foreach (MMO.Client.Unity.Main.EmojiInfo info in LevelObjects.Factory.Instance.m_emoji)
+        {
+            Child<UI.EmojiItemView>(emoji.m_dialogView, info.m_tag).m_name = info.m_tag;
+        }
+        UI.TeamListDlg teamList = Child<UI.TeamListDlg>(rules.m_canvas, "TeamListDlg");
+        teamList.m_elementPref = Prefab<UI.InGameTeamListElement>(teamList.m_elementPref);
+        Child<UI.Battle.Radar>(rules.m_canvas, "Radar");
 
         Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
         camera.gameObject.tag = "MainCamera";

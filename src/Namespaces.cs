@@ -17,3 +17,4 @@ namespace Stores.DataTypes { }
 namespace MMO.Client.Unity.Game { }
 namespace MMO.Client.Unity.Space { }
 namespace MMO.Client.Unity.CameraModes { }
+namespace Core.Events { }

@@ -20,10 +20,12 @@ namespace UI
 		
 		void Start () 
 		{
+			Core.Game.Instance.OnConnectPlayer += OnConnectPlayer;
 		}
 		
 		void OnDestroy()
 		{
+			Core.Game.Instance.OnConnectPlayer -= OnConnectPlayer;
 		}
 
 		public void OnConnectPlayer(MMO.Client.Unity.Item item)

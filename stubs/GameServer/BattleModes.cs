@@ -49,6 +49,10 @@ namespace GameServer
 
         void AddSceneObjects()
         {
+            if (Mode == EGameMode.Deathmatch)
+            {
+                AddGameZone();
+            }
             if (Mode == EGameMode.Domination)
             {
                 foreach (KeyValuePair<string, Vec3> point in DominationPoints)
@@ -106,6 +110,10 @@ namespace GameServer
         // Once a second: the mode's points and scores; the end of a game that a team has won.
         void TickMode()
         {
+            if (Mode == EGameMode.Deathmatch)
+            {
+                TickGameZone();
+            }
             if (Mode == EGameMode.Domination)
             {
                 foreach (BattleItem point in m_sceneObjects)

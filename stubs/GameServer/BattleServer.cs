@@ -56,6 +56,7 @@ namespace GameServer
                     case EGameOperationCode.ChangeActiveWeapon: bOk = battle != null && battle.ChangeActiveWeapon(peer, OperationCodec.Read<ChangeActiveWeapon.Request>(p)); break;
                     case EGameOperationCode.SendGameRulesEvent: bOk = battle != null && battle.SendGameRulesEvent(peer, OperationCodec.Read<SendGameRulesEvent.Request>(p)); break;
                     case EGameOperationCode.AiRequest: bOk = battle != null && battle.AiRequest(peer, OperationCodec.Read<Cl2Sv_AiRequest.Request>(p)); break;
+                    case EGameOperationCode.SendEmojiMessage: bOk = battle != null && battle.SendEmojiMessage(peer, OperationCodec.Read<SendEmojiMessage.Request>(p)); break;
                 }
                 peer.SendOperationResponse(new OperationResponse
                 {

@@ -31,5 +31,7 @@ namespace MMO.Common
         EquipWeapon,
         // Spawn with the chosen vehicle and weapons (Spawn).
         TrySpawn,
+        // A player shows an emoji to the others (SendEmojiMessage).
+        SendEmojiMessage,
     }
 }

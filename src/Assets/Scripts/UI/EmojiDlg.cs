@@ -54,7 +54,7 @@ namespace UI
 		{
 			m_dialogView.gameObject.SetActive( false );
 
-			var list = m_dialogView.GetComponentsInChildren<EmojiItemView>();
+			var list = m_dialogView.GetComponentsInChildren<EmojiItemView>(true);
 
 			foreach( var item in list )
 			{

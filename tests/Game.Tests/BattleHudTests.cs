@@ -1,0 +1,138 @@
+using System;
+using System.Linq;
+using MMO.Client.Unity;
+using MMO.Client.Unity.Operations;
+using MMO.Common;
+using MMO.Common.NetData;
+using MMO.Common.Operations;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // The battle HUD: emojis, the scoreboard, the radar with the zone, and the team scores.
+    public class BattleHudTests : ServerTest, IDisposable
+    {
+        void IDisposable.Dispose()
+        {
+            Core.Game.Instance.EndGame();
+            Dispose();
+        }
+
+        // Matched from the hangar into a battle of that level.
+        void Enter(string level)
+        {
+            m_server.Maps = new[] { level };
+            m_server.SetGameServers("EU");
+            Play.Hangar(m_server);
+            Play.Click("SelectCharacterScreen/m_startBtn");
+            Assert.True(Play.Until(() => Application.loadedLevelName == level && NetGame.Instance != null && NetGame.Instance.Avatar != null));
+            Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null));
+        }
+
+        // A second player of the same game enters its battle; returns its item id.
+        BattleClient Second(out int iItemId)
+        {
+            OtherPlayer other = new OtherPlayer(m_server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            BattleClient battle = new BattleClient(m_server);
+            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1 });
+            iItemId = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine).m_itemId;
+            return battle;
+        }
+
+        [Fact]
+        public void AnEmojiPressedInTheDialogReachesTheOthersAndTheDialogStaysShutForFourSeconds()
+        {
+            Enter("Map");
+            int iSecond;
+            BattleClient battle = Second(out iSecond);
+            // The second player's emoji reaches the first one's item of it.
+            Item second = null;
+            string shown = null;
+            Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, iSecond, out second)));
+            second.OnShowEmoji += e => shown = e;
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.SendEmojiMessage, new SendEmojiMessage.Request { m_emoji = "cry" }));
+            Assert.True(battle.Until(() => shown == "cry"));
+
+            // The first player opens the dialog and presses an emoji: the second sees it, and the dialog shuts.
+            EmojiDlg dlg = UnityEngine.Object.FindObjectOfType<EmojiDlg>();
+            dlg.OnPressOpenDlg();
+            Play.Frames(1);
+            EmojiItemView smile = dlg.m_dialogView.GetComponentsInChildren<EmojiItemView>().Single(v => v.Emoji == "smile");
+            smile.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Sv2Cl_ItemEmoji ev = battle.Event<Sv2Cl_ItemEmoji>(EGameEventCode.ItemShowEmoji, e => e.m_emoji == "smile");
+            Assert.Equal(NetGame.Instance.Avatar.Id, ev.m_itemId);
+            Assert.False(dlg.m_dialogView.gameObject.activeSelf);
+
+            // Locked: the dialog does not open, so no emoji can be sent, until four seconds have passed.
+            dlg.OnPressOpenDlg();
+            Assert.False(dlg.m_dialogView.gameObject.activeSelf);
+            Play.Until(() => false, 3.5f);
+            dlg.OnPressOpenDlg();
+            Assert.False(dlg.m_dialogView.gameObject.activeSelf);
+            Play.Until(() => false, 0.6f);
+            dlg.OnPressOpenDlg();
+            Assert.True(dlg.m_dialogView.gameObject.activeSelf);
+            battle.Disconnect();
+        }
+
+        [Fact]
+        public void TheScoreboardHasARowForEachPlayerWhileItIsConnected()
+        {
+            Enter("Map");
+            TeamListDlg list = UnityEngine.Object.FindObjectOfType<TeamListDlg>();
+            Func<InGameTeamListElement[]> rows = () => list.m_myTeamList.GetComponentsInChildren<InGameTeamListElement>();
+            // The avatar and the three bots, with their kills.
+            Assert.Equal(4, rows().Length);
+            Assert.Contains(rows(), r => r.m_name.text == NetGame.Instance.Avatar.Name);
+            Assert.All(rows(), r => Assert.Equal("0", r.m_kills.text));
+
+            int iSecond;
+            BattleClient battle = Second(out iSecond);
+            Assert.True(battle.Until(() => rows().Length == 5));
+            Item second;
+            Assert.True(NetGame.Instance.TryGetItem(EItemType.Player, iSecond, out second));
+            Assert.Contains(rows(), r => r.m_name.text == second.Name);
+            battle.Disconnect();
+            Assert.True(Play.Until(() => rows().Length == 4));
+        }
+
+        [Fact]
+        public void TheRadarShowsTheDeathmatchZoneShrinkingTowardItsTarget()
+        {
+            Enter("Map");
+            MMO.Server.World.Objects.GameZone zone = UnityEngine.Object.FindObjectOfType<MMO.Server.World.Objects.GameZone>();
+            UI.Battle.Radar radar = UnityEngine.Object.FindObjectOfType<UI.Battle.Radar>();
+            Assert.Equal(GameServer.Battle.ZONE_TARGET_RADIUS, zone.targetRadius);
+            Assert.True(Play.Until(() => zone.radius > 0f && zone.radius < GameServer.Battle.ZONE_RADIUS, 3f));
+            float radius = zone.radius;
+            Assert.True(Play.Until(() => zone.radius < radius, 2f));
+            Assert.True(Play.Until(() => radar.m_deathZone.sizeDelta.x == zone.radius * 2f, 1f));
+            Assert.Equal(new Vector2(100f, 100f), radar.m_safeZone.sizeDelta);
+            Assert.Equal(new Vector3(zone.targetCenterX, zone.targetCenterY, 0f), radar.m_safeZone.localPosition);
+            Assert.Equal(new Vector3(zone.centerX, zone.centerY, 0f), radar.m_deathZone.localPosition);
+        }
+
+        [Fact]
+        public void TheTeamScoresShowTheOwnTeamsAndTheEnemys()
+        {
+            m_server.Battles.MaxScore = 3;
+            Enter("MapDomination");
+            UI.Battle.TeamScoreProgressView[] views = UnityEngine.Object.FindObjectsOfType<UI.Battle.TeamScoreProgressView>();
+            UI.Battle.TeamScoreProgressView friend = views.Single(v => v.m_isFriend), enemy = views.Single(v => !v.m_isFriend);
+            Assert.Equal("0", friend.m_cout.text);
+            Assert.Equal("0", enemy.m_cout.text);
+
+            // The second player, of the other team, holds point B: the enemy's score grows, the own team's stays.
+            int iSecond;
+            BattleClient battle = Second(out iSecond);
+            battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = iSecond, m_position = new MMO.Common.Mathv.Vec3(1f, 1f, 0f) });
+            Assert.True(Play.Until(() => enemy.m_cout.text == "1", 8f), enemy.m_cout.text);
+            Assert.Equal(1f / 3f, enemy.m_progress.fillAmount, 3);
+            Assert.Equal("0", friend.m_cout.text);
+            battle.Disconnect();
+        }
+    }
+}
