@@ -61,6 +61,7 @@ namespace GameServer
                     case EGameOperationCode.PickUp: bOk = battle != null && battle.PickUp(peer, OperationCodec.Read<MMO.Client.Unity.Operations.TryPickUp.Request>(p)); break;
                     case EGameOperationCode.DropWeapon: bOk = battle != null && battle.DropWeapon(peer, OperationCodec.Read<MMO.Client.Unity.Operations.Cl2Sv_DropWeapon.Request>(p)); break;
                     case EGameOperationCode.AiRequest: bOk = battle != null && battle.AiRequest(peer, OperationCodec.Read<Cl2Sv_AiRequest.Request>(p)); break;
+                    case EGameOperationCode.SendEmojiMessage: bOk = battle != null && battle.SendEmojiMessage(peer, OperationCodec.Read<SendEmojiMessage.Request>(p)); break;
                 }
                 peer.SendOperationResponse(new OperationResponse
                 {

@@ -33,5 +33,7 @@ namespace MMO.Common
         TrySpawn,
         PickUp,
         DropWeapon,
+        // A player shows an emoji to the others (SendEmojiMessage).
+        SendEmojiMessage,
     }
 }
