@@ -120,14 +120,15 @@ namespace GameServer
             item.m_properties[ItemPropertiesName.Team] = team;
             item.m_properties[ItemPropertiesName.Kills] = 0;
             item.m_properties[ItemPropertiesName.Deads] = 0;
-            item.m_position = SpawnPoint(item);
+            PlaceAtSpawn(item);
             return item;
         }
 
-        // Each team on its own side of the level's centre, a few metres apart.
-        static Vec3 SpawnPoint(BattleItem item)
+        // Each team in a row on its own side of the level's centre, a few metres apart, facing the other.
+        static void PlaceAtSpawn(BattleItem item)
         {
-            return new Vec3(item.Team == 1 ? -20f : 20f, 1f, (item.m_id % 8) * 4f - 14f);
+            item.m_position = new Vec3((item.m_id % 8) * 3f - 12f, 1f, item.Team == 1 ? -30f : 30f);
+            item.m_rotation = item.Team == 1 ? 0f : (float)Math.PI;
         }
 
         static void SetLoadout(BattleItem item, int iVehicleId, Vec4 primary, Vec4 secondary, int iHatId, int iParachuteId, int[] weapons)
@@ -251,7 +252,7 @@ namespace GameServer
                 SendAll(EGameEventCode.ItemPropertyChanged, new Sv2Cl_ItemProperty { m_itemId = avatar.m_id, m_property = PropertyValue.Create(name, avatar.m_properties[name]) });
             }
             SendWeapons(avatar);
-            avatar.m_position = SpawnPoint(avatar);
+            PlaceAtSpawn(avatar);
             SendAll(EGameEventCode.ItemTeleported, new Sv2Cl_ItemTeleported { m_itemId = avatar.m_id, m_position = avatar.m_position, m_rotation = avatar.m_rotation });
             if (avatar.m_state != EItemStates.Alive)
             {

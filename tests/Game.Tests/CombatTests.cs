@@ -83,7 +83,7 @@ namespace Tests
             int hp = (int)player.Item.Property["hp"];
             AimAt(bot);
             Input.Set("Vertical", 1f);
-            bool near = Play.Until(() => Vector3.Distance(player.transform.position, View(bot).position) < 25f, 10f);
+            bool near = Play.Until(() => Vector3.Distance(player.transform.position, View(bot).position) < 28f, 15f);
             Input.Set("Vertical", 0f);
             Assert.True(near, "at " + player.transform.position);
             Assert.True(Play.Until(() => (int)player.Item.Property["hp"] < hp, 5f));

@@ -364,9 +364,9 @@ namespace UnityEngine
         }
 
         // Fills the still-null serialized fields as a scene would: strings, arrays, lists and serializable classes get
-        // empty values, GameObject and Transform fields a blank child, engine components the object's own or a child
-        // carrying one, and the
-        // game's own MonoBehaviour types the one object of that type in the level (made a child of its first user).
+        // empty values, GameObject and Transform fields a blank child, engine components a child carrying one (a body's
+        // collider or rigidbody: the object's own, when it has one), and the game's own MonoBehaviour types the one object
+        // of that type in the level (made a child of its first user).
         internal static void FillReferences(object target, Transform owner, int depth = 0)
         {
             if (depth > 7) return;
@@ -384,7 +384,8 @@ namespace UnityEngine
                     if (typeof(MonoBehaviour).IsAssignableFrom(ft) && IsGameType(ft) && !owner.root.gameObject.m_asset)
                         value = FindShared(ft) ?? ((GameObject)Child(owner, ft.Name)).AddComponent(ft);
                     else
-                        value = owner.GetComponent(ft) ?? ((GameObject)Child(owner, f.Name)).AddComponent(ft);
+                        value = (typeof(Collider).IsAssignableFrom(ft) || ft == typeof(Rigidbody) ? owner.GetComponent(ft) : null)
+                            ?? ((GameObject)Child(owner, f.Name)).AddComponent(ft);
                 }
                 else if (!typeof(Object).IsAssignableFrom(ft) && ft.IsClass && ft.IsSerializable && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
                 {
