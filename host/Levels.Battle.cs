@@ -94,5 +94,6 @@ public static partial class Levels
         ground.center = new Vector3(0f, -0.5f, 0f);
 
         Root<LevelObjects.EnterToWorldListener>();
+        Root<Utils.UpdateQueue>();
     }
 }

@@ -61,6 +61,17 @@ namespace Tests
             Assert.True(onTarget());
         }
 
+        // The player aims at the item and walks up to it.
+        static void WalkUpTo(Item item, float distance)
+        {
+            Transform player = Core.Game.Instance.Rules.LocalPlayer.transform;
+            AimAt(item);
+            Input.Set("Vertical", 1f);
+            bool near = Play.Until(() => Vector3.Distance(player.position, View(item).position) < distance, 15f);
+            Input.Set("Vertical", 0f);
+            Assert.True(near, "at " + player.position);
+        }
+
         [Fact]
         public void TheHostAimsAtABotAndFiresTheBotsHpDropsAndItDies()
         {
@@ -81,12 +92,24 @@ namespace Tests
             LevelObjects.Player player = Enter();
             Item bot = NetGame.Instance.Items[EItemType.Player].Values.First(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team);
             int hp = (int)player.Item.Property["hp"];
-            AimAt(bot);
-            Input.Set("Vertical", 1f);
-            bool near = Play.Until(() => Vector3.Distance(player.transform.position, View(bot).position) < 28f, 15f);
-            Input.Set("Vertical", 0f);
-            Assert.True(near, "at " + player.transform.position);
+            WalkUpTo(bot, 28f);
             Assert.True(Play.Until(() => (int)player.Item.Property["hp"] < hp, 5f));
+        }
+   
+        // A grenade flies as a bullet item its whole range (40 m), and its explosion hurts the bot beside which it falls.
+        [Fact]
+        public void AThrownGrenadeExplodesAndHurtsTheBotInItsRadius()
+        {
+            LevelObjects.Player player = Enter();
+            Item bot = NetGame.Instance.Items[EItemType.Player].Values.First(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team);
+            int hp = (int)bot.Property["hp"];
+            WalkUpTo(bot, 40f);
+            player.SetActiveWeapon(player.Weapons[(int)Core.Weapon.ESlotType.GRENADE]);
+            AimAt(bot);
+            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<LevelObjects.Bullet>() != null, 3f));
+            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            Assert.True(Play.Until(() => (int)bot.Property["hp"] < hp, 5f), "bullets " + NetGame.Instance.Items[EItemType.Bullet].Count);
         }
     }
 }

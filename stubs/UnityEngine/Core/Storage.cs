@@ -99,7 +99,8 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
         // A description file names the asset's type, and how its fields are served: a number gives an array that many
-        // placeholders long; an object gives a placeholder (or, with "count", that many) whose fields it describes in turn;
+        // placeholders long; an object gives a placeholder (or, with "count", that many) whose fields it describes in turn,
+        // carrying the components that its "type" names;
         // an array of objects gives one placeholder each; anything else is the field's value (enums by name).
         public static Object Load(string path, Type type)
         {
@@ -148,18 +149,26 @@ namespace UnityEngine
             EngineLoop.s_buildingAsset = owner == null;
             try
             {
-                object asset;
+                object asset, described = null;
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                 {
                     GameObject go = new GameObject(name);
                     if (owner != null) go.transform.SetParent(owner, false);
-                    asset = type == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(type) ? go.transform : (object)go.AddComponent(type);
+                    // A description may name the components that the object carries (the first is the one described): a
+                    // subtype, or ones behind a Transform.
+                    JsonElement named = default;
+                    Type[] carried = description != null && description.Value.TryGetProperty("type", out named)
+                        ? (named.ValueKind == JsonValueKind.Array ? named.EnumerateArray().ToArray() : new[] { named }).Select(n => FindType(n.GetString())).ToArray()
+                        : new[] { type };
+                    described = carried[0] == typeof(GameObject) || typeof(Transform).IsAssignableFrom(carried[0]) ? null : go.AddComponent(carried[0]);
+                    foreach (Type more in carried.Skip(1)) go.AddComponent(more);
+                    asset = type == typeof(GameObject) ? go : typeof(Transform).IsAssignableFrom(type) ? go.transform : described;
                     owner = go.transform;
                 }
                 else if (typeof(ScriptableObject).IsAssignableFrom(type)) asset = ScriptableObject.CreateInstance(type);
                 else asset = Activator.CreateInstance(type, true);
                 if (asset is Object o) o.name = name;
-                if (description != null) Describe(asset, owner, description.Value);
+                if (description != null) Describe(described ?? asset, owner, description.Value);
                 return asset;
             }
             finally
