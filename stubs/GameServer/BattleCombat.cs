@@ -3,7 +3,7 @@
 // for a bot's, any client) reports it, hurting the living enemies and bases in its radius. Damage is the bullet's power
 // (and its second effect's, for the effects that take hit points) times the shooter's damage multiplier; no friendly
 // fire. At 0 hp an item dies: the killer is credited, everyone hears of the kill, and after a while it is dead until it
-// spawns again (bots by themselves). Weapons run out of bullets and reload; they may be dropped and picked up, and a few
+// spawns again. Weapons run out of bullets and reload; they may be dropped and picked up, and a few
 // lie in the level from the start. Bots fire where their clients' AiControll aims them.
 using System;
 using System.Collections.Generic;
@@ -28,7 +28,7 @@ namespace GameServer
         // The shortest time between two shots of a bot, which every client may drive.
         const double BOT_ATTACK_SECONDS = 0.4;
         public const int DYING_MS = 3000;
-        public const int BOT_RESPAWN_MS = 5000;
+        public const int RESPAWN_MS = 5000;
 
         readonly Dictionary<int, BattleItem> m_flying = new Dictionary<int, BattleItem>();
         readonly List<BattleItem> m_loot = new List<BattleItem>();
@@ -295,10 +295,7 @@ namespace GameServer
                     return;
                 }
                 SetState(target, EItemStates.Dead);
-                if (target.m_peer == null)
-                {
-                    Later(BOT_RESPAWN_MS, () => { if (m_items.Contains(target)) Spawn(target); });
-                }
+                Later(RESPAWN_MS, () => { if (m_items.Contains(target) && target.m_state == EItemStates.Dead) Spawn(target); });
             });
         }
 

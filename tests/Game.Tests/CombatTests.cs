@@ -14,23 +14,33 @@ namespace Tests
         void IDisposable.Dispose()
         {
             Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            PlayerPrefs.SetInt(Core.GameSettings.PlayerPrefs_AutoAttack, 0);
+            Core.GameSettings.ApplyAutoAttack();
             Core.Game.Instance.EndGame();
             Dispose();
         }
 
         // Matched from the hangar into a destroy-the-base battle (no drop), with the player's view and weapon there.
-        LevelObjects.Player Enter()
+        LevelObjects.Player Enter(int weaponInHand = 0)
         {
             m_server.Maps = new[] { "MapDestroyBase" };
             m_server.SetGameServers("EU");
             Play.Hangar(m_server);
-            // The rifle in the slot that is in hand at spawn, and a grenade.
-            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO2] = 0;
+            // The weapon (the rifle) in the slot that is in hand at spawn, and a grenade.
+            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO2] = weaponInHand;
             Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.GRENADE] = 3;
             Play.Click("SelectCharacterScreen/m_startBtn");
             Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null
-                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null));
+                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null && LevelObjects.Player.ActiveCamera != null)));
             return Core.Game.Instance.Rules.LocalPlayer;
+        }
+
+        // An enemy bot, once the world's items are all there.
+        static Item EnemyBot()
+        {
+            Func<Item> find = () => NetGame.Instance.Items[EItemType.Player].Values.FirstOrDefault(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team && i.UserData != null);
+            Assert.True(Play.Until(() => find() != null));
+            return find();
         }
 
         static Transform View(Item item)
@@ -51,9 +61,9 @@ namespace Tests
             for (int i = 0; i < 300 && !onTarget(); i++)
             {
                 Transform camera = LevelObjects.Player.ActiveCamera.transform;
-                Vector3 to = camera.InverseTransformPoint(View(item).position);
-                Input.Set("Mouse X", Mathf.Clamp(to.x, -0.2f, 0.2f));
-                Input.Set("Mouse Y", Mathf.Clamp(to.y, -0.2f, 0.2f));
+                Vector3 to = Quaternion.LookRotation(View(item).position - camera.position).eulerAngles;
+                Input.Set("Mouse X", Mathf.Clamp(Mathf.DeltaAngle(camera.eulerAngles.y, to.y) / 10f, -1f, 1f));
+                Input.Set("Mouse Y", Mathf.Clamp(-Mathf.DeltaAngle(camera.eulerAngles.x, to.x) / 10f, -1f, 1f));
                 Play.Frames(1);
             }
             Input.Set("Mouse X", 0f);
@@ -76,7 +86,7 @@ namespace Tests
         public void TheHostAimsAtABotAndFiresTheBotsHpDropsAndItDies()
         {
             LevelObjects.Player player = Enter();
-            Item bot = NetGame.Instance.Items[EItemType.Player].Values.First(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team);
+            Item bot = EnemyBot();
             int hp = (int)bot.Property["hp"];
             AimAt(bot);
             Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
@@ -85,23 +95,35 @@ namespace Tests
             Assert.Equal(0, (int)bot.Property["hp"]);
         }
    
-        // Walking up to an enemy bot, the bots' clients aim them at the player, and the server fires for them.
+        // Walking up to an enemy bot, the bots' clients aim them at the player, and the server fires for them until the
+        // player dies; it comes back at its spawn point a few seconds later, with the shield of a respawn.
         [Fact]
-        public void ABotsAttackLowersThePlayersHp()
+        public void ABotsAttacksKillThePlayerWhoRespawnsWithTheShield()
         {
             LevelObjects.Player player = Enter();
-            Item bot = NetGame.Instance.Items[EItemType.Player].Values.First(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team);
+            Item bot = EnemyBot();
             int hp = (int)player.Item.Property["hp"];
+            bool died = false;
+            Core.Game.Instance.OnLocalPlayerDeath += () => died = true;
             WalkUpTo(bot, 28f);
             Assert.True(Play.Until(() => (int)player.Item.Property["hp"] < hp, 5f));
+            Assert.True(Play.Until(() => died, 15f), "hp " + player.Item.Property["hp"]);
+            Assert.Equal(0, (int)player.Item.Property["hp"]);
+            Assert.True(Play.Until(() => player.State == EItemStates.Dead, 5f));
+            Assert.False(player.View.gameObject.activeSelf);
+            Assert.True(Play.Until(() => player.State == EItemStates.Visible, 8f));
+            Assert.Equal(hp, (int)player.Item.Property["hp"]);
+            Assert.True(player.View.gameObject.activeSelf);
+            Assert.True(Vector3.Distance(player.transform.position, View(bot).position) > 50f, "at " + player.transform.position);
+            Assert.Contains(player.GetComponentsInChildren<Transform>(), t => t.name.StartsWith(LevelObjects.Factory.Instance.m_respShieldEffect.name));
         }
-   
+
         // A grenade flies as a bullet item its whole range (40 m), and its explosion hurts the bot beside which it falls.
         [Fact]
         public void AThrownGrenadeExplodesAndHurtsTheBotInItsRadius()
         {
             LevelObjects.Player player = Enter();
-            Item bot = NetGame.Instance.Items[EItemType.Player].Values.First(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team);
+            Item bot = EnemyBot();
             int hp = (int)bot.Property["hp"];
             WalkUpTo(bot, 40f);
             player.SetActiveWeapon(player.Weapons[(int)Core.Weapon.ESlotType.GRENADE]);
@@ -110,6 +132,24 @@ namespace Tests
             Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<LevelObjects.Bullet>() != null, 3f));
             Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
             Assert.True(Play.Until(() => (int)bot.Property["hp"] < hp, 5f), "bullets " + NetGame.Instance.Items[EItemType.Bullet].Count);
+        }
+   
+        // With auto-attack on, the sniper rifle's targeting charges while an enemy is on its ray, and fires by itself
+        // after two seconds.
+        [Fact]
+        public void TheSnipersTargetingChargesOnAnEnemyAndFiresByItself()
+        {
+            LevelObjects.Player player = Enter(5);
+            Core.Game.Instance.Rules.m_canvas.OnPressAutoAttack();
+            Assert.True(Core.GameSettings.AutoAttackEnable);
+            Item bot = EnemyBot();
+            int hp = (int)bot.Property["hp"];
+            Core.Weapon.TargeringModule targeting = player.ActiveWeapon.TargeringModule;
+            Assert.IsType<Core.Weapon.SniperTargeting>(targeting);
+            AimAt(bot);
+            Assert.True(Play.Until(() => targeting.GetProgress() > 0.5f, 3f));
+            Assert.Equal(hp, (int)bot.Property["hp"]);
+            Assert.True(Play.Until(() => (int)bot.Property["hp"] < hp, 3f));
         }
     }
 }

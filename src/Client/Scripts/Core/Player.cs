@@ -230,8 +230,6 @@ namespace LevelObjects
 			}
 
 			m_viewOffset = m_view.transform.localPosition;
-			Item_ChangeWepon();
-			Item_StateChanged(this.State, this.State);
 			
 			m_movement.Init(this,GetComponent<CharacterController>());
 			ActiveCamera = Camera.allCameras[0];
@@ -241,6 +239,8 @@ namespace LevelObjects
 				m_camera = gameObject.AddComponent<Camera3d>();
 				m_camera.Player = this;
 			}
+			Item_ChangeWepon();
+			Item_StateChanged(this.State, this.State);
 		}
 
 

@@ -26,6 +26,7 @@ namespace MMO.Client.Unity
         Core.GameSettings m_settings;
         Peer m_peer;
         Dictionary<int, Item> m_items = new Dictionary<int, Item>();
+        List<Item> m_arNewViews = new List<Item>();
 
         public NetGame(Core.GameSettings settings)
         {
@@ -82,7 +83,22 @@ namespace MMO.Client.Unity
 
         public void Update()
         {
+            List<Item> arStarted = m_arNewViews;
+            m_arNewViews = new List<Item>();
+            foreach (Item item in arStarted)
+            {
+                if (m_items.ContainsKey(item.Id))
+                {
+                    item.ApplySetProperty();
+                }
+            }
             m_peer.Service();
+        }
+
+        // Views made this frame start before the next: then they learn all the item's properties.
+        internal void ApplySetPropertyNextFrame(Item item)
+        {
+            m_arNewViews.Add(item);
         }
 
         // Ends the connection on purpose (code says why); that is not reported as a lost connection.
@@ -422,12 +438,12 @@ namespace MMO.Client.Unity
                 Scene.Attach(item);
             }
 
-            // The game attaches the item's view here; the view then learns all the properties.
+            // The game attaches the item's view here; the view learns all the properties once it has started.
             if (OnItemCreated != null)
             {
                 OnItemCreated(item);
             }
-            item.ApplySetProperty();
+            ApplySetPropertyNextFrame(item);
         }
 
         void DestroyItem(int iItemId)
