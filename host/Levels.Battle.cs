@@ -73,6 +73,7 @@ public static partial class Levels
         UI.TeamListDlg teamList = Child<UI.TeamListDlg>(rules.m_canvas, "TeamListDlg");
         teamList.m_elementPref = Prefab<UI.InGameTeamListElement>(teamList.m_elementPref);
         Child<UI.Battle.Radar>(rules.m_canvas, "Radar");
+        BattleHudWeapons(rules);
 
         Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
         camera.gameObject.tag = "MainCamera";

@@ -44,6 +44,10 @@ namespace UI.Battle
 		public Transform		m_connectionLostDlg;
 		public Image			m_autoAttackDisable;
 		public Image			m_autoAttackEnable;
+		public RespTimeDlg		m_respTimeDlg;
+
+		// The seconds that the dead player waits before it may spawn again: the server's dying time.
+		const int				RESPAWN_SECONDS = 3;
 
 		int						m_iGoldsForEveryplay = 0;
 
@@ -287,7 +291,8 @@ namespace UI.Battle
 		
 		void OnLocalPlayerDeath()
 		{
-			
+			m_respTimeDlg.gameObject.SetActive( true );
+			m_respTimeDlg.ShowTimer( RESPAWN_SECONDS );
 		}
 		
 		void	OnDestroy()

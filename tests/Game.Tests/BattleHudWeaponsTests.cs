@@ -1,0 +1,216 @@
+using System;
+using System.Linq;
+using MMO.Client.Unity;
+using MMO.Common;
+using MMO.Client.Unity.Operations;
+using MMO.Common.Operations;
+using UI;
+using UnityEngine;
+using Xunit;
+using ESlotType = Core.Weapon.ESlotType;
+
+namespace Tests
+{
+    // The battle HUD's weapons (slots to pick up, the player's slots, ammo, drops), the kill feed, the dialogs, and the
+    // kill counter, reload and hit marker.
+    public class BattleHudWeaponsTests : ServerTest, IDisposable
+    {
+        void IDisposable.Dispose()
+        {
+            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            Core.Game.Instance.EndGame();
+            Dispose();
+        }
+
+        // Matched from the hangar into a destroy-the-base battle with the rifle in hand and the loadout's other weapons.
+        LevelObjects.Player Enter(params int[] slots)
+        {
+            m_server.Maps = new[] { "MapDestroyBase" };
+            m_server.SetGameServers("EU");
+            Play.Hangar(m_server);
+            for (int i = 0; i < slots.Length; i++) Core.LocalStorage.Instance.m_mechSlots[i] = slots[i];
+            Play.Click("SelectCharacterScreen/m_startBtn");
+            Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null
+                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null));
+            Play.Frames(2);
+            return Core.Game.Instance.Rules.LocalPlayer;
+        }
+
+        static LocalPlayerWeaponSlot Slot(ESlotType type)
+        {
+            return UnityEngine.Object.FindObjectsOfType<LocalPlayerWeaponSlot>().Single(s => s.m_type == type);
+        }
+
+        static ActivePickUpViewSlot[] PickUps()
+        {
+            return UnityEngine.Object.FindObjectsOfType<ActivePickUpViewSlot>().Where(s => s.gameObject.activeInHierarchy).ToArray();
+        }
+
+        // A second player of the other team enters the battle with a rifle in its slot 3; returns its item id.
+        BattleClient Second(out int iItemId)
+        {
+            OtherPlayer other = new OtherPlayer(m_server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            BattleClient battle = new BattleClient(m_server);
+            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, 0 } });
+            iItemId = battle.Event<MMO.Common.NetData.ItemReplicationSnapshot>(EGameEventCode.ItemCreated, e => e.m_isMine).m_itemId;
+            return battle;
+        }
+
+        // The second player's rifle shoots the item until its hp is down to that.
+        static void Shoot(BattleClient battle, int iShooter, Item target, int hp = 0)
+        {
+            Assert.True(battle.Until(() =>
+            {
+                if ((int)target.Property["hp"] > hp) battle.Send(EGameOperationCode.WeaponAttack, new WeaponAttack.Request { m_itemId = iShooter, m_weaponId = 0, m_slot = 3,
+                    m_position = new MMO.Common.Mathv.Vec3(), m_direction = new MMO.Common.Mathv.Vec3(), m_hitItemId = target.Id });
+                return (int)target.Property["hp"] <= hp;
+            }));
+        }
+
+        // The player turns the camera (the mouse) until its aim is on the item's body, and fires.
+        static void Fire(Item item)
+        {
+            Transform body = ((Core.ItemUserData)item.UserData).m_unityObject;
+            Func<bool> onTarget = () =>
+            {
+                Transform camera = LevelObjects.Player.ActiveCamera.transform;
+                RaycastHit hit;
+                return Physics.Raycast(new Ray(camera.position, camera.forward), out hit, 200f, Core.Game.Instance.Rules.LocalPlayer.m_weaponsRayMode.value) && hit.collider == body.GetComponent<Collider>();
+            };
+            for (int i = 0; i < 300 && !onTarget(); i++)
+            {
+                Vector3 to = LevelObjects.Player.ActiveCamera.transform.InverseTransformPoint(body.position);
+                Input.Set("Mouse X", Mathf.Clamp(to.x, -0.2f, 0.2f));
+                Input.Set("Mouse Y", Mathf.Clamp(to.y, -0.2f, 0.2f));
+                Play.Frames(1);
+            }
+            Input.Set("Mouse X", 0f);
+            Input.Set("Mouse Y", 0f);
+            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+        }
+
+        // A bot of the team, else of the player's enemies.
+        static Item Bot(int iTeam = -1)
+        {
+            return NetGame.Instance.Items[EItemType.Player].Values.First(i => i.IsAiUser && (iTeam < 0 ? i.Team != NetGame.Instance.Avatar.Team : i.Team == iTeam));
+        }
+
+        [Fact]
+        public void TheSlotsShowAmmoSelectAndReloadAndADroppedRifleLiesInReachToBePickedUpIntoTheFirstMainSlot()
+        {
+            LevelObjects.Player player = Enter(-1, 1, -1, 0, 3);
+            LocalPlayerWeaponSlot rifle = Slot(ESlotType.AUTO2), pistol = Slot(ESlotType.PISTOL);
+            Assert.StartsWith("30/", rifle.m_bulletsCount.text);
+            Assert.StartsWith("12/", pistol.m_bulletsCount.text);
+            Assert.Equal(Color.white, rifle.m_icon.color);
+            Assert.False(Slot(ESlotType.GRENADE).m_canvasGroup.interactable);
+            Assert.Equal(Color.black, Slot(ESlotType.MELEE).m_icon.color);
+            Assert.Empty(PickUps());
+
+            // The pistol's slot is pressed: it is in hand, and the reload button reloads it, filling its slot's cooldown.
+            pistol.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(player.Weapons[1], player.ActiveWeapon);
+            Play.Frames(1);
+            Assert.Same(player.Weapons[1].m_icon, UnityEngine.Object.FindObjectOfType<LocalPLayerActiveSlotView>().m_icon.sprite);
+            UnityEngine.Object.FindObjectOfType<UI.Battle.BattleUi>().m_inGameGui.Find("ReloadBtn").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(Play.Until(() => pistol.m_cooldown.fillAmount > 0f && pistol.m_cooldown.fillAmount < 1f, 2f));
+            Assert.True(Play.Until(() => pistol.m_cooldown.fillAmount == 0f, 2f));
+
+            rifle.m_dropWeapon.onClick.Invoke();
+            Assert.True(Play.Until(() => player.Weapons[3] == null && PickUps().Length == 1, 5f));
+            Assert.Equal(Color.black, rifle.m_icon.color);
+            Assert.False(rifle.m_dropWeapon.gameObject.activeSelf);
+
+            PickUps()[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(Play.Until(() => player.Weapons[0] != null && PickUps().Length == 0, 5f));
+            Assert.Equal(0, player.Weapons[0].Id);
+            Assert.StartsWith("30/", Slot(ESlotType.MELEE).m_bulletsCount.text);
+        }
+
+        [Fact]
+        public void AWeaponPickedUpIntoFullMainSlotsTakesOneOfThemAndTheOldWeaponLiesInReach()
+        {
+            // The knife and the pistol fill the slots 0 and 1 that the main weapons take.
+            LevelObjects.Player player = Enter(2, 1, -1, 0);
+            Slot(ESlotType.AUTO2).DropWeapon();
+            Assert.True(Play.Until(() => PickUps().Length == 1, 5f));
+            PickUps()[0].OnPressPickUp();
+            Assert.True(Play.Until(() => player.Weapons[3] == null && (player.Weapons[0].Id == 0 || player.Weapons[1].Id == 0), 5f));
+            int iOld = player.Weapons[0].Id == 0 ? 2 : 1;
+            Assert.True(Play.Until(() => PickUps().Length == 1 && PickUps()[0].m_weapon.Record.id.Value == iOld, 5f));
+        }
+
+        [Fact]
+        public void AKillShowsARowInTheKillFeedForTwoAndAHalfSeconds()
+        {
+            Enter(-1, -1, -1, 0);
+            int iSecond;
+            BattleClient battle = Second(out iSecond);
+            Item bot = Bot(NetGame.Instance.Avatar.Team);
+            Shoot(battle, iSecond, bot);
+            KillList list = UnityEngine.Object.FindObjectOfType<KillList>();
+            Item second = NetGame.Instance.Items[EItemType.Player][iSecond];
+            Assert.True(Play.Until(() => list.GetComponentsInChildren<KillListElement>().Length == 1, 2f));
+            Assert.Equal(second.Name + "<color=red> kills " + bot.Name + "</color>", list.GetComponentInChildren<KillListElement>().m_target.text);
+            Play.Until(() => false, 2.2f);
+            Assert.Single(list.GetComponentsInChildren<KillListElement>());
+            Assert.True(Play.Until(() => list.GetComponentsInChildren<KillListElement>().Length == 0, 0.5f));
+            battle.Disconnect();
+        }
+
+        [Fact]
+        public void TheDeadPlayerCountsDownToRespawnAndTheBattleMenuOpensOptionsSupportAndExit()
+        {
+            Enter(-1, -1, -1, 0);
+            UI.Battle.BattleUi hud = UnityEngine.Object.FindObjectOfType<UI.Battle.BattleUi>();
+            int iSecond;
+            BattleClient battle = Second(out iSecond);
+            Shoot(battle, iSecond, NetGame.Instance.Avatar);
+            Assert.True(Play.Until(() => hud.m_respTimeDlg.gameObject.activeSelf, 2f));
+            Assert.Equal("3", hud.m_respTimeDlg.m_text.text);
+            Assert.True(Play.Until(() => !hud.m_respTimeDlg.gameObject.activeSelf, 3.5f));
+            battle.Disconnect();
+
+            Input.Set("Escape", 1f);
+            Play.Frames(1);
+            Input.Set("Escape", 0f);
+            Play.Frames(1);
+            Assert.True(hud.m_battleMenu.gameObject.activeSelf);
+            Func<string, UnityEngine.UI.Button> button = name => hud.m_battleMenu.transform.Find(name).GetComponent<UnityEngine.UI.Button>();
+            button("OptionsBtn").onClick.Invoke();
+            Assert.NotNull(hud.m_battleMenu.m_owner.GetComponentInChildren<OptionsDlg>());
+            System.IO.TextWriter console = Console.Out;
+            System.IO.StringWriter output = new System.IO.StringWriter();
+            Console.SetOut(output);
+            button("SupportBtn").onClick.Invoke();
+            Console.SetOut(console);
+            Assert.StartsWith("OpenURL: mailto:support@mail.example?subject=", output.ToString());
+            button("OkBtn").onClick.Invoke();
+            Assert.False(hud.m_battleMenu.gameObject.activeSelf);
+
+            hud.OnShowBattleMenu();
+            button("ExitBtn").onClick.Invoke();
+            Assert.True(Play.Until(() => Application.loadedLevelName == "Start" && !NetGame.Instance.IsConnected, 5f));
+        }
+
+        [Fact]
+        public void TheHudCountsThePlayersKillsAndFlashesAndMarksTheSideOfAHit()
+        {
+            Enter(-1, -1, -1, 0);
+            UI.Battle.BattleUi hud = UnityEngine.Object.FindObjectOfType<UI.Battle.BattleUi>();
+            Item bot = Bot();
+            Fire(bot);
+            Assert.True(Play.Until(() => hud.m_killsCount.text == "1", 10f), "hp " + bot.Property["hp"]);
+            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+
+            // The second player, on the left of the player, hits it: the blood flashes and the marker turns to that side.
+            int iSecond;
+            BattleClient battle = Second(out iSecond);
+            Shoot(battle, iSecond, NetGame.Instance.Avatar, (int)NetGame.Instance.Avatar.Property["hp"] - 1);
+            Assert.True(Play.Until(() => hud.m_blood.gameObject.activeSelf && hud.m_bloodTarget.gameObject.activeSelf, 2f));
+            Assert.True(Play.Until(() => !hud.m_blood.gameObject.activeSelf && !hud.m_bloodTarget.gameObject.activeSelf, 2f));
+            battle.Disconnect();
+        }
+    }
+}
