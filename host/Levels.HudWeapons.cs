@@ -1,7 +1,8 @@
 // The battle HUD's weapons and dialogs: in the in-game GUI, the weapons lying in reach as slots to pick up, the player's
 // weapon slots (ammo, cooldown, drop button), the active weapon's icon and the hp bar, the sniper auto-aim bar; the kill
 // feed with its row prefab, the respawn countdown, the battle menu with its options prefab and buttons, the support
-// button, and the HUD's reload and menu buttons. The weapons lying in the level take the players' pick-up zone.
+// button, and the HUD's reload and menu buttons; the damage flash and the hit marker start hidden. The weapons lying in
+// the level take the players' pick-up zone.
 using System.Linq;
 using Core.Weapon;
 using UnityEngine;
@@ -44,7 +45,7 @@ public static partial class Levels
         Button(menu, "OkBtn", menu.OnPressOk);
         Button(menu, "ExitBtn", menu.OnPressExitGame);
         Child<Button>(menu, "SupportBtn").gameObject.AddComponent<UI.Buttons.Support>();
-        Hide(menu, hud.m_respTimeDlg, hud.m_sniperReticle);
+        Hide(menu, hud.m_respTimeDlg, hud.m_sniperReticle, hud.m_blood, hud.m_bloodTarget);
 
         // The pick-up zone of a weapon lying in the level, well inside the server's reach.
         LevelObjects.Weapon loot = LevelObjects.Factory.Instance.m_weaponInLevelView;

@@ -204,11 +204,14 @@ namespace Tests
             Assert.True(Play.Until(() => hud.m_killsCount.text == "1", 10f), "hp " + bot.Property["hp"]);
             Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
 
-            // The second player, on the left of the player, hits it: the blood flashes and the marker turns to that side.
+            // The second player hits it: the blood flashes, and the marker turns toward the shooter's side, then both fade.
             int iSecond;
             BattleClient battle = Second(out iSecond);
+            Assert.False(hud.m_blood.gameObject.activeSelf || hud.m_bloodTarget.gameObject.activeSelf);
             Shoot(battle, iSecond, NetGame.Instance.Avatar, (int)NetGame.Instance.Avatar.Property["hp"] - 1);
             Assert.True(Play.Until(() => hud.m_blood.gameObject.activeSelf && hud.m_bloodTarget.gameObject.activeSelf, 2f));
+            Assert.NotEqual(Quaternion.identity, hud.m_bloodTarget.transform.rotation);
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<LocalPlayerHpBar>().m_progress.fillAmount < 1f, 1f));
             Assert.True(Play.Until(() => !hud.m_blood.gameObject.activeSelf && !hud.m_bloodTarget.gameObject.activeSelf, 2f));
             battle.Disconnect();
         }
