@@ -32,8 +32,9 @@ namespace GameServer
         public Vec4 m_nextPrimary;
         public Vec4 m_nextSecondary;
         public int[] m_nextWeapons = new int[0];
-        // Bullets left in each slot's weapon; the slots reloading.
+        // Bullets left in each slot's weapon and in its store; the slots reloading.
         public int[] m_bullets = new int[0];
+        public int[] m_storage = new int[0];
         public bool[] m_reloading = new bool[0];
         // A bullet: its static data id, its weapon's, the slot it left from, its caster and target (-1 for none).
         // A weapon lying in the world: m_dbId is the weapon's static data id.
@@ -59,7 +60,7 @@ namespace GameServer
         {
             return m_weapons.Select((id, slot) => id < 0 ? null : new WeaponSnapshot
             {
-                m_weaponId = id, m_state = m_reloading[slot] ? EWeaponState.RELOAD : EWeaponState.READY, m_currBullets = m_bullets[slot], m_storageBullets = -1,
+                m_weaponId = id, m_state = m_reloading[slot] ? EWeaponState.RELOAD : EWeaponState.READY, m_currBullets = m_bullets[slot], m_storageBullets = m_storage[slot],
             }).ToArray();
         }
     }
@@ -145,8 +146,13 @@ namespace GameServer
             // Metres a second at full move, as the client reckons it from the vehicle's speed (1 to 8).
             item.m_properties["move_speed"] = (int)(1f + 7f * StaticDb.Instance.vehicle[vehicleId].speed.Value / 100f);
             item.m_weapons = Enumerable.Range(0, SLOTS).Select(i => weapons != null && i < weapons.Length ? ValidWeapon(weapons[i]) : -1).ToArray();
-            item.m_bullets = item.m_weapons.Select(id => id < 0 ? 0 : StaticDb.Instance.weapon[id].bullets_count.Value).ToArray();
+            item.m_bullets = new int[SLOTS];
+            item.m_storage = new int[SLOTS];
             item.m_reloading = new bool[SLOTS];
+            for (int slot = 0; slot < SLOTS; slot++)
+            {
+                Arm(item, slot, item.m_weapons[slot]);
+            }
             int active = item.m_weapons[DEFAULT_ACTIVE_SLOT] >= 0 ? item.m_weapons[DEFAULT_ACTIVE_SLOT] : item.m_weapons.FirstOrDefault(id => id >= 0, -1);
             item.m_activeWeaponId = active;
             item.m_nextVehicleId = vehicleId;

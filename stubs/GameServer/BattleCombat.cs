@@ -3,7 +3,7 @@
 // for a bot's, any client) reports it, hurting the living enemies and bases in its radius. Damage is the bullet's power
 // (and its second effect's, for the effects that take hit points) times the shooter's damage multiplier; no friendly
 // fire. At 0 hp an item dies: the killer is credited, everyone hears of the kill, and after a while it is dead until it
-// spawns again. Weapons run out of bullets and reload; they may be dropped and picked up, and a few
+// spawns again. Weapons run out of bullets and reload from their store; they may be dropped and picked up, and a few
 // lie in the level from the start. Bots fire where their clients' AiControll aims them.
 using System;
 using System.Collections.Generic;
@@ -28,13 +28,27 @@ namespace GameServer
         // The shortest time between two shots of a bot, which every client may drive.
         const double BOT_ATTACK_SECONDS = 0.4;
         public const int DYING_MS = 3000;
-        public const int RESPAWN_MS = 5000;
+        // After dying, dead until it spawns again: 5 s in all, as the client's countdown shows.
+        public const int RESPAWN_MS = 2000;
 
         readonly Dictionary<int, BattleItem> m_flying = new Dictionary<int, BattleItem>();
         readonly List<BattleItem> m_loot = new List<BattleItem>();
         readonly Dictionary<BattleItem, DateTime> m_botShots = new Dictionary<BattleItem, DateTime>();
 
         public IEnumerable<BattleItem> Loot { get { return m_loot; } }
+
+        // A weapon that reloads holds this many clips in store besides the one in it.
+        const int STORE_CLIPS = 4;
+
+        // The weapon goes into the slot with a full clip and its store.
+        static void Arm(BattleItem item, int slot, int weaponId)
+        {
+            weapon record = weaponId < 0 ? null : StaticDb.Instance.weapon[weaponId];
+            item.m_weapons[slot] = weaponId;
+            item.m_bullets[slot] = record == null ? 0 : record.bullets_count.Value;
+            item.m_storage[slot] = record == null || record.reload_time.Value <= 0 ? 0 : record.bullets_count.Value * STORE_CLIPS;
+            item.m_reloading[slot] = false;
+        }
 
         static bool IsBulletWeapon(int weaponId)
         {
@@ -106,7 +120,7 @@ namespace GameServer
             int weaponId = shooter.m_weapons[slot];
             weapon record = StaticDb.Instance.weapon[weaponId];
             EWeaponType type = (EWeaponType)record.weapon_type_id.Value;
-            if (type != EWeaponType.MELEE && type != EWeaponType.WELD && --shooter.m_bullets[slot] == 0 && record.reload_time.Value > 0)
+            if (type != EWeaponType.MELEE && type != EWeaponType.WELD && --shooter.m_bullets[slot] == 0)
             {
                 Reload(shooter, slot);
             }
@@ -134,9 +148,15 @@ namespace GameServer
             return true;
         }
 
+        // The clip fills from the store, when it has any, after the weapon's reload time.
         void Reload(BattleItem item, int slot)
         {
             int weaponId = item.m_weapons[slot];
+            int bullets = Math.Min(StaticDb.Instance.weapon[weaponId].bullets_count.Value - item.m_bullets[slot], item.m_storage[slot]);
+            if (item.m_reloading[slot] || bullets <= 0)
+            {
+                return;
+            }
             item.m_reloading[slot] = true;
             SendWeaponState(item, slot, EWeaponState.RELOAD);
             Later((int)(StaticDb.Instance.weapon[weaponId].reload_time.Value * 1000), () =>
@@ -144,7 +164,8 @@ namespace GameServer
                 if (item.m_weapons[slot] == weaponId && item.m_reloading[slot])
                 {
                     item.m_reloading[slot] = false;
-                    item.m_bullets[slot] = StaticDb.Instance.weapon[weaponId].bullets_count.Value;
+                    item.m_bullets[slot] += bullets;
+                    item.m_storage[slot] -= bullets;
                     SendWeaponState(item, slot, EWeaponState.READY);
                 }
             });
@@ -154,7 +175,7 @@ namespace GameServer
         {
             SendOthers(except, EGameEventCode.WeaponState, new Sv2Cl_WeaponState
             {
-                m_itemId = item.m_id, m_slot = slot, m_state = state, m_currBullets = item.m_bullets[slot], m_storageBullets = -1,
+                m_itemId = item.m_id, m_slot = slot, m_state = state, m_currBullets = item.m_bullets[slot], m_storageBullets = item.m_storage[slot],
             });
         }
 
@@ -171,7 +192,7 @@ namespace GameServer
             {
                 SendWeaponState(avatar, slot, request.m_state, peer);
             }
-            else if (!avatar.m_reloading[slot] && StaticDb.Instance.weapon[request.m_weaponId].reload_time.Value > 0)
+            else
             {
                 Reload(avatar, slot);
             }
@@ -317,9 +338,7 @@ namespace GameServer
             {
                 DropLoot(old, loot.m_position);
             }
-            avatar.m_weapons[slot] = loot.m_dbId;
-            avatar.m_bullets[slot] = StaticDb.Instance.weapon[loot.m_dbId].bullets_count.Value;
-            avatar.m_reloading[slot] = false;
+            Arm(avatar, slot, loot.m_dbId);
             if (avatar.m_activeWeaponId < 0 || avatar.m_activeWeaponId == old)
             {
                 avatar.m_activeWeaponId = loot.m_dbId;
@@ -336,7 +355,7 @@ namespace GameServer
             {
                 return false;
             }
-            avatar.m_weapons[slot] = -1;
+            Arm(avatar, slot, -1);
             if (avatar.m_activeWeaponId == request.m_weaponId)
             {
                 avatar.m_activeWeaponId = avatar.m_weapons.FirstOrDefault(id => id >= 0, -1);

@@ -68,25 +68,10 @@ namespace Tests
             }));
         }
 
-        // The player turns the camera (the mouse) until its aim is on the item's body, and fires.
+        // The player aims at the item's body, and fires.
         static void Fire(Item item)
         {
-            Transform body = ((Core.ItemUserData)item.UserData).m_unityObject;
-            Func<bool> onTarget = () =>
-            {
-                Transform camera = LevelObjects.Player.ActiveCamera.transform;
-                RaycastHit hit;
-                return Physics.Raycast(new Ray(camera.position, camera.forward), out hit, 200f, Core.Game.Instance.Rules.LocalPlayer.m_weaponsRayMode.value) && hit.collider == body.GetComponent<Collider>();
-            };
-            for (int i = 0; i < 300 && !onTarget(); i++)
-            {
-                Vector3 to = LevelObjects.Player.ActiveCamera.transform.InverseTransformPoint(body.position);
-                Input.Set("Mouse X", Mathf.Clamp(to.x, -0.2f, 0.2f));
-                Input.Set("Mouse Y", Mathf.Clamp(to.y, -0.2f, 0.2f));
-                Play.Frames(1);
-            }
-            Input.Set("Mouse X", 0f);
-            Input.Set("Mouse Y", 0f);
+            CombatTests.AimAt(item);
             Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
         }
 
@@ -108,9 +93,13 @@ namespace Tests
             Assert.Equal(Color.black, Slot(ESlotType.MELEE).m_icon.color);
             Assert.Empty(PickUps());
 
-            // The pistol's slot is pressed: it is in hand, and the reload button reloads it, filling its slot's cooldown.
+            // The pistol's slot is pressed: it is in hand; after a shot, the reload button reloads it, filling its slot's
+            // cooldown.
             pistol.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.Equal(player.Weapons[1], player.ActiveWeapon);
+            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            Assert.True(Play.Until(() => player.Weapons[1].BaseWeapon.CurrBulletsCount < 12, 2f));
+            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
             Play.Frames(1);
             Assert.Same(player.Weapons[1].m_icon, UnityEngine.Object.FindObjectOfType<LocalPLayerActiveSlotView>().m_icon.sprite);
             UnityEngine.Object.FindObjectOfType<UI.Battle.BattleUi>().m_inGameGui.Find("ReloadBtn").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -168,8 +157,8 @@ namespace Tests
             BattleClient battle = Second(out iSecond);
             Shoot(battle, iSecond, NetGame.Instance.Avatar);
             Assert.True(Play.Until(() => hud.m_respTimeDlg.gameObject.activeSelf, 2f));
-            Assert.Equal("3", hud.m_respTimeDlg.m_text.text);
-            Assert.True(Play.Until(() => !hud.m_respTimeDlg.gameObject.activeSelf, 3.5f));
+            Assert.Equal("5", hud.m_respTimeDlg.m_text.text);
+            Assert.True(Play.Until(() => !hud.m_respTimeDlg.gameObject.activeSelf, 6f));
             battle.Disconnect();
 
             Input.Set("Escape", 1f);

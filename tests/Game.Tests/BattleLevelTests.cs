@@ -66,7 +66,7 @@ namespace Tests
             Assert.Same(avatar, player.Item);
             Assert.Same(Core.Game.Instance.Rules.transform, player.transform.parent);
             Assert.NotNull(player.GetComponent<CharacterController>());
-            Assert.NotNull(player.GetComponent<Build3D.Camera3d>());
+            Assert.True(Play.Until(() => player.GetComponent<Build3D.Camera3d>() != null));
             Assert.NotNull(player.View);
         }
 

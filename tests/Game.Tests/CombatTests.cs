@@ -31,12 +31,12 @@ namespace Tests
             Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.GRENADE] = 3;
             Play.Click("SelectCharacterScreen/m_startBtn");
             Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null
-                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null && LevelObjects.Player.ActiveCamera != null)));
+                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null && LevelObjects.Player.ActiveCamera != null));
             return Core.Game.Instance.Rules.LocalPlayer;
         }
 
         // An enemy bot, once the world's items are all there.
-        static Item EnemyBot()
+        internal static Item EnemyBot()
         {
             Func<Item> find = () => NetGame.Instance.Items[EItemType.Player].Values.FirstOrDefault(i => i.IsAiUser && i.Team != NetGame.Instance.Avatar.Team && i.UserData != null);
             Assert.True(Play.Until(() => find() != null));
@@ -49,7 +49,7 @@ namespace Tests
         }
 
         // The player turns the camera (the mouse) until its aim is on the item's body.
-        static void AimAt(Item item)
+        internal static void AimAt(Item item)
         {
             Collider body = View(item).GetComponent<Collider>();
             Func<bool> onTarget = () =>

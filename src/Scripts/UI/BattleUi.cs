@@ -46,8 +46,8 @@ namespace UI.Battle
 		public Image			m_autoAttackEnable;
 		public RespTimeDlg		m_respTimeDlg;
 
-		// The seconds that the dead player waits before it may spawn again: the server's dying time.
-		const int				RESPAWN_SECONDS = 3;
+		// The seconds that the dead player waits until the server spawns it again.
+		const int				RESPAWN_SECONDS = 5;
 
 		int						m_iGoldsForEveryplay = 0;
 
