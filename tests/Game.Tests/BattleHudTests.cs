@@ -20,12 +20,13 @@ namespace Tests
             Dispose();
         }
 
-        // Matched from the hangar into a battle of that level.
-        void Enter(string level)
+        // Matched from the hangar into a battle of that level, with that weapon in hand.
+        void Enter(string level, int weaponInHand = -1)
         {
             m_server.Maps = new[] { level };
             m_server.SetGameServers("EU");
             Play.Hangar(m_server);
+            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO2] = weaponInHand;
             Play.Click("SelectCharacterScreen/m_startBtn");
             Assert.True(Play.Until(() => Application.loadedLevelName == level && NetGame.Instance != null && NetGame.Instance.Avatar != null));
             Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null));
@@ -133,6 +134,38 @@ namespace Tests
             Assert.Equal(1f / 3f, enemy.m_progress.fillAmount, 3);
             Assert.Equal("0", friend.m_cout.text);
             battle.Disconnect();
+        }
+   
+        // The ping line; the view switch to first person; sprint held (the weapon is put away as the player runs) and
+        // jump; the big map; a video recording.
+        [Fact]
+        public void TheHudShowsThePingAndItsButtonsSwitchTheViewSprintJumpOpenTheMapAndRecord()
+        {
+            Enter("MapDestroyBase", 0);
+            UI.Battle.BattleUi ui = Core.Game.Instance.Rules.m_canvas;
+            LevelObjects.Player player = Core.Game.Instance.Rules.LocalPlayer;
+            Assert.True(Play.Until(() => ui.m_textPing.text.StartsWith("Ping: ") && ui.m_textPing.text.Contains("ms | fps:")));
+            Assert.True(Play.Until(() => player.ActiveWeapon != null && player.ActiveWeapon.IsEquipped));
+
+            ui.OnChangeViewBtn();
+            Assert.True(player.FPSCamMode);
+
+            Vector3 start = player.transform.position;
+            for (int i = 0; i < 15; i++)
+            {
+                ui.OnHoldSprintBtn();
+                Play.Frames(1);
+            }
+            Assert.False(player.ActiveWeapon.IsEquipped);
+            Assert.True(Vector3.Distance(start, player.transform.position) > 1f, start + " -> " + player.transform.position);
+            Play.Frames(5);
+            ui.OnHoldJumpBtn();
+            Assert.True(Play.Until(() => player.transform.position.y > start.y + 0.3f, 1f), "at " + player.transform.position);
+
+            ui.OnPressShowMap();
+            Assert.True(ui.m_map.gameObject.activeSelf);
+            ui.OnPressVideorecordBtn();
+            Assert.True(Everyplay.IsRecording());
         }
     }
 }

@@ -93,6 +93,14 @@ namespace Tests
             Assert.Equal("WINNER WINNER CHICKEN DINNER!", dlg.m_message.text);
             Assert.Contains("100", dlg.m_addMoney.text);
             Assert.Contains("50", dlg.m_addXp.text);
+            // Share posts a screenshot of the screen.
+            string shared = null;
+            Application.LogCallback onLog = (message, stack, type) => { if (message.StartsWith("UM_ShareUtility.ShareMedia")) shared = message; };
+            Application.logMessageReceived += onLog;
+            dlg.OnPressShare();
+            Assert.True(Play.Until(() => shared != null, 1f));
+            Application.logMessageReceived -= onLog;
+            Assert.Contains(Screen.width + "x" + Screen.height, shared);
             // The player presses Exit: back in the hangar, where the reward is waiting and taken.
             dlg.OnPressExit();
             Assert.True(Play.Until(() => Application.loadedLevelName == "MechAngar" && UnityEngine.Object.FindObjectOfType<RewardEndGameDlg>() != null));

@@ -1,20 +1,24 @@
-// Stand-in for the Everyplay video recording plug-in (stubs/Plugins): recording is not supported here, nothing is ever
-// recorded; the calls only print.
+// Stand-in for the Everyplay video recording plug-in (stubs/Plugins): it keeps whether a recording runs, records no
+// video, and prints the calls.
 using UnityEngine;
 
 public static class Everyplay
 {
-    public static bool IsSupported() { return false; }
-    public static bool IsRecordingSupported() { return false; }
-    public static bool IsRecording() { return false; }
+    static bool s_recording;
+
+    public static bool IsSupported() { return true; }
+    public static bool IsRecordingSupported() { return true; }
+    public static bool IsRecording() { return s_recording; }
 
     public static void StartRecording()
     {
-        Debug.Log("Everyplay.StartRecording: recording is not supported here");
+        s_recording = true;
+        Debug.Log("Everyplay.StartRecording");
     }
 
     public static void StopRecording()
     {
+        s_recording = false;
         Debug.Log("Everyplay.StopRecording");
     }
 
@@ -25,6 +29,6 @@ public static class Everyplay
 
     public static void ShowSharingModal()
     {
-        Debug.Log("Everyplay.ShowSharingModal: no video to share");
+        Debug.Log("Everyplay.ShowSharingModal");
     }
 }
