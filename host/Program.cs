@@ -70,7 +70,7 @@ static class Program
                 field.onEndEdit.Invoke(field.text);
                 break;
             case "key":
-                Input.Set(words[1], float.Parse(words[2], CultureInfo.InvariantCulture));
+                Input.Set(string.Join(" ", words.Skip(1).Take(words.Length - 2)), float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture));
                 break;
             case "load":
                 Application.LoadLevel(words[1]);
@@ -110,7 +110,7 @@ static class Program
     {
         if (!t.gameObject.activeInHierarchy) return;
         string text = t.GetComponent<UnityEngine.UI.InputField>()?.text ?? t.GetComponent<UnityEngine.UI.Text>()?.text ?? t.GetComponent<TMPro.TMP_Text>()?.text;
-        Console.WriteLine(new string(' ', depth * 2) + t.name + (depth == 0 ? " at " + t.position : "") + (string.IsNullOrEmpty(text) ? "" : ": \"" + text + "\""));
+        Console.WriteLine(new string(' ', depth * 2) + t.name + (depth == 0 || t.GetComponent<Collider>() != null ? " at " + t.position : "") + (string.IsNullOrEmpty(text) ? "" : ": \"" + text + "\""));
         foreach (Transform child in t) Show(child, depth + 1);
     }
 }

@@ -291,6 +291,8 @@ namespace GameServer
             int damage = (int)Math.Round(power * (caster != null && caster.m_properties.TryGetValue("damage_mult", out mult) ? (int)mult / 100f : 1f));
             int hp = Math.Max(0, (int)target.m_properties["hp"] - damage);
             SetProperty(target, "hp", hp);
+            Console.WriteLine("Battle (" + Level + "): " + (caster == null ? "?" : caster.m_properties[ItemPropertiesName.Name]) + " hits "
+                + target.m_properties[ItemPropertiesName.Name] + ", hp " + hp);
             if (target.m_peer != null)
             {
                 Send(target.m_peer, EGameEventCode.PlayerDamage, new Sv2Cl_PlayerDamage { m_casterId = caster == null ? -1 : caster.m_id, m_chunk = chunk });
