@@ -353,7 +353,7 @@ namespace Core
 
         #region Views
 
-        // Views of items made before the level's rules were there: they learn the properties once started.
+        // Views of items made before the level's rules were there: they learn the properties once attached.
         void SpawnPendingViews()
         {
             if (m_rules == null)
@@ -365,7 +365,7 @@ namespace Core
             foreach (Item item in arPending)
             {
                 SpawnView(item);
-                NetGame.ApplySetPropertyNextFrame(item);
+                item.ApplySetProperty();
             }
         }
 

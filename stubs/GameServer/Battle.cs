@@ -126,9 +126,10 @@ namespace GameServer
         }
 
         // Each team in a row on its own side of the level's centre, a few metres apart, facing the other.
-        static void PlaceAtSpawn(BattleItem item)
+        void PlaceAtSpawn(BattleItem item)
         {
-            item.m_position = new Vec3((item.m_id % 8) * 3f - 12f, 1f, item.Team == 1 ? -30f : 30f);
+            int place = m_items.Contains(item) ? m_items.IndexOf(item) : m_items.Count;
+            item.m_position = new Vec3(place * 3f - 12f, 1f, item.Team == 1 ? -30f : 30f);
             item.m_rotation = item.Team == 1 ? 0f : (float)Math.PI;
         }
 

@@ -86,7 +86,7 @@ namespace Tests
             TeamListDlg list = UnityEngine.Object.FindObjectOfType<TeamListDlg>();
             Func<InGameTeamListElement[]> rows = () => list.m_myTeamList.GetComponentsInChildren<InGameTeamListElement>();
             // The avatar and the three bots, with their kills.
-            Assert.Equal(4, rows().Length);
+            Assert.True(Play.Until(() => rows().Length == 4));
             Assert.Contains(rows(), r => r.m_name.text == NetGame.Instance.Avatar.Name);
             Assert.All(rows(), r => Assert.Equal("0", r.m_kills.text));
 

@@ -26,7 +26,6 @@ namespace MMO.Client.Unity
         Core.GameSettings m_settings;
         Peer m_peer;
         Dictionary<int, Item> m_items = new Dictionary<int, Item>();
-        List<Item> m_arNewViews = new List<Item>();
 
         public NetGame(Core.GameSettings settings)
         {
@@ -83,22 +82,7 @@ namespace MMO.Client.Unity
 
         public void Update()
         {
-            List<Item> arStarted = m_arNewViews;
-            m_arNewViews = new List<Item>();
-            foreach (Item item in arStarted)
-            {
-                if (m_items.ContainsKey(item.Id))
-                {
-                    item.ApplySetProperty();
-                }
-            }
             m_peer.Service();
-        }
-
-        // Views made this frame start before the next: then they learn all the item's properties.
-        internal void ApplySetPropertyNextFrame(Item item)
-        {
-            m_arNewViews.Add(item);
         }
 
         // Ends the connection on purpose (code says why); that is not reported as a lost connection.
@@ -438,12 +422,12 @@ namespace MMO.Client.Unity
                 Scene.Attach(item);
             }
 
-            // The game attaches the item's view here; the view learns all the properties once it has started.
+            // The game attaches the item's view here; the view then learns all the properties.
             if (OnItemCreated != null)
             {
                 OnItemCreated(item);
             }
-            ApplySetPropertyNextFrame(item);
+            item.ApplySetProperty();
         }
 
         void DestroyItem(int iItemId)
