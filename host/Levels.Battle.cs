@@ -75,6 +75,7 @@ public static partial class Levels
         Child<UI.Battle.Radar>(rules.m_canvas, "Radar");
         BattleHudWeapons(rules);
 
+        BattleHudMaps(rules);
         Camera camera = new GameObject("Main Camera").AddComponent<Camera>();
         camera.gameObject.tag = "MainCamera";
         camera.transform.position = new Vector3(0f, 10f, -10f);

@@ -128,6 +128,7 @@ public static partial class Levels
         HangarMoney(screen);
         HangarOptions(screen);
         HangarCustomGame(screen);
+        HangarCamera(screen);
         Hide(screen.m_arsenal, screen.m_garage, screen.m_social, screen.m_changeNameDlg, screen.m_socialDlg, screen.m_rateUsDlg,
             screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn,
             loadout);

@@ -134,6 +134,7 @@ namespace UnityEngine
                 }
             RunMessage("FixedUpdate");
             FixedStep?.Invoke();
+            EventSystems.PointerInput.Process();
             RunMessage("Update");
             RunCoroutines(false);
             RunInvokes();

@@ -37,7 +37,8 @@ namespace UnityEngine
         [SerializeField] bool m_CustomAspect;
 
         public static Camera main { get { return allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")); } }
-        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); } }
+        // The enabled cameras, those drawing to the screen before those drawing into a texture, as Unity lists them.
+        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.enabled).OrderBy(c => c.targetTexture != null).ToArray(); } }
 
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }

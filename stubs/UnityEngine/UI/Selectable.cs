@@ -14,7 +14,7 @@ namespace UnityEngine.UI
         [SerializeField] Graphic m_TargetGraphic;
 
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public Transition transition { get { return m_Transition; } }
+        public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
 
         // Unity's editor points the target graphic at the object's own Graphic when the component is added; here that
         // happens the first time it is read while unset.
