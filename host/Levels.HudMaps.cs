@@ -1,7 +1,7 @@
 // The battle HUD's maps, input widgets and cameras: the level's tile map (ground walled round, each tile shown on the
 // mini-map) with the mini-map's icon prefabs and layers, the radar of the players nearby, the top-down camera that renders
 // the radar into its texture (with the tactics switch and the shadow projector that the quality check turns), the move
-// joystick on its panel, the sprint and jump hold buttons, and the air controls' blinking jump button;
+// joystick on its panel, the attack stick, the sprint and jump hold buttons, and the air controls' blinking jump button;
 // in the hangar, the camera on its pivots that a drag on the screen turns.
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -60,6 +60,10 @@ public static partial class Levels
         panel.transform.position = new Vector3(320f, 360f, 0f);
         panel.m_strName = "move";
         panel.m_joystick = Replace(panel.m_joystick, Stick(panel, "move", new Vector3(200f, 200f, 0f)));
+        // The attack stick: held inside its dead zone it fires; pushed aside it turns the camera.
+        Joystick attack = Stick(hud.m_gameControlls, "attack", new Vector3(1080f, 200f, 0f));
+        attack.m_ZThreshold = 0.5f;
+        hud.m_attackButton = Replace(hud.m_attackButton, attack.transform);
         UI.Buttons.HoldButton sprint = Child<UI.Buttons.HoldButton>(hud.m_gameControlls, "sprint");
         sprint.transform.position = new Vector3(1180f, 360f, 0f);
         sprint.m_tickSend = true;

@@ -17,7 +17,7 @@ namespace Tests
     {
         void IDisposable.Dispose()
         {
-            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            CombatTests.PressAttack(false);
             Core.Game.Instance.EndGame();
             Dispose();
         }
@@ -72,7 +72,7 @@ namespace Tests
         static void Fire(Item item)
         {
             CombatTests.AimAt(item);
-            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            CombatTests.PressAttack(true);
         }
 
         // A bot of the team, else of the player's enemies.
@@ -97,9 +97,9 @@ namespace Tests
             // cooldown.
             pistol.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.Equal(player.Weapons[1], player.ActiveWeapon);
-            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            CombatTests.PressAttack(true);
             Assert.True(Play.Until(() => player.Weapons[1].BaseWeapon.CurrBulletsCount < 12, 2f));
-            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            CombatTests.PressAttack(false);
             Play.Frames(1);
             Assert.Same(player.Weapons[1].m_icon, UnityEngine.Object.FindObjectOfType<LocalPLayerActiveSlotView>().m_icon.sprite);
             UnityEngine.Object.FindObjectOfType<UI.Battle.BattleUi>().m_inGameGui.Find("ReloadBtn").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
@@ -191,7 +191,7 @@ namespace Tests
             Item bot = Bot();
             Fire(bot);
             Assert.True(Play.Until(() => hud.m_killsCount.text == "1", 10f), "hp " + bot.Property["hp"]);
-            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            CombatTests.PressAttack(false);
 
             // The second player hits it: the blood flashes, and the marker turns toward the shooter's side, then both fade.
             int iSecond;

@@ -13,7 +13,7 @@ namespace Tests
     {
         void IDisposable.Dispose()
         {
-            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            CombatTests.PressAttack(false);
             PlayerPrefs.SetInt(Core.GameSettings.PlayerPrefs_AutoAttack, 0);
             Core.GameSettings.ApplyAutoAttack();
             Core.Game.Instance.EndGame();
@@ -33,6 +33,15 @@ namespace Tests
             Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null
                 && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null && LevelObjects.Player.ActiveCamera != null));
             return Core.Game.Instance.Rules.LocalPlayer;
+        }
+
+        // The player's finger on the HUD's attack stick, inside its dead zone: it fires without turning.
+        internal static void PressAttack(bool down)
+        {
+            Input.Set("mouseX", 1080f);
+            Input.Set("mouseY", 200f);
+            Input.Set("Mouse0", down ? 1f : 0f);
+            Play.Frames(1);
         }
 
         // An enemy bot, once the world's items are all there.
@@ -89,7 +98,7 @@ namespace Tests
             Item bot = EnemyBot();
             int hp = (int)bot.Property["hp"];
             AimAt(bot);
-            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            CombatTests.PressAttack(true);
             Assert.True(Play.Until(() => (int)bot.Property["hp"] < hp, 5f));
             Assert.True(Play.Until(() => bot.State != EItemStates.Alive, 10f), "hp " + bot.Property["hp"]);
             Assert.Equal(0, (int)bot.Property["hp"]);
@@ -128,9 +137,9 @@ namespace Tests
             WalkUpTo(bot, 40f);
             player.SetActiveWeapon(player.Weapons[(int)Core.Weapon.ESlotType.GRENADE]);
             AimAt(bot);
-            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            CombatTests.PressAttack(true);
             Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<LevelObjects.Bullet>() != null, 3f));
-            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            CombatTests.PressAttack(false);
             Assert.True(Play.Until(() => (int)bot.Property["hp"] < hp, 5f), "bullets " + NetGame.Instance.Items[EItemType.Bullet].Count);
         }
    
