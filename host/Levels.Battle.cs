@@ -57,6 +57,13 @@ public static partial class Levels
         destroyBase.m_blueFlag = Child<MMO.Client.Unity.World.Objects.Destroyable>(destroyBase, "BlueBase");
         destroyBase.m_redFlag.transform.position = new Vector3(-40f, 0f, 0f);
         destroyBase.m_blueFlag.transform.position = new Vector3(40f, 0f, 0f);
+        // Each base's own-team marker, shown to that team's players.
+        foreach (MMO.Client.Unity.World.Objects.Destroyable flag in new[] { destroyBase.m_redFlag, destroyBase.m_blueFlag })
+        {
+            Rules.TeamVisibleChange mark = Child<Rules.TeamVisibleChange>(flag, "OwnBaseMark");
+            mark.m_iTeamId = flag == destroyBase.m_redFlag ? 1 : 2;
+            mark.m_bVisibleIfFriend = true;
+        }
         return destroyBase;
     }
 

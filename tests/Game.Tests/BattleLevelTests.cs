@@ -54,6 +54,10 @@ namespace Tests
             // Each base's bar is filled from the hp of the server's object of its name.
             Assert.True(Play.Until(() => rules.m_redFlagHpView.fillAmount == 1f && rules.m_blueFlagHpView.fillAmount == 1f));
             Assert.Equal(GameServer.Battle.BASE_HP, rules.m_redFlag.hpMax);
+            // The own base's marker shows to the local team only.
+            MMO.Client.Unity.World.Objects.Destroyable own = avatar.Team == 1 ? rules.m_redFlag : rules.m_blueFlag, other = own == rules.m_redFlag ? rules.m_blueFlag : rules.m_redFlag;
+            Assert.True(own.transform.Find("OwnBaseMark").gameObject.activeSelf);
+            Assert.False(other.transform.Find("OwnBaseMark").gameObject.activeSelf);
         }
 
         [Fact]
@@ -174,6 +178,39 @@ namespace Tests
             Assert.True(Play.Until(() => ui.m_connectionLostDlg.gameObject.activeSelf));
             ui.OnPressGameExit();
             Assert.True(Play.Until(() => Application.loadedLevelName == "MechAngar"));
+        }
+   
+        // An enemy's grenade explodes at the player's own base: its hp drop, and its bar flashes with the alarm.
+        [Fact]
+        public void AGrenadeAtTheOwnBaseLowersItsHpAndSoundsTheAlarm()
+        {
+            MyItem avatar = Enter();
+            Rules.DestroyBase rules = (Rules.DestroyBase)Core.Game.Instance.Rules;
+            MMO.Client.Unity.World.Objects.Destroyable own = avatar.Team == 1 ? rules.m_redFlag : rules.m_blueFlag;
+            // The alarm sounds at most every 5 s of the game's time.
+            Assert.True(Play.Until(() => rules.m_blueFlagHpView.fillAmount == 1f && Time.time > 5f));
+            BattleClient battle = new BattleClient(m_server);
+            OtherPlayer other = new OtherPlayer(m_server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
+            {
+                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, -1, 3, -1, -1 },
+            });
+            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            MMO.Common.Mathv.Vec3 at = new MMO.Common.Mathv.Vec3(own.transform.position.x, 0f, own.transform.position.z);
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.WeaponAttack, new WeaponAttack.Request
+            {
+                m_itemId = mine.m_itemId, m_weaponId = 3, m_slot = 4, m_position = at, m_direction = new MMO.Common.Mathv.Vec3(0f, 0f, 1f),
+            }));
+            ItemReplicationSnapshot grenade = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine && s.m_type == EItemType.Bullet);
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.CreateExplosion, new CreateExplosion.Request
+            {
+                m_position = at, m_bulletItemId = grenade.m_itemId, m_hitItemId = -1, m_weaponDbId = 3,
+            }));
+            Assert.True(Play.Until(() => own.hp < own.hpMax && rules.m_blueFlagHpView.fillAmount < 1f));
+            Assert.True(rules.m_audioBaseAttaked.isPlaying);
+            Assert.True(Play.Until(() => rules.m_blueFlagHpView.color != Color.white, 1f));
+            battle.Disconnect();
         }
     }
 }
