@@ -120,5 +120,20 @@ namespace Tests
             Assert.Equal(new[] { 0, 3, 4 }, new[] { root.layer, child.layer, grandChild.layer });
             UnityEngine.Object.DestroyImmediate(root);
         }
+   
+        // The factory's effects come from a pool: an effect whose time is up is handed out again.
+        [Fact]
+        public void AnEffectWhoseTimeIsUpIsHandedOutAgain()
+        {
+            Play.Device();
+            Transform prefab = LevelObjects.Factory.Instance.m_bullets[3].GetComponent<LevelObjects.Bullet>().m_explosionEffect;
+            ObjectInPool first = LevelObjects.Factory.Instance.SpawnEffect(prefab, Vector3.zero, Quaternion.identity, 0.1f);
+            ObjectInPool busy = LevelObjects.Factory.Instance.SpawnEffect(prefab, Vector3.zero, Quaternion.identity, 0.1f);
+            Assert.NotSame(first, busy);
+            Play.Until(() => false, 0.3f);
+            Assert.False(first.gameObject.activeSelf);
+            Assert.Same(first, LevelObjects.Factory.Instance.SpawnEffect(prefab, Vector3.one, Quaternion.identity, 1f));
+            Assert.True(first.gameObject.activeSelf);
+        }
     }
 }
