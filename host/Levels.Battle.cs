@@ -96,5 +96,6 @@ public static partial class Levels
 
         Root<LevelObjects.EnterToWorldListener>();
         Root<Utils.UpdateQueue>();
+        BattleObjects(rules);
     }
 }

@@ -420,6 +420,11 @@ namespace Core
                 // A bare body: the local player's on the layer that its own rays pass, another's on the body hit layer.
                 view = new GameObject(strName).transform;
                 view.gameObject.layer = typeof(T) == typeof(LevelObjects.Player) ? LOCAL_PLAYER_LAYER : BODY_HIT_LAYER;
+                // The local player's tag, which the props that it breaks look for.
+                if (typeof(T) == typeof(LevelObjects.Player))
+                {
+                    view.gameObject.tag = "Player";
+                }
                 view.position = vPos;
                 view.rotation = qRot;
                 view.parent = m_rules.transform;
