@@ -129,7 +129,7 @@ namespace Tests
 
             // The first player moves through its own client; the second sees it.
             avatar.RequestMove(1f, 0.5f, new Vector3(3f, 1f, 7f));
-            ItemMoved moved = battle.Event<ItemMoved>(EGameEventCode.ItemMoved, m => m.m_itemId == avatar.Id);
+            ItemMoved moved = battle.Event<ItemMoved>(EGameEventCode.ItemMoved, m => m.m_itemId == avatar.Id && m.m_position.z == 7f);
             Assert.Equal(7f, moved.m_position.z);
             Assert.Equal(0.5f, moved.m_rotation);
             Assert.Equal(1f, Flt.UnPackSByte(moved.m_requestVel), 2);

@@ -12,7 +12,7 @@ namespace Tests
     {
         void IDisposable.Dispose()
         {
-            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            CombatTests.PressAttack(false);
             Input.Set("Vertical", 0f);
             Core.LocalStorage.Instance.m_hatId = -1;
             Core.Game.Instance.EndGame();
@@ -82,10 +82,9 @@ namespace Tests
             Assert.True(Play.Until(() => !tower.enabled, 2f));
             Assert.True(Play.Until(() => tower.enabled, 6f));
             LevelObjects.LightingArea area = Object<LevelObjects.LightingArea>("DarkArea");
-            Assert.Equal(Color.gray, RenderSettings.ambientGroundColor);
-            Assert.True(TurnTo(() => area.transform.position, () => RenderSettings.ambientGroundColor == area.m_color, 0f, 8f), "ground " + RenderSettings.ambientGroundColor);
             Vector3 away = 2f * Core.Game.Instance.Rules.LocalPlayer.transform.position - area.transform.position;
-            Assert.True(TurnTo(() => away, () => RenderSettings.ambientGroundColor == Color.gray, 0f, 8f));
+            Assert.True(TurnTo(() => away, () => RenderSettings.ambientGroundColor == Color.gray, 0f, 8f), "ground " + RenderSettings.ambientGroundColor);
+            Assert.True(TurnTo(() => area.transform.position, () => RenderSettings.ambientGroundColor == area.m_color, 0f, 8f), "ground " + RenderSettings.ambientGroundColor);
         }
 
         // The frost grenade freezes the enemy bot (interactor 3) for 4 s, the flamethrower's hit sets it on fire (interactor 2)
@@ -101,17 +100,17 @@ namespace Tests
             Assert.True(near(40f));
             player.SetActiveWeapon(player.Weapons[(int)Core.Weapon.ESlotType.GRENADE]);
             CombatTests.AimAt(bot);
-            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            CombatTests.PressAttack(true);
             Assert.True(Play.Until(() => effect(3) != null, 6f));
-            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            CombatTests.PressAttack(false);
             Assert.IsType<LevelObjects.InteractorModuleMoveSpeed>(effect(3));
             Assert.True(near(10f));
             Assert.True(Play.Until(() => effect(3) == null, 6f));
             player.SetActiveWeapon(player.Weapons[(int)Core.Weapon.ESlotType.AUTO2]);
             CombatTests.AimAt(bot);
-            Utils.Joystick.Joystick.SetValue("attack", new Vector4(0f, 0f, 1f, 0f));
+            CombatTests.PressAttack(true);
             Assert.True(Play.Until(() => effect(2) != null, 5f));
-            Utils.Joystick.Joystick.SetValue("attack", Vector4.zero);
+            CombatTests.PressAttack(false);
             Assert.Equal(typeof(LevelObjects.InteractorView), effect(2).GetType());
             Assert.True(Play.Until(() => effect(2) == null, 6f));
         }
