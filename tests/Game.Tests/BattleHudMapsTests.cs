@@ -164,6 +164,7 @@ namespace Tests
             Enter("MapDomination");
             Rules.GameRules rules = Core.Game.Instance.Rules;
             // Each teammate's view has a label under the rules' label root, in the friend's colour; enemies have none.
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<LevelObjects.ForeignPlayer>().Length == GameServer.Battle.BOTS));
             LevelObjects.ForeignPlayer[] others = UnityEngine.Object.FindObjectsOfType<LevelObjects.ForeignPlayer>();
             Assert.True(Play.Until(() => rules.m_lablesRoot.GetComponentsInChildren<UI.ObjectLable>().Length == others.Count(p => p.Item.Team == NetGame.Instance.Avatar.Team)));
             UI.ObjectLable label = rules.m_lablesRoot.GetComponentsInChildren<UI.ObjectLable>().First();

@@ -38,6 +38,8 @@ namespace Tests
         // The player's finger on the HUD's attack stick, inside its dead zone: it fires without turning.
         internal static void PressAttack(bool down)
         {
+            Input.Set("Mouse0", 0f);
+            Play.Frames(1);
             Input.Set("mouseX", 1080f);
             Input.Set("mouseY", 200f);
             Input.Set("Mouse0", down ? 1f : 0f);
