@@ -110,6 +110,8 @@ static class Program
     {
         if (!t.gameObject.activeInHierarchy) return;
         string text = t.GetComponent<UnityEngine.UI.InputField>()?.text ?? t.GetComponent<UnityEngine.UI.Text>()?.text ?? t.GetComponent<TMPro.TMP_Text>()?.text;
+        UnityEngine.UI.Image image = t.GetComponent<UnityEngine.UI.Image>();
+        if (string.IsNullOrEmpty(text) && image != null && image.fillAmount < 1f) text = "filled " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture);
         Console.WriteLine(new string(' ', depth * 2) + t.name + (depth == 0 || t.GetComponent<Collider>() != null ? " at " + t.position : "") + (string.IsNullOrEmpty(text) ? "" : ": \"" + text + "\""));
         foreach (Transform child in t) Show(child, depth + 1);
     }
