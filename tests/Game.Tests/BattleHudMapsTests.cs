@@ -42,17 +42,6 @@ namespace Tests
             Input.Set("Mouse0", down ? 1f : 0f);
         }
 
-        // A second player of the same game enters its battle; returns its item id.
-        BattleClient Second(out int iItemId)
-        {
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            BattleClient battle = new BattleClient(m_server);
-            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1 });
-            iItemId = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine).m_itemId;
-            return battle;
-        }
-
         [Fact]
         public void TheMiniMapDrawsTheTilesMirroredForTeamOneAndTheRadarShowsThePlayersWithin200m()
         {
@@ -72,8 +61,8 @@ namespace Tests
             Assert.Equal(drawn(other), building.localPosition);
 
             // The second player, near: a blip of its side at its offset, half a pixel a metre; gone once 200 m away.
-            int iSecond;
-            BattleClient battle = Second(out iSecond);
+            BattleClient battle = BattleClient.EnterSecond(m_server);
+            int iSecond = battle.Mine.m_itemId;
             UI.MiniMap.RadarView radar = UnityEngine.Object.FindObjectOfType<UI.MiniMap.RadarView>();
             Item second = null;
             Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, iSecond, out second)));

@@ -32,23 +32,12 @@ namespace Tests
             Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null));
         }
 
-        // A second player of the same game enters its battle; returns its item id.
-        BattleClient Second(out int iItemId)
-        {
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            BattleClient battle = new BattleClient(m_server);
-            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1 });
-            iItemId = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine).m_itemId;
-            return battle;
-        }
-
         [Fact]
         public void AnEmojiPressedInTheDialogReachesTheOthersAndTheDialogStaysShutForFourSeconds()
         {
             Enter("Map");
-            int iSecond;
-            BattleClient battle = Second(out iSecond);
+            BattleClient battle = BattleClient.EnterSecond(m_server);
+            int iSecond = battle.Mine.m_itemId;
             // The second player's emoji reaches the first one's item of it.
             Item second = null;
             string shown = null;
@@ -90,8 +79,8 @@ namespace Tests
             Assert.Contains(rows(), r => r.m_name.text == NetGame.Instance.Avatar.Name);
             Assert.All(rows(), r => Assert.Equal("0", r.m_kills.text));
 
-            int iSecond;
-            BattleClient battle = Second(out iSecond);
+            BattleClient battle = BattleClient.EnterSecond(m_server);
+            int iSecond = battle.Mine.m_itemId;
             Assert.True(battle.Until(() => rows().Length == 5));
             Item second;
             Assert.True(NetGame.Instance.TryGetItem(EItemType.Player, iSecond, out second));
@@ -127,8 +116,8 @@ namespace Tests
             Assert.Equal("0", enemy.m_cout.text);
 
             // The second player, of the other team, holds point B: the enemy's score grows, the own team's stays.
-            int iSecond;
-            BattleClient battle = Second(out iSecond);
+            BattleClient battle = BattleClient.EnterSecond(m_server);
+            int iSecond = battle.Mine.m_itemId;
             battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = iSecond, m_position = new MMO.Common.Mathv.Vec3(1f, 1f, 0f) });
             Assert.True(Play.Until(() => enemy.m_cout.text == "1", 8f), enemy.m_cout.text);
             Assert.Equal(1f / 3f, enemy.m_progress.fillAmount, 3);

@@ -46,17 +46,6 @@ namespace Tests
             return UnityEngine.Object.FindObjectsOfType<ActivePickUpViewSlot>().Where(s => s.gameObject.activeInHierarchy).ToArray();
         }
 
-        // A second player of the other team enters the battle with a rifle in its slot 3; returns its item id.
-        BattleClient Second(out int iItemId)
-        {
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            BattleClient battle = new BattleClient(m_server);
-            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, 0 } });
-            iItemId = battle.Event<MMO.Common.NetData.ItemReplicationSnapshot>(EGameEventCode.ItemCreated, e => e.m_isMine).m_itemId;
-            return battle;
-        }
-
         // The second player's rifle shoots the item until its hp is down to that.
         static void Shoot(BattleClient battle, int iShooter, Item target, int hp = 0)
         {
@@ -134,8 +123,8 @@ namespace Tests
         public void AKillShowsARowInTheKillFeedForTwoAndAHalfSeconds()
         {
             Enter(-1, -1, -1, 0);
-            int iSecond;
-            BattleClient battle = Second(out iSecond);
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, 0 });
+            int iSecond = battle.Mine.m_itemId;
             Item bot = Bot(NetGame.Instance.Avatar.Team);
             Shoot(battle, iSecond, bot);
             KillList list = UnityEngine.Object.FindObjectOfType<KillList>();
@@ -153,8 +142,8 @@ namespace Tests
         {
             Enter(-1, -1, -1, 0);
             UI.Battle.BattleUi hud = UnityEngine.Object.FindObjectOfType<UI.Battle.BattleUi>();
-            int iSecond;
-            BattleClient battle = Second(out iSecond);
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, 0 });
+            int iSecond = battle.Mine.m_itemId;
             Shoot(battle, iSecond, NetGame.Instance.Avatar);
             Assert.True(Play.Until(() => hud.m_respTimeDlg.gameObject.activeSelf, 2f));
             Assert.Equal("5", hud.m_respTimeDlg.m_text.text);
@@ -194,8 +183,8 @@ namespace Tests
             CombatTests.PressAttack(false);
 
             // The second player hits it: the blood flashes, and the marker turns toward the shooter's side, then both fade.
-            int iSecond;
-            BattleClient battle = Second(out iSecond);
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, 0 });
+            int iSecond = battle.Mine.m_itemId;
             Assert.False(hud.m_blood.gameObject.activeSelf || hud.m_bloodTarget.gameObject.activeSelf);
             Shoot(battle, iSecond, NetGame.Instance.Avatar, (int)NetGame.Instance.Avatar.Property["hp"] - 1);
             Assert.True(Play.Until(() => hud.m_blood.gameObject.activeSelf && hud.m_bloodTarget.gameObject.activeSelf, 2f));

@@ -93,13 +93,7 @@ namespace Tests
             moved = player.transform.position;
 
             // A second player, matched into the same battle, finds the avatar where the server keeps it.
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            BattleClient battle = new BattleClient(m_server);
-            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
-            {
-                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, 0, -1, -1, -1 },
-            }));
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, 0, -1, -1, -1 });
             ItemReplicationSnapshot first = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_itemId == avatar.Id);
             Assert.Equal(moved.x, first.m_position.x, 1);
             Assert.Equal(moved.z, first.m_position.z, 1);
@@ -120,14 +114,8 @@ namespace Tests
         {
             Enter();
             Assert.True(Play.Until(() => Core.Game.Instance.Rules.LocalPlayer != null));
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            BattleClient battle = new BattleClient(m_server);
-            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
-            {
-                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, 0, -1, -1, -1 },
-            }));
-            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, 0, -1, -1, -1 });
+            ItemReplicationSnapshot mine = battle.Mine;
             Item second = null;
             Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, mine.m_itemId, out second) && View(second) == null && second.UserData != null));
             Transform view = ((Core.ItemUserData)second.UserData).m_unityObject;
@@ -154,11 +142,8 @@ namespace Tests
         public void AMoveFarOffSnapsTheViewThere()
         {
             Enter();
-            BattleClient battle = new BattleClient(m_server);
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1 });
-            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            BattleClient battle = BattleClient.EnterSecond(m_server);
+            ItemReplicationSnapshot mine = battle.Mine;
             Item second = null;
             Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, mine.m_itemId, out second) && second.UserData != null));
             Transform view = ((Core.ItemUserData)second.UserData).m_unityObject;
@@ -189,14 +174,8 @@ namespace Tests
             MMO.Client.Unity.World.Objects.Destroyable own = avatar.Team == 1 ? rules.m_redFlag : rules.m_blueFlag;
             // The alarm sounds at most every 5 s of the game's time.
             Assert.True(Play.Until(() => rules.m_blueFlagHpView.fillAmount == 1f && Time.time > 5f));
-            BattleClient battle = new BattleClient(m_server);
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
-            {
-                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, -1, 3, -1, -1 },
-            });
-            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, -1, 3, -1, -1 });
+            ItemReplicationSnapshot mine = battle.Mine;
             MMO.Common.Mathv.Vec3 at = new MMO.Common.Mathv.Vec3(own.transform.position.x, 0f, own.transform.position.z);
             Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.WeaponAttack, new WeaponAttack.Request
             {

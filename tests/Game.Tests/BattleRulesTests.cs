@@ -125,11 +125,8 @@ namespace Tests
             Assert.Equal(new[] { "A", "B", "C" }, views.Where(v => v.UiMode).Select(v => v.m_pointName.text).OrderBy(n => n));
 
             // A second player, of the other team, stands alone in point B: its team fills the capture and holds B.
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            BattleClient battle = new BattleClient(m_server);
-            battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request { m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1 });
-            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            BattleClient battle = BattleClient.EnterSecond(m_server);
+            ItemReplicationSnapshot mine = battle.Mine;
             int team = (int)PropertyValue.ToTable(mine.m_properties)["team"];
             Assert.NotEqual(NetGame.Instance.Avatar.Team, team);
             battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = mine.m_itemId, m_position = new MMO.Common.Mathv.Vec3(1f, 1f, 0f) });

@@ -31,6 +31,24 @@ namespace Tests
         {
             return Event((byte)code, match);
         }
+
+        // The second player's avatar, once it has entered.
+        public ItemReplicationSnapshot Mine { get; private set; }
+
+        // The account "second", matched into the running game, enters its battle with that loadout (the weapon ids by
+        // slot).
+        public static BattleClient EnterSecond(GameServer.Reception server, int[] weapons = null)
+        {
+            OtherPlayer other = new OtherPlayer(server, "second");
+            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
+            BattleClient battle = new BattleClient(server);
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
+            {
+                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = weapons,
+            }));
+            battle.Mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            return battle;
+        }
     }
 
     public class BattleTests : ServerTest, IDisposable
@@ -115,14 +133,8 @@ namespace Tests
         public void ASecondPlayerSeesTheFirstAndItsMoveAndTheFirstSeesTheSecond()
         {
             MyItem avatar = Enter(m_server, 2);
-            OtherPlayer other = new OtherPlayer(m_server, "second");
-            Assert.NotNull(other.Send<GameRequest.Response>(EOperationCode.GameRequest, new GameRequest.Request { m_iVehicleId = 1 }));
-            BattleClient battle = new BattleClient(m_server);
-            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.EnterToWorld, new EnterToWorld.Request
-            {
-                m_accessToken = "second", m_vehicleId = 1, m_hatId = -1, m_parachuteId = -1, m_weapons = new[] { -1, -1, -1, 0, -1, -1, -1 },
-            }));
-            ItemReplicationSnapshot mine = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_isMine);
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, 0, -1, -1, -1 });
+            ItemReplicationSnapshot mine = battle.Mine;
             ItemReplicationSnapshot first = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_itemId == avatar.Id);
             Assert.False(first.m_isMine);
             Assert.Equal(2, PropertyValue.ToTable(first.m_properties)["vehicleId"]);
