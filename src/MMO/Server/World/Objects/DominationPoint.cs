@@ -1,13 +1,11 @@
 using System;
-using UnityEngine;
-using MMO.Client.Unity;
 using MMO.Client.Unity.World.Objects;
 
 namespace MMO.Server.World.Objects
 {
     // A point of the domination mode in the level. The server captures it (the team standing in it fills the capture
     // progress, and owns the point when it is full); the point follows the server's object of its name.
-    public class DominationPoint : MonoBehaviour
+    public class DominationPoint : SceneObjectFollower
     {
         // The point's name as the players read it.
         public string m_name;
@@ -20,32 +18,13 @@ namespace MMO.Server.World.Objects
         public int captureTeam { get; private set; }
         public float captureProgress { get; private set; }
 
-        SceneObjectWrapper m_object;
-
-        void Start()
+        protected override string[] Properties
         {
-            m_object = NetGame.Instance.Scene.Find(name);
-            m_object.PropertyChanged += OnPropertyChanged;
-            foreach (string strName in new[] { "team", "capture_team", "capture_progress" })
-            {
-                OnPropertyChanged(strName, m_object.GetProperty(strName));
-            }
+            get { return new[] { "team", "capture_team", "capture_progress" }; }
         }
 
-        void OnDestroy()
+        protected override void OnPropertyChanged(string strName, object value)
         {
-            if (m_object != null)
-            {
-                m_object.PropertyChanged -= OnPropertyChanged;
-            }
-        }
-
-        void OnPropertyChanged(string strName, object value)
-        {
-            if (value == null)
-            {
-                return;
-            }
             switch (strName)
             {
                 case "team":

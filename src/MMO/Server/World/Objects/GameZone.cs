@@ -1,13 +1,11 @@
 using System;
-using UnityEngine;
-using MMO.Client.Unity;
 using MMO.Client.Unity.World.Objects;
 
 namespace MMO.Server.World.Objects
 {
     // The battle-royale zone of the level. The server shrinks its circle (centre and radius, on the ground's x and z)
     // over the round toward the target circle; the zone follows the server's object of its name.
-    public class GameZone : MonoBehaviour
+    public class GameZone : SceneObjectFollower
     {
         public float radius;
         public float centerX;
@@ -16,32 +14,13 @@ namespace MMO.Server.World.Objects
         public float targetCenterX;
         public float targetCenterY;
 
-        SceneObjectWrapper m_object;
-
-        void Start()
+        protected override string[] Properties
         {
-            m_object = NetGame.Instance.Scene.Find(name);
-            m_object.PropertyChanged += OnPropertyChanged;
-            foreach (string strName in new[] { "radius", "centerX", "centerY", "targetRadius", "targetCenterX", "targetCenterY" })
-            {
-                OnPropertyChanged(strName, m_object.GetProperty(strName));
-            }
+            get { return new[] { "radius", "centerX", "centerY", "targetRadius", "targetCenterX", "targetCenterY" }; }
         }
 
-        void OnDestroy()
+        protected override void OnPropertyChanged(string strName, object value)
         {
-            if (m_object != null)
-            {
-                m_object.PropertyChanged -= OnPropertyChanged;
-            }
-        }
-
-        void OnPropertyChanged(string strName, object value)
-        {
-            if (value == null)
-            {
-                return;
-            }
             switch (strName)
             {
                 case "radius": radius = Convert.ToSingle(value); break;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace MMO.Client.Unity.World.Objects
 {
@@ -24,6 +25,43 @@ namespace MMO.Client.Unity.World.Objects
             if (PropertyChanged != null)
             {
                 PropertyChanged(strName, value);
+            }
+        }
+    }
+
+    // A level component that follows the server's scene object of its GameObject's name: from its start, it hears the
+    // values already there of the properties that it reads, then each property that the server sends.
+    public abstract class SceneObjectFollower : MonoBehaviour
+    {
+        SceneObjectWrapper m_object;
+
+        protected abstract string[] Properties { get; }
+
+        protected abstract void OnPropertyChanged(string strName, object value);
+
+        void Start()
+        {
+            m_object = NetGame.Instance.Scene.Find(name);
+            m_object.PropertyChanged += Hear;
+            foreach (string strName in Properties)
+            {
+                Hear(strName, m_object.GetProperty(strName));
+            }
+        }
+
+        void OnDestroy()
+        {
+            if (m_object != null)
+            {
+                m_object.PropertyChanged -= Hear;
+            }
+        }
+
+        void Hear(string strName, object value)
+        {
+            if (value != null)
+            {
+                OnPropertyChanged(strName, value);
             }
         }
     }
