@@ -34,14 +34,6 @@ namespace Tests
             Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null));
         }
 
-        // The pointer, as the host's key command sets it.
-        static void Pointer(Vector3 at, bool down)
-        {
-            Input.Set("mouseX", at.x);
-            Input.Set("mouseY", at.y);
-            Input.Set("Mouse0", down ? 1f : 0f);
-        }
-
         [Fact]
         public void TheMiniMapDrawsTheTilesMirroredForTeamOneAndTheRadarShowsThePlayersWithin200m()
         {
@@ -91,29 +83,29 @@ namespace Tests
             Vector3 start = player.transform.position;
 
             // Pressed above its centre: the value points up, and the player walks; released, it springs back.
-            Pointer(move.transform.position + new Vector3(0f, 80f, 0f), true);
+            Play.Pointer(move.transform.position + new Vector3(0f, 80f, 0f), true);
             Play.Frames(2);
             Assert.True(move.IsUsing);
             Assert.Equal(0f, Joystick.GetValue("move").x, 3);
             Assert.Equal(80f / 113.137f, Joystick.GetValue("move").y, 3);
             Assert.True(Play.Until(() => (player.transform.position - start).magnitude > 2f, 5f), start + " " + player.transform.position);
-            Pointer(move.transform.position, false);
+            Play.Pointer(move.transform.position, false);
             Play.Frames(2);
             Assert.Equal(Vector4.zero, Joystick.GetValue("move"));
 
             // The jump button held: the player leaves the ground.
             float ground = player.transform.position.y;
-            Pointer(GameObject.Find("jump").transform.position, true);
+            Play.Pointer(GameObject.Find("jump").transform.position, true);
             Assert.True(Play.Until(() => player.transform.position.y > ground + 0.5f, 2f), "y " + player.transform.position.y);
-            Pointer(GameObject.Find("jump").transform.position, false);
+            Play.Pointer(GameObject.Find("jump").transform.position, false);
 
             // In edit mode, a press on the panel moves the joystick there and keeps its place.
             Utils.Joystick.JoystickPanel panel = move.GetComponentInParent<Utils.Joystick.JoystickPanel>();
             Vector3 place = move.transform.localPosition;
             panel.SwitchEditMode();
-            Pointer(new Vector3(400f, 500f, 0f), true);
+            Play.Pointer(new Vector3(400f, 500f, 0f), true);
             Play.Frames(1);
-            Pointer(new Vector3(400f, 500f, 0f), false);
+            Play.Pointer(new Vector3(400f, 500f, 0f), false);
             Play.Frames(1);
             Assert.Equal(new Vector3(400f, 500f, 0f), move.transform.position);
             Assert.Equal(move.transform.localPosition.x, PlayerPrefs.GetFloat("Joystick1.move.x"));
@@ -136,10 +128,10 @@ namespace Tests
 
             Transform icon = button.transform.GetChild(0);
             Vector3 up = icon.localPosition;
-            Pointer(button.transform.position, true);
+            Play.Pointer(button.transform.position, true);
             Play.Frames(1);
             Assert.Equal(up + new Vector3(0f, -9f, 0f), icon.localPosition);
-            Pointer(button.transform.position, false);
+            Play.Pointer(button.transform.position, false);
             Play.Frames(1);
             Assert.Equal(up, icon.localPosition);
             Assert.True(ui.m_gameControlls.gameObject.activeSelf);
@@ -224,15 +216,15 @@ namespace Tests
             Assert.Same(Camera.main.transform.parent, controller.m_cameraPivontH);
             Quaternion start = controller.m_cameraPivont.rotation;
             // A tenth of the screen to the right turns it 20 degrees, a tenth down tilts it 20 more, held while pressed.
-            Pointer(new Vector3(640f, 360f, 0f), true);
+            Play.Pointer(new Vector3(640f, 360f, 0f), true);
             Play.Frames(1);
-            Pointer(new Vector3(768f, 288f, 0f), true);
+            Play.Pointer(new Vector3(768f, 288f, 0f), true);
             Play.Frames(1);
             Assert.Equal((start * Quaternion.Euler(0f, 20f, 0f)).eulerAngles.y, controller.m_cameraPivont.rotation.eulerAngles.y, 1);
             Assert.Equal(50f, controller.m_cameraPivontH.localRotation.eulerAngles.x, 1);
-            Pointer(new Vector3(768f, 288f, 0f), false);
+            Play.Pointer(new Vector3(768f, 288f, 0f), false);
             Play.Frames(1);
-            Pointer(new Vector3(640f, 360f, 0f), false);
+            Play.Pointer(new Vector3(640f, 360f, 0f), false);
             Play.Frames(1);
             Assert.Equal((start * Quaternion.Euler(0f, 20f, 0f)).eulerAngles.y, controller.m_cameraPivont.rotation.eulerAngles.y, 1);
         }

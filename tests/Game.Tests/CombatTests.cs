@@ -40,9 +40,7 @@ namespace Tests
         {
             Input.Set("Mouse0", 0f);
             Play.Frames(1);
-            Input.Set("mouseX", 1080f);
-            Input.Set("mouseY", 200f);
-            Input.Set("Mouse0", down ? 1f : 0f);
+            Play.Pointer(new Vector3(1080f, 200f, 0f), down);
             Play.Frames(1);
         }
 

@@ -172,9 +172,7 @@ namespace Tests
 
             Cell target = grid.Cells[6, 0];
             Vector3 click = Camera.main.WorldToScreenPoint(target.WorldPos);
-            Input.Set("mouseX", click.x);
-            Input.Set("mouseY", click.y);
-            Input.Set("Mouse0", 1f);
+            Play.Pointer(click, true);
             List<Cell> visited = new List<Cell>();
             bool arrived = Play.Until(() =>
             {
@@ -182,9 +180,7 @@ namespace Tests
                 if (visited.LastOrDefault() != at) visited.Add(at);
                 return at == target;
             });
-            Input.Set("Mouse0", 0f);
-            Input.Set("mouseX", 0f);
-            Input.Set("mouseY", 0f);
+            Play.Pointer(Vector3.zero, false);
             Assert.True(arrived);
 
             // It went through each cell of the path that Seeker finds, in order (through the gap in the wall).

@@ -78,6 +78,14 @@ namespace Tests
         {
             for (int i = 0; i < count; i++) EngineLoop.Frame();
         }
+
+        // The pointer, as the host's key command sets it.
+        public static void Pointer(Vector3 at, bool down)
+        {
+            Input.Set("mouseX", at.x);
+            Input.Set("mouseY", at.y);
+            Input.Set("Mouse0", down ? 1f : 0f);
+        }
     }
 }
 
