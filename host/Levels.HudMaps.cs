@@ -79,6 +79,10 @@ public static partial class Levels
         jumpFromAir.transform.position = new Vector3(640f, 160f, 0f);
         Child<Image>(jumpFromAir, "Icon");
         jumpFromAir.onClick.AddListener(hud.OnPressJumpFromAir);
+        // The video record button, top right: its look blinks red while it records.
+        hud.m_videorecordBtn.gameObject.AddComponent<Image>();
+        hud.m_videorecordBtn.transform.position = new Vector3(1220f, 660f, 0f);
+        hud.m_videorecordBtn.onClick.AddListener(hud.OnPressVideorecordBtn);
     }
 
     // A joystick of that value name whose stick springs back: 200 px across, its stick 80 px.

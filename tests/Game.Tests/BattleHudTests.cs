@@ -153,8 +153,9 @@ namespace Tests
 
             ui.OnPressShowMap();
             Assert.True(ui.m_map.gameObject.activeSelf);
-            ui.OnPressVideorecordBtn();
+            ui.m_videorecordBtn.onClick.Invoke();
             Assert.True(Everyplay.IsRecording());
+            Assert.True(Play.Until(() => ui.m_videorecordBtn.image.color == Color.red, 1f));
         }
     }
 }

@@ -298,13 +298,15 @@ namespace Tests
         }
     }
 
-    // Fails the test that logs an error or exception: the player loop logs what a message throws and goes on.
+    // Fails the test that logs an error or exception: the player loop logs what a message throws and goes on. What a
+    // former test left running goes with its level first.
     public abstract class LoggedErrors : System.IDisposable
     {
         readonly List<string> m_errors = new List<string>();
 
         protected LoggedErrors()
         {
+            Play.Load("Empty");
             Application.logMessageReceived += OnLog;
         }
 
