@@ -15,8 +15,23 @@ using Object = UnityEngine.Object;
 
 namespace Tests
 {
-    public class OptionsTests : ServerTest
+    public class OptionsTests : ServerTest, System.IDisposable
     {
+        // The sound and auto-attack go back to a new install's, or the battles of the tests that follow lose their
+        // attack stick.
+        void System.IDisposable.Dispose()
+        {
+            foreach (string option in new[] { GameSettings.PlayerPrefs_Sound, GameSettings.PlayerPrefs_AutoAttack })
+            {
+                PlayerPrefs.SetInt(option, 0);
+                PlayerPrefs.SetInt("OptionsDlg" + option, 0);
+            }
+            GameSettings.onChangeAutoAttack = null;
+            GameSettings.ApplySound();
+            GameSettings.ApplyAutoAttack();
+            Dispose();
+        }
+
         [Fact]
         public void OptionsApplyAndAreReadBackByTheNextDialog()
         {
