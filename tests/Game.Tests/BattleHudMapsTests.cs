@@ -23,21 +23,10 @@ namespace Tests
             Dispose();
         }
 
-        // Matched from the hangar into a battle of that level.
-        void Enter(string level)
-        {
-            m_server.Maps = new[] { level };
-            m_server.SetGameServers("EU");
-            Play.Hangar(m_server);
-            Play.Click("SelectCharacterScreen/m_startBtn");
-            Assert.True(Play.Until(() => Application.loadedLevelName == level && NetGame.Instance != null && NetGame.Instance.Avatar != null));
-            Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null));
-        }
-
         [Fact]
         public void TheMiniMapDrawsTheTilesMirroredForTeamOneAndTheRadarShowsThePlayersWithin200m()
         {
-            Enter("MapDomination");
+            Play.Battle(m_server, "MapDomination");
             Rules.GameRules rules = Core.Game.Instance.Rules;
             UI.MiniMap.View view = rules.MiniMap;
             // An icon for each of the 64 tiles on the layer of its kind: 28 walls round, one building, at its cell (2, 5)
@@ -75,7 +64,7 @@ namespace Tests
         [Fact]
         public void TheJoysticksAndHoldButtonsPressedWithThePointerMoveAndJumpThePlayer()
         {
-            Enter("MapDestroyBase");
+            Play.Battle(m_server, "MapDestroyBase");
             LevelObjects.Player player = Core.Game.Instance.Rules.LocalPlayer;
             Assert.True(Play.Until(() => Core.Game.Instance.Rules.m_canvas.m_gameControlls.gameObject.activeInHierarchy));
             Joystick move = UnityEngine.Object.FindObjectsOfType<Joystick>().Single(j => j.m_name == "move");
@@ -117,7 +106,7 @@ namespace Tests
         [Fact]
         public void TheBlinkingJumpFromTheAircraftSinksItsContentWhilePressedAndDropsThePlayer()
         {
-            Enter("Map");
+            Play.Battle(m_server, "Map");
             UI.Battle.BattleUi ui = Core.Game.Instance.Rules.m_canvas;
             Assert.True(Play.Until(() => ui.m_airControlls.gameObject.activeSelf, 20f));
             UI.ButtonContentAnimator button = ui.m_airControlls.GetComponentInChildren<UI.ButtonContentAnimator>();
@@ -142,7 +131,7 @@ namespace Tests
         [Fact]
         public void ATeammatesLabelFollowsItOnScreenWithItsHpLockOnAndEmojiAndTheCamerasFollowTheirSettings()
         {
-            Enter("MapDomination");
+            Play.Battle(m_server, "MapDomination");
             Rules.GameRules rules = Core.Game.Instance.Rules;
             // Each teammate's view has a label under the rules' label root, in the friend's colour; enemies have none.
             Assert.True(Play.Until(() => UnityEngine.Object.FindObjectsOfType<LevelObjects.ForeignPlayer>().Length == GameServer.Battle.BOTS));

@@ -23,13 +23,7 @@ namespace Tests
         // Matched from the hangar into a battle of that level, with that weapon in hand.
         void Enter(string level, int weaponInHand = -1)
         {
-            m_server.Maps = new[] { level };
-            m_server.SetGameServers("EU");
-            Play.Hangar(m_server);
-            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO2] = weaponInHand;
-            Play.Click("SelectCharacterScreen/m_startBtn");
-            Assert.True(Play.Until(() => Application.loadedLevelName == level && NetGame.Instance != null && NetGame.Instance.Avatar != null));
-            Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null));
+            Play.Battle(m_server, level, slots => slots[(int)Core.Weapon.ESlotType.AUTO2] = weaponInHand);
         }
 
         [Fact]

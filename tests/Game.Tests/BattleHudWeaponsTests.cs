@@ -25,15 +25,10 @@ namespace Tests
         // Matched from the hangar into a destroy-the-base battle with the rifle in hand and the loadout's other weapons.
         LevelObjects.Player Enter(params int[] slots)
         {
-            m_server.Maps = new[] { "MapDestroyBase" };
-            m_server.SetGameServers("EU");
-            Play.Hangar(m_server);
-            for (int i = 0; i < slots.Length; i++) Core.LocalStorage.Instance.m_mechSlots[i] = slots[i];
-            Play.Click("SelectCharacterScreen/m_startBtn");
-            Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null
-                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null));
+            LevelObjects.Player player = Play.Battle(m_server, "MapDestroyBase", loadout => slots.CopyTo(loadout, 0));
+            Assert.True(Play.Until(() => player.ActiveWeapon != null));
             Play.Frames(2);
-            return Core.Game.Instance.Rules.LocalPlayer;
+            return player;
         }
 
         static LocalPlayerWeaponSlot Slot(ESlotType type)

@@ -23,16 +23,14 @@ namespace Tests
         // Matched from the hangar into a destroy-the-base battle (no drop), with the player's view and weapon there.
         LevelObjects.Player Enter(int weaponInHand = 0)
         {
-            m_server.Maps = new[] { "MapDestroyBase" };
-            m_server.SetGameServers("EU");
-            Play.Hangar(m_server);
             // The weapon (the rifle) in the slot that is in hand at spawn, and a grenade.
-            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO2] = weaponInHand;
-            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.GRENADE] = 3;
-            Play.Click("SelectCharacterScreen/m_startBtn");
-            Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null
-                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null && LevelObjects.Player.ActiveCamera != null));
-            return Core.Game.Instance.Rules.LocalPlayer;
+            LevelObjects.Player player = Play.Battle(m_server, "MapDestroyBase", slots =>
+            {
+                slots[(int)Core.Weapon.ESlotType.AUTO2] = weaponInHand;
+                slots[(int)Core.Weapon.ESlotType.GRENADE] = 3;
+            });
+            Assert.True(Play.Until(() => player.ActiveWeapon != null && LevelObjects.Player.ActiveCamera != null));
+            return player;
         }
 
         // The player's finger on the HUD's attack stick, inside its dead zone: it fires without turning.

@@ -22,15 +22,13 @@ namespace Tests
         // Matched from the hangar into a destroy-the-base battle, with that weapon in hand and that grenade.
         LevelObjects.Player Enter(int weaponInHand = 0, int grenade = 3)
         {
-            m_server.Maps = new[] { "MapDestroyBase" };
-            m_server.SetGameServers("EU");
-            Play.Hangar(m_server);
-            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO2] = weaponInHand;
-            Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.GRENADE] = grenade;
-            Play.Click("SelectCharacterScreen/m_startBtn");
-            Assert.True(Play.Until(() => Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null
-                && Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon != null && LevelObjects.Player.ActiveCamera != null));
-            return Core.Game.Instance.Rules.LocalPlayer;
+            LevelObjects.Player player = Play.Battle(m_server, "MapDestroyBase", slots =>
+            {
+                slots[(int)Core.Weapon.ESlotType.AUTO2] = weaponInHand;
+                slots[(int)Core.Weapon.ESlotType.GRENADE] = grenade;
+            });
+            Assert.True(Play.Until(() => player.ActiveWeapon != null && LevelObjects.Player.ActiveCamera != null));
+            return player;
         }
 
         static T Object<T>(string name) where T : Component

@@ -68,6 +68,19 @@ namespace Tests
             }
         }
 
+        // Matched from the hangar into a battle of that level, the loadout's weapon slots set by the call before the start,
+        // until the local player stands in the level.
+        public static LevelObjects.Player Battle(GameServer.Reception server, string level, Action<int[]> slots = null)
+        {
+            server.Maps = new[] { level };
+            server.SetGameServers("EU");
+            Hangar(server);
+            slots?.Invoke(Core.LocalStorage.Instance.m_mechSlots);
+            Click("SelectCharacterScreen/m_startBtn");
+            Xunit.Assert.True(Until(() => Application.loadedLevelName == level && Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null));
+            return Core.Game.Instance.Rules.LocalPlayer;
+        }
+
         // Presses the button at that object path, as the host's click does.
         public static void Click(string path)
         {
