@@ -443,11 +443,11 @@ namespace Core
                 T body = view.gameObject.AddComponent<T>();
                 LevelObjects.Player player = body as LevelObjects.Player;
                 LevelObjects.ForeignPlayer foreign = body as LevelObjects.ForeignPlayer;
-                // Its own sounds, which go with it, not with the body that the level's first ones were made for.
                 if (player != null)
                 {
                     // Its aim and shots pass its own body, hidden bodies, the ignored layer and the air zone.
                     player.m_weaponsRayMode = ~((1 << LOCAL_PLAYER_LAYER) | (1 << 9) | (1 << 2) | (1 << 20));
+                    // Its own sounds, which go with it, not with the body that the level's first ones were made for.
                     player.m_moveSounds = Sound(view, "MoveSounds");
                     player.m_painSounds = Sound(view, "PainSounds");
                     player.m_jumpSounds = Sound(view, "JumpSounds");
