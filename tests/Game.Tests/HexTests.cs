@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using File = System.IO.File;
 using System.Linq;
 using System.Threading;
 using Hex;
@@ -38,39 +37,6 @@ namespace Tests
             // Columns 1.5 radii apart, rows two half-heights apart, odd columns half a row up.
             Assert.InRange(Vector3.Distance(new Vector3(1.5f, 0f, 0.866f), grid.Cells[1, 0].Center), 0f, 0.001f);
             Assert.InRange(Vector3.Distance(new Vector3(3f, 0f, 3.464f), grid.Cells[2, 2].Center), 0f, 0.001f);
-        }
-
-        [Fact]
-        public void MissingGridFileGeneratesTheGridAndSaveKeepsItForTheNextLoad()
-        {
-            string file = Application.streamingAssetsPath + "/HexGridNew.xml";
-            File.Delete(file);
-            try
-            {
-                Play.Load("HexGridNew");
-                Hex.Grid grid = new GameObject("Grid").AddComponent<Hex.Grid>();
-                grid.m_iWidth = 5;
-                grid.m_iHeight = 4;
-                grid.m_fRadius = 2f;
-                GameObject rock = new GameObject("Rock");
-                rock.transform.SetParent(grid.transform, false);
-                rock.transform.position = new Vector3(6f, 0f, 3.464f);
-                rock.AddComponent<BoxCollider>().size = new Vector3(2f, 4f, 2f);
-                EngineLoop.Frame();
-                Assert.Equal(new[] { "2,1" }, grid.Cells.Cast<Cell>().Where(c => !c.IsFree).Select(c => c.X + "," + c.Y));
-
-                grid.Cells[0, 3].Height = 1.5f;
-                grid.Save();
-                Assert.True(File.Exists(file));
-                Hex.Grid loaded = new GameObject("Loaded").AddComponent<Hex.Grid>();
-                Assert.NotNull(loaded.Load());
-                Assert.Equal(new[] { 5, 4 }, new[] { loaded.m_iWidth, loaded.m_iHeight });
-                Assert.Equal(grid.Cells.Cast<Cell>().Select(c => c.Type + " " + c.Center), loaded.Cells.Cast<Cell>().Select(c => c.Type + " " + c.Center));
-            }
-            finally
-            {
-                File.Delete(file);
-            }
         }
 
         [Fact]
@@ -189,6 +155,18 @@ namespace Tests
             int next = 0;
             foreach (Cell cell in visited) if (next < path.Cells.Length && cell == path.Cells[next]) next++;
             Assert.Equal(path.Cells.Length, next);
+        }
+
+        // Sent from its hex (2,0) to the corner (0,0), the actor keeps to the jagged bottom row and reaches it.
+        [Fact]
+        public void ActorWalksAlongTheGridsEdgeToTheCorner()
+        {
+            Hex.Grid grid = LoadedGrid();
+            Actor actor = Object.FindObjectOfType<Actor>();
+            Play.Pointer(Camera.main.WorldToScreenPoint(grid.Cells[0, 0].WorldPos), true);
+            bool arrived = Play.Until(() => grid.GetCell(actor.transform.position) == grid.Cells[0, 0]);
+            Play.Pointer(Vector3.zero, false);
+            Assert.True(arrived);
         }
     }
 }

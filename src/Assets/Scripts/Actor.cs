@@ -50,7 +50,7 @@ public class Actor : MonoBehaviour
             }
             else
             {
-                Vector3 dir = (next.WorldPos - current.WorldPos).normalized;
+                Vector3 dir = (next.WorldPos - transform.position).normalized;
                 transform.position = transform.position + dir * m_fSpeed * Time.deltaTime;
             }
         }

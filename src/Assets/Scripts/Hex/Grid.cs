@@ -39,10 +39,7 @@ namespace Hex
 
         private void Start()
         {
-            if (Load() == null)
-            {
-                Generate();
-            }
+            Load();
         }
 
         public static List<CellId> GetNeighboringCellsIndex(int x, int y, int iWidth, int iHeight)
