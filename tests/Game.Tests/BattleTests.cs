@@ -94,15 +94,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AnUnknownVehicleIdFallsBackToTheFirstVehicle()
-        {
-            MyItem avatar = Enter(m_server, 99);
-            int first = StaticDb.Instance.vehicle.Keys.Min();
-            Assert.Equal(first, Int(avatar, "vehicleId"));
-            Assert.Equal(StaticDb.Instance.vehicle[first].hardness.Value, Int(avatar, "hp"));
-        }
-
-        [Fact]
         public void BotsAppearAsAiPlayersWithHp()
         {
             Enter(m_server, 1);

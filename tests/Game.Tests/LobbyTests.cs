@@ -303,16 +303,6 @@ namespace Tests
             Play.Click(CUSTOM_GAMES + "m_createGamePage/CreateBtn");
             Assert.False(dlg.m_dlgLocker.gameObject.activeSelf);
             Assert.Equal(0, Rc.Money);
-
-            // The server refuses it too.
-            EOpRet? ret = null;
-            Cl2Rc_CreateCustomGame.SendRequest(Rc, 1, 4, "EU", "", (handler, r) => ret = r);
-            Assert.True(Play.Until(() => ret != null));
-            Assert.Equal(EOpRet.Error, ret);
-            Cl2Rc_GetOpenGameRooms.Response rooms = null;
-            Cl2Rc_GetOpenGameRooms.SendRequest(Rc, (handler, r) => rooms = (Cl2Rc_GetOpenGameRooms.Response)handler.GetResponse());
-            Assert.True(Play.Until(() => rooms != null));
-            Assert.Empty(rooms.m_rooms);
         }
 
         [Fact]

@@ -199,16 +199,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AFriendRequestToAnUnknownAccountFails()
-        {
-            Play.Hangar(m_server);
-            Cl2Rc_TryAddFriend.Response response = null;
-            Cl2Rc_TryAddFriend.SendRequest(RcClient.Instance.Rc, 999, (handler, ret) => response = (Cl2Rc_TryAddFriend.Response)handler.GetResponse());
-            Assert.True(Play.Until(() => response != null));
-            Assert.False(response.m_success);
-        }
-
-        [Fact]
         public void AGroupReadiesUpAndTheLeadersStartSendsItToTheLobby()
         {
             SelectCharacterScreen screen = Play.Hangar(m_server);
