@@ -107,6 +107,5 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static void LoadScene(string sceneName) { EngineLoop.LoadLevel(sceneName); }
     }
 }

@@ -27,16 +27,5 @@ namespace UnityEngine
                 if (entry.Value == layerName) return entry.Key;
             return -1;
         }
-        public static string LayerToName(int layer) { return s_names.TryGetValue(layer, out string name) ? name : ""; }
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 }

@@ -38,10 +38,8 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) { m_vectors = m_vectors.SetItem(name, value); }
         public Vector4 GetVector(string name) { return m_vectors.TryGetValue(name, out Vector4 v) ? v : Vector4.zero; }
         public void SetColor(string name, Color value) { SetVector(name, value); }
-        public Color GetColor(string name) { return GetVector(name); }
 
         public void SetTexture(string name, Texture value) { m_textures = m_textures.SetItem(name, value); }
-        public Texture GetTexture(string name) { return m_textures.TryGetValue(name, out Texture t) ? t : null; }
     }
 
     public sealed class Shader : Object

@@ -27,7 +27,6 @@ namespace UnityEngine
         public VelocityOverLifetimeModule velocityOverLifetime { get { return new VelocityOverLifetimeModule(this); } }
 
         public bool isPlaying { get { return m_playing; } }
-        public int particleCount { get { return m_particles.Count; } }
         public bool enableEmission { get { return m_EmissionEnabled; } set { m_EmissionEnabled = value; } }
         public float emissionRate { get { return m_RateOverTime; } set { m_RateOverTime = value; } }
 
@@ -109,7 +108,6 @@ namespace UnityEngine
                 Array.Copy(m_system.m_Bursts, bursts, n);
                 return n;
             }
-            public void SetBursts(Burst[] bursts) { m_system.m_Bursts = (Burst[])bursts.Clone(); }
         }
 
         public struct VelocityOverLifetimeModule

@@ -66,7 +66,6 @@ namespace UnityEngine
         [SerializeField] Vector3[] m_Positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
         [SerializeField] float m_WidthMultiplier = 1f;
 
-        public int positionCount { get { return m_Positions.Length; } }
         public float widthMultiplier { get { return m_WidthMultiplier; } set { m_WidthMultiplier = value; } }
 
         public void SetPosition(int index, Vector3 position)
@@ -74,6 +73,5 @@ namespace UnityEngine
             if (index < 0 || index >= m_Positions.Length) Debug.LogError("LineRenderer.SetPosition index out of bounds!");
             else m_Positions[index] = position;
         }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
     }
 }
