@@ -80,6 +80,13 @@ public static partial class Levels
         UI.TeamListDlg teamList = Child<UI.TeamListDlg>(rules.m_canvas, "TeamListDlg");
         teamList.m_elementPref = Prefab<UI.InGameTeamListElement>(teamList.m_elementPref);
         Child<UI.Battle.Radar>(rules.m_canvas, "Radar");
+        // The loadout panel, with no hangar behind it (its HUD button opens it): the mech and weapons to spawn with.
+        UI.MechSetup.SetupWeapons loadout = Loadout(rules.m_canvas);
+        loadout.m_selectCharScreen = Replace<UI.SelectCharacterScreen>(loadout.m_selectCharScreen, null);
+        Button(loadout.m_buttonsPanel, "SpawnBtn", loadout.OnPressSpawn);
+        Button(rules.m_canvas.m_inGameGui, "LoadoutBtn", () => loadout.gameObject.SetActive(true));
+        // The big map opens on its button.
+        Hide(loadout, rules.m_canvas.m_map);
         BattleHudWeapons(rules);
 
         BattleHudMaps(rules);

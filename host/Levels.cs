@@ -92,27 +92,7 @@ public static partial class Levels
         Customize customize = Root<Customize>();
         customize.m_secondaryColor = Child<UI.ChangeColor>(customize, "m_secondaryColor");
 
-        // The loadout page, with a weapon slot of each kind and the weapon picker's rows.
-        SetupWeapons loadout = Child<SetupWeapons>(screen, "Loadout");
-        foreach (KeyValuePair<ESlotType, EWeaponSlotType> kind in new Dictionary<ESlotType, EWeaponSlotType> {
-            { ESlotType.MELEE, EWeaponSlotType.MELEE }, { ESlotType.PISTOL, EWeaponSlotType.PISTOL },
-            { ESlotType.AUTO1, EWeaponSlotType.AUTO }, { ESlotType.GRENADE, EWeaponSlotType.GRENADE } })
-        {
-            UI.MechSetup.WeaponSlot slot = Child<UI.MechSetup.WeaponSlot>(loadout.m_slotRoot, kind.Key.ToString());
-            slot.m_slotType = kind.Key;
-            slot.m_weaponSlotType = kind.Value;
-            slot.gameObject.AddComponent<Button>().onClick.AddListener(slot.OnPressChange);
-        }
-        SelectSlotWeapon picker = loadout.m_selectWeapon;
-        picker.m_selectBtn.onClick.AddListener(picker.OnPressClose);
-        picker.m_selectBtn.onClick.AddListener(loadout.OnCloseChangeSlotDlg);
-        picker.m_infoView.m_buyBtn.onClick.AddListener(picker.m_infoView.OnPressTryBuy);
-        picker.m_itemPref = Prefab<WeaponsListItem>(picker.m_itemPref);
-        picker.m_infoView.m_params = Enum.GetValues(typeof(ParamInfo.EParamType)).Cast<ParamInfo.EParamType>().Select(type =>
-        {
-            Text value = Child<Text>(picker.m_infoView, type.ToString());
-            return new ParamInfo { m_type = type, m_obj = value.transform, m_value = value };
-        }).ToArray();
+        SetupWeapons loadout = Loadout(screen);
         Button(screen.m_mainPage, "BuyWeaponsBtn", screen.OnPressOpenBuyWeapons, () => loadout.gameObject.SetActive(true));
 
         // The arsenal's five upgrade tabs.
@@ -132,5 +112,31 @@ public static partial class Levels
         Hide(screen.m_arsenal, screen.m_garage, screen.m_social, screen.m_changeNameDlg, screen.m_socialDlg, screen.m_rateUsDlg,
             screen.m_customGameDlg, screen.m_clansDlg, screen.m_ourAdsBanner, screen.m_serverQuestionDlg, screen.m_readyBtn, screen.m_notReadyBtn,
             loadout);
+    }
+
+    // The loadout page, with a weapon slot of each kind and the weapon picker's rows.
+    static SetupWeapons Loadout(Component parent)
+    {
+        SetupWeapons loadout = Child<SetupWeapons>(parent, "Loadout");
+        foreach (KeyValuePair<ESlotType, EWeaponSlotType> kind in new Dictionary<ESlotType, EWeaponSlotType> {
+            { ESlotType.MELEE, EWeaponSlotType.MELEE }, { ESlotType.PISTOL, EWeaponSlotType.PISTOL },
+            { ESlotType.AUTO1, EWeaponSlotType.AUTO }, { ESlotType.GRENADE, EWeaponSlotType.GRENADE } })
+        {
+            UI.MechSetup.WeaponSlot slot = Child<UI.MechSetup.WeaponSlot>(loadout.m_slotRoot, kind.Key.ToString());
+            slot.m_slotType = kind.Key;
+            slot.m_weaponSlotType = kind.Value;
+            slot.gameObject.AddComponent<Button>().onClick.AddListener(slot.OnPressChange);
+        }
+        SelectSlotWeapon picker = loadout.m_selectWeapon;
+        picker.m_selectBtn.onClick.AddListener(picker.OnPressClose);
+        picker.m_selectBtn.onClick.AddListener(loadout.OnCloseChangeSlotDlg);
+        picker.m_infoView.m_buyBtn.onClick.AddListener(picker.m_infoView.OnPressTryBuy);
+        picker.m_itemPref = Prefab<WeaponsListItem>(picker.m_itemPref);
+        picker.m_infoView.m_params = Enum.GetValues(typeof(ParamInfo.EParamType)).Cast<ParamInfo.EParamType>().Select(type =>
+        {
+            Text value = Child<Text>(picker.m_infoView, type.ToString());
+            return new ParamInfo { m_type = type, m_obj = value.transform, m_value = value };
+        }).ToArray();
+        return loadout;
     }
 }

@@ -456,6 +456,8 @@ namespace Core
                 else if (foreign != null)
                 {
                     foreign.m_moveSounds = Sound(view, "MoveSounds");
+                    // Its label's emoji cloud starts hidden, as the label's prefab has it, until an emoji shows.
+                    foreign.m_lablePref.m_emojiCloud.gameObject.SetActive(false);
                 }
             }
             return view;

@@ -151,9 +151,9 @@ namespace MMO.Client.Unity
                 return;
             }
 
+            // The items stay as they were: the level that shows them goes first, and its views let them go.
             IsConnected = false;
             m_peer.ClearPending();
-            ClearWorld();
             if (statusCode != StatusCode.Disconnect)
             {
                 UnityEngine.Debug.Log("Battle connection lost. Code:" + statusCode.ToString());
@@ -447,14 +447,6 @@ namespace MMO.Client.Unity
             if (OnItemDestroyed != null)
             {
                 OnItemDestroyed(item);
-            }
-        }
-
-        void ClearWorld()
-        {
-            foreach (int iItemId in new List<int>(m_items.Keys))
-            {
-                DestroyItem(iItemId);
             }
         }
     }
