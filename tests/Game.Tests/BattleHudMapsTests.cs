@@ -170,7 +170,8 @@ namespace Tests
             label.StopTargeting();
             Assert.False(label.m_targetMask.gameObject.activeSelf);
 
-            // An emoji shows in its cloud for four seconds.
+            // An emoji shows in its cloud, hidden until then, for four seconds.
+            Assert.False(label.m_emojiCloud.gameObject.activeSelf);
             label.OnShowEmoji("smile");
             Assert.True(label.m_emojiCloud.gameObject.activeSelf);
             Assert.Same(LevelObjects.Factory.Instance.FindEmoji("smile").Value.m_sprite, label.m_emojiView.sprite);

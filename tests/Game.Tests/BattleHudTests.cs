@@ -145,6 +145,7 @@ namespace Tests
             ui.OnHoldJumpBtn();
             Assert.True(Play.Until(() => player.transform.position.y > start.y + 0.3f, 1f), "at " + player.transform.position);
 
+            Assert.False(ui.m_map.gameObject.activeSelf);
             ui.OnPressShowMap();
             Assert.True(ui.m_map.gameObject.activeSelf);
             ui.m_videorecordBtn.onClick.Invoke();

@@ -161,6 +161,9 @@ namespace Tests
             UI.Battle.BattleUi ui = Core.Game.Instance.Rules.m_canvas;
             m_server.StopBattle();
             Assert.True(Play.Until(() => ui.m_connectionLostDlg.gameObject.activeSelf));
+            // The rules read the local player's item each frame while the level lasts: the item stays with its view.
+            Play.Frames(2);
+            Assert.NotNull(Core.Game.Instance.Rules.LocalPlayer.Item);
             ui.OnPressGameExit();
             Assert.True(Play.Until(() => Application.loadedLevelName == "MechAngar"));
         }

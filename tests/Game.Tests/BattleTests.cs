@@ -129,6 +129,20 @@ namespace Tests
             Assert.Equal(1, avatar.Weapons[3].Id);
         }
 
+        // The battle HUD's loadout panel opens on its button with a weapon in each slot; its spawn button spawns with them
+        // through the server and hides it.
+        [Fact]
+        public void TheBattlesLoadoutPanelSpawnsWithItsWeaponsAndHides()
+        {
+            Play.Battle(m_server, "MapDestroyBase", slots => slots[(int)Core.Weapon.ESlotType.AUTO1] = -1);
+            Assert.Null(NetGame.Instance.Avatar.Weapons[(int)Core.Weapon.ESlotType.AUTO1]);
+            Play.Click("DestroyBase/BattleUi/m_inGameGui/LoadoutBtn");
+            UI.MechSetup.SetupWeapons loadout = UnityEngine.Object.FindObjectOfType<UI.MechSetup.SetupWeapons>();
+            Play.Click("DestroyBase/BattleUi/Loadout/m_buttonsPanel/SpawnBtn");
+            Assert.True(Play.Until(() => !loadout.gameObject.activeSelf));
+            Assert.Equal(Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO1], NetGame.Instance.Avatar.Weapons[(int)Core.Weapon.ESlotType.AUTO1].Id);
+        }
+
         [Fact]
         public void ASecondPlayerSeesTheFirstAndItsMoveAndTheFirstSeesTheSecond()
         {
