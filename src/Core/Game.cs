@@ -33,6 +33,7 @@ namespace Core
         List<Item> m_arPendingViews = new List<Item>();
         List<Action<Item>> m_arWaitPlayer = new List<Action<Item>>();
         Dictionary<string, string> m_texts;
+        int m_gift;
         UI.ELanguage m_textsLanguage;
 
         public static Game Instance
@@ -61,8 +62,12 @@ namespace Core
             }
         }
 
-        // The golds balance after the gift that the gift box shows.
-        public int Gift { get; set; }
+        // The golds balance after the gift that the gift box shows; while no gift waits, the golds themselves.
+        public int Gift
+        {
+            get { return m_gift != 0 ? m_gift : Reseption.RcClient.Instance.Rc.Golds; }
+            set { m_gift = value; }
+        }
 
         public Vector3 LocalPlayerPos
         {

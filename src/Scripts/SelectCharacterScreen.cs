@@ -341,6 +341,7 @@ namespace UI
             ChangePreviewTank(LocalStorage.Instance.m_selectedMech);
 
             m_playerName.text = Game.Instance.LocalizeString(Rc.Instance.UserName);
+            m_levelName.text = Game.Xp2LevelName(Rc.Instance.Xp);
 
             Factory.Instance.Cleanup();
             GC.Collect();
@@ -365,6 +366,7 @@ namespace UI
                 OnServerQuestionTask(task);
             }
             RcClient.Instance.Rc.OnServerQuestionTask += OnServerQuestionTask;
+            RcClient.Instance.Rc.OnGift += OnGift;
 
             IAP.Instance.Init();
             m_inapp = IAP.Instance;
@@ -411,10 +413,16 @@ namespace UI
             m_serverQuestionDlg.Show(obj.m_text, obj.m_guid);
         }
 
+        void OnGift()
+        {
+            GetComponentInChildren<RewardDlg>(true).gameObject.SetActive(true);
+        }
+
         void OnDestroy()
         {
             RcClient.Instance.Rc.OnChangeGroupState -= OnChangeGroupState;
             RcClient.Instance.Rc.OnServerQuestionTask -= OnServerQuestionTask;
+            RcClient.Instance.Rc.OnGift -= OnGift;
         }
 
         #region private

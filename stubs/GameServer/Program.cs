@@ -3,6 +3,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using MMO.Common.Operations;
 
 namespace GameServer
 {
@@ -16,7 +17,9 @@ namespace GameServer
             Console.WriteLine("Reception server listening on 127.0.0.1:" + reception.Port);
             Console.WriteLine("Battle server listening on 127.0.0.1:" + reception.BattlePort);
             // Commands: "ask <account id> <question>" asks a player a yes/no question;
-            // "reward <account id> <money> <golds> <xp>" rewards a player as a battle does.
+            // "reward <account id> <money> <golds> <xp>" rewards a player as a battle does;
+            // "gift <account id> <golds>" gives a player golds that the hangar's gift box opens;
+            // "type <account id> <Player|Moder|System>" sets an account's type.
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -29,6 +32,14 @@ namespace GameServer
                 {
                     int[] amounts = words[2].Split(' ').Select(int.Parse).ToArray();
                     reception.GiveReward(int.Parse(words[1]), amounts[0], amounts[1], amounts[2]);
+                }
+                else if (words.Length == 3 && words[0] == "gift")
+                {
+                    reception.Gift(int.Parse(words[1]), int.Parse(words[2]));
+                }
+                else if (words.Length == 3 && words[0] == "type")
+                {
+                    reception.SetAccountType(int.Parse(words[1]), (EAccountType)Enum.Parse(typeof(EAccountType), words[2], true));
                 }
             }
             Thread.Sleep(Timeout.Infinite);

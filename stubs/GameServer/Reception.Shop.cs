@@ -88,6 +88,22 @@ namespace GameServer
             }
         }
 
+        // Gives the account golds and tells its player the new total, which the hangar's gift box opens into.
+        public void Gift(int accountId, int golds)
+        {
+            lock (m_lock)
+            {
+                Account account = FindAccount(accountId);
+                if (account == null)
+                {
+                    return;
+                }
+                account.m_golds += golds;
+                Rc2Cl_Gift gift = new Rc2Cl_Gift { m_golds = account.m_golds };
+                foreach (ServerPeer peer in m_peers.Where(p => p.UserData == account)) peer.SendEvent(new EventData { Code = (byte)EEventCode.Gift, Parameters = OperationCodec.Write(gift) });
+            }
+        }
+
         void SendRewards(ServerPeer peer, Account account)
         {
             foreach (KeyValuePair<int, Rc2Cl_HaveReward> reward in m_rewards.Values.Where(r => r.Key == account.m_id)) SendReward(peer, reward.Value);

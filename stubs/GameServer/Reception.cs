@@ -166,11 +166,26 @@ namespace GameServer
         {
             lock (m_lock)
             {
-                Account account = m_accounts.Values.First(a => a.m_id == accountId);
+                Account account = FindAccount(accountId);
+                if (account == null)
+                {
+                    return;
+                }
                 Rc2Cl_QuestionTask question = new Rc2Cl_QuestionTask { m_guid = Guid.NewGuid().ToString(), m_text = text };
                 account.m_questions.Add(question);
                 foreach (ServerPeer peer in m_peers.Where(p => p.UserData == account)) SendQuestion(peer, question);
             }
+        }
+
+        // The account of that id, or null, said on the console, when there is none.
+        Account FindAccount(int accountId)
+        {
+            Account account = m_accounts.Values.FirstOrDefault(a => a.m_id == accountId);
+            if (account == null)
+            {
+                Console.WriteLine("No account " + accountId);
+            }
+            return account;
         }
 
         void SendQuestion(ServerPeer peer, Rc2Cl_QuestionTask question)

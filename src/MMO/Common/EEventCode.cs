@@ -13,5 +13,6 @@ namespace MMO.Common
         AddFriendRequest,
         GroupRequest,
         SalesInfo,
+        Gift,
     }
 }

@@ -246,10 +246,10 @@ namespace UI.Arsenal
 
 		private void SwicthToWaitState()
 		{
+			m_iCurrLevel = RcClient.Instance.Rc.ActiveUpgrade.Level;
 			if (m_isSmallView)
 			{
 				m_eType = RcClient.Instance.Rc.ActiveUpgrade.UpgradeType;
-				m_iCurrLevel = RcClient.Instance.Rc.ActiveUpgrade.Level;
 
 				GetComponent<CanvasGroup>().alpha = 1.0f;
 				m_name.text = LocalizedText.GetText("UPGRADE_NAME_"+m_eType.ToString());

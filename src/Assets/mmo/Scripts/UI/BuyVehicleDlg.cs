@@ -115,6 +115,11 @@ namespace UI
                 m_vehicleId = buy.Response.m_iVehicleId;
                 m_state = EState.MIXED_SUCCESS;
             }
+            else
+            {
+                StopAllCoroutines();
+                OnEnable();
+            }
         }
 
         void OnEnable()

@@ -45,6 +45,7 @@ namespace MMO.Client.Unity.Operations
 
         public static void SendRequest(Rc rc, string guid, bool bResult, Action<IOperationHandler, EOpRet> callback)
         {
+            rc.OpenQuestions--;
             rc.SendOperation(EOperationCode.ServerQuestionResult, new Request { m_guid = guid, m_bResult = bResult }, new Handler(), callback);
         }
     }

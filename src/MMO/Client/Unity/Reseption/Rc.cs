@@ -23,6 +23,7 @@ namespace MMO.Client.Unity.Reseption
         IRcListener m_listener;
         Core.GameSettings m_settings;
         Peer m_peer;
+        int m_vipEndUnixTime;
 
         public Rc(IRcListener listener, Core.GameSettings settings)
         {
@@ -47,10 +48,15 @@ namespace MMO.Client.Unity.Reseption
         public int Golds { get; set; }
         public int Xp { get; private set; }
         public int AccountCreateSecondsTime { get; private set; }
-        public int VipEndSecondsTime { get; private set; }
+        // The VIP time left, in seconds.
+        public int VipEndSecondsTime
+        {
+            get { return Math.Max(0, (int)(m_vipEndUnixTime - DateTimeOffset.UtcNow.ToUnixTimeSeconds())); }
+        }
         public float LoginTime { get; private set; }
         public List<StaticData.item> Items { get; private set; }
         public List<Rc2Cl_QuestionTask> Tasks { get; private set; }
+        internal int OpenQuestions { get; set; }
         public Group Group { get; private set; }
         public List<GameServerInfo> GameServers { get; internal set; }
         public ActiveUpgradeInfo ActiveUpgrade { get; internal set; }
@@ -62,11 +68,12 @@ namespace MMO.Client.Unity.Reseption
         public Action<Rc2Cl_QuestionTask> OnServerQuestionTask;
         public Action<string, string> OnRequestJoinGame;
         public Action<Rc2Cl_HaveReward> OnHaveReward;
+        public Action OnGift;
 
         // VIP while the paid time has not run out.
         public bool IsVip
         {
-            get { return VipEndSecondsTime > DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }
+            get { return VipEndSecondsTime > 0; }
         }
 
         public bool IsHaveWeapon(int weaponId)
@@ -142,6 +149,9 @@ namespace MMO.Client.Unity.Reseption
             {
                 ConnectState = ERcConnectState.Disconnected;
                 m_peer.ClearPending();
+                // The server asks the unanswered questions again at the next login.
+                Tasks.Clear();
+                OpenQuestions = 0;
                 m_listener.OnDisconnect(statusCode);
             }
         }
@@ -162,7 +172,7 @@ namespace MMO.Client.Unity.Reseption
                     Golds = account.m_golds;
                     Xp = account.m_xp;
                     AccountCreateSecondsTime = account.m_createSecondsTime;
-                    VipEndSecondsTime = account.m_vipEndSecondsTime;
+                    m_vipEndUnixTime = account.m_vipEndSecondsTime;
                     Items = new List<StaticData.item>(account.m_items);
                     break;
                 case EEventCode.ChangeGroupState:
@@ -175,7 +185,8 @@ namespace MMO.Client.Unity.Reseption
                     break;
                 case EEventCode.QuestionTask:
                     Rc2Cl_QuestionTask task = OperationCodec.Read<Rc2Cl_QuestionTask>(eventData.Parameters);
-                    if (OnServerQuestionTask != null)
+                    // One question is open at a time: the later ones wait in Tasks until it is answered.
+                    if (++OpenQuestions == 1 && OnServerQuestionTask != null)
                     {
                         OnServerQuestionTask(task);
                     }
@@ -201,6 +212,13 @@ namespace MMO.Client.Unity.Reseption
                     break;
                 case EEventCode.SalesInfo:
                     SalesInfo = OperationCodec.Read<SalesInfo>(eventData.Parameters);
+                    break;
+                case EEventCode.Gift:
+                    Core.Game.Instance.Gift = OperationCodec.Read<Rc2Cl_Gift>(eventData.Parameters).m_golds;
+                    if (OnGift != null)
+                    {
+                        OnGift();
+                    }
                     break;
                 default:
                     OnSocialEvent(eventData);

@@ -67,9 +67,9 @@ namespace UI.Social.Friends
                 {
                     if (item.Online != state.m_online)
                     {
+                        item.Online = state.m_online;
                         this.UpdateSort();
                     }
-                    item.Online = state.m_online;
                 }
             }
             else
