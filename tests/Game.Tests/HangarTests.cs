@@ -127,5 +127,11 @@ namespace Tests
             Assert.Equal(LocalStorage.DEF_VEHICLE, screen.SelectedVehicle);
             Assert.NotNull(screen.GetComponentInChildren<BuyCoinsDlg>());
         }
+
+        [Fact]
+        public void HangarShowsTheLevelOfTheAccountsXp()
+        {
+            Assert.Equal("1", Play.Hangar(m_server).m_levelName.text);
+        }
     }
 }

@@ -105,5 +105,24 @@ namespace Tests
             Assert.Equal(45, RcClient.Instance.Rc.Money);
             Assert.True(Play.Until(() => screen.m_arsenal.m_arUpgradesView[0].m_levelsCount.text == "1/5"));
         }
+
+        [Fact]
+        public void ArsenalEndNowRightAfterTheStartChecksTheRunningUpgradesPrice()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            screen.OnOpenGarage();
+            Play.Frames(2);
+            screen.m_garage.OnPressOpenParachutes();
+            screen.m_garage.OnPressSelectParachute(3);
+            screen.m_garage.OnPressBuyVehicle();
+            Assert.True(Play.Until(() => RcClient.Instance.Rc.Money == 0));
+            screen.OnPressBack();
+            screen.OnPressArsenal();
+            UpgradeInfoView upgrade = screen.m_arsenal.m_upgradeView;
+            upgrade.PressStartUpgrade();
+            Assert.True(Play.Until(() => RcClient.Instance.Rc.ActiveUpgrade != null));
+            upgrade.PressEndUpgrade();
+            Assert.NotNull(screen.GetComponentInChildren<BuyCoinsDlg>());
+        }
     }
 }

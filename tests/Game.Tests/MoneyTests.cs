@@ -159,14 +159,13 @@ namespace Tests
         public void GiftOpensIntoGolds()
         {
             SelectCharacterScreen screen = Play.Hangar(m_server);
-            Core.Game.Instance.Gift = Rc.Golds + 500;
+            m_server.Gift(Rc.AccountId, 500);
             RewardDlg gift = screen.GetComponentsInChildren<RewardDlg>(true).First();
-            gift.gameObject.SetActive(true);
+            Assert.True(Play.Until(() => gift.gameObject.activeSelf));
             gift.OnPressOpen();
             Play.Frames((int)(1.4f / EngineLoop.FrameTime));
             Assert.Equal("500", gift.m_goldsCount.text);
             Assert.Equal(1500, Rc.Golds);
-            Assert.Equal(0, Core.Game.Instance.Gift);
         }
 
         [Fact]
@@ -177,6 +176,28 @@ namespace Tests
             screen.m_rateUsDlg.GetComponent<RateUsDlg>().OnPressRate5();
             Assert.False(screen.m_rateUsDlg.gameObject.activeSelf);
             Assert.Equal(-9999999, PlayerPrefs.GetInt("rateus"));
+        }
+
+        [Fact]
+        public void VehicleBoxGoesBackToItsStartWhenTheServerRefuses()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            Play.Click("SelectCharacterScreen/m_mainPage/BuyVehicleBtn");
+            BuyVehicleDlg box = screen.GetComponentInChildren<BuyVehicleDlg>();
+            box.OnStartBuy();
+            Assert.True(Play.Until(() => Rc.Golds == 0));
+            box.OnStartBuy();
+            Assert.True(Play.Until(() => box.m_buyBtn.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void SaleRoomWithoutAnOfferShowsTheFallbackVehicle()
+        {
+            Play.Hangar(m_server);
+            Play.Load("SaleRoom");
+            Play.Load("SaleRoom");
+            Play.Frames(1);
+            Assert.Equal("2000", Object.FindObjectOfType<SaleRoomScreen>().m_price.text);
         }
     }
 }

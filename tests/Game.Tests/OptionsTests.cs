@@ -211,5 +211,28 @@ namespace Tests
             Play.Frames(2);
             Assert.False(screen.GetComponentInChildren<ShowIfVip>().m_object.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void AQuestionAskedWhileOneIsOpenWaitsForTheAnswer()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            m_server.Ask(RcClient.Instance.Rc.AccountId, "One?");
+            m_server.Ask(RcClient.Instance.Rc.AccountId, "Two?");
+            Assert.True(Play.Until(() => RcClient.Instance.Rc.Tasks.Count == 1));
+            Assert.Equal("One?", screen.m_serverQuestionDlg.m_message.text);
+            screen.m_serverQuestionDlg.OnPressOk();
+            Assert.Equal("Two?", screen.m_serverQuestionDlg.m_message.text);
+        }
+
+        [Fact]
+        public void ProfileShowsTheVipTimeLeft()
+        {
+            Play.Hangar(m_server);
+            RcClient.Instance.Rc.TryBuyMoney(888, System.Guid.NewGuid().ToString(), "P", null);
+            Assert.True(Play.Until(() => RcClient.Instance.Rc.IsVip));
+            Play.Click("SelectCharacterScreen/m_header/ProfileBtn");
+            Play.Frames(1);
+            Assert.Matches("^(720:00:00|719:59:..)$", Object.FindObjectOfType<UserProfileDlg>().m_vipTime.text);
+        }
     }
 }

@@ -67,6 +67,16 @@ namespace Tests
             return Find<ChatView>();
         }
 
+        // Another player who becomes the player's friend.
+        OtherPlayer Befriend(string token)
+        {
+            OtherPlayer other = new OtherPlayer(m_server, token);
+            other.Send<Cl2Rc_TryAddFriend.Response>(EOperationCode.TryAddFriend, new Cl2Rc_TryAddFriend.Request { m_accId = RcClient.Instance.Rc.AccountId });
+            Cl2Rc_AddFriendSuccess.SendRequest(RcClient.Instance.Rc, other.AccountId, null);
+            other.Event<Rc2Cl_ChangeFriendState>(EEventCode.ChangeFriendState, s => s.m_friend);
+            return other;
+        }
+
         [Fact]
         public void ChatRelaysTheGlobalChannelWithItsHistoryAndWhispersWithUnreadMarks()
         {
@@ -184,10 +194,7 @@ namespace Tests
             SelectCharacterScreen screen = Play.Hangar(m_server);
             foreach (string token in new[] { "second", "third" })
             {
-                OtherPlayer other = new OtherPlayer(m_server, token);
-                other.Send<Cl2Rc_TryAddFriend.Response>(EOperationCode.TryAddFriend, new Cl2Rc_TryAddFriend.Request { m_accId = RcClient.Instance.Rc.AccountId });
-                Cl2Rc_AddFriendSuccess.SendRequest(RcClient.Instance.Rc, other.AccountId, null);
-                other.Event<Rc2Cl_ChangeFriendState>(EEventCode.ChangeFriendState, s => s.m_friend);
+                OtherPlayer other = Befriend(token);
                 if (token == "second")
                 {
                     other.Disconnect();
@@ -352,6 +359,18 @@ namespace Tests
                 Assert.Equal(attempt[2], create.m_err.text);
             }
             Assert.Equal(new[] { "Iron Cats", "Iron Wolves" }, other.Send<Cl2Rc_GetTopClans.Response>(EOperationCode.GetTopClans, new Cl2Rc_GetTopClans.Request()).m_clans.Select(c => c.m_name));
+        }
+
+        [Fact]
+        public void AFriendComingOnlineMovesToTheTopOfTheOpenList()
+        {
+            SelectCharacterScreen screen = Play.Hangar(m_server);
+            Befriend("second").Disconnect();
+            Befriend("third").Disconnect();
+            Assert.True(Play.Until(() => RcClient.Instance.Rc.Friends.Count == 2 && RcClient.Instance.Rc.Friends.All(f => !f.online)));
+            OpenChat(screen);
+            new OtherPlayer(m_server, "third");
+            Assert.True(Play.Until(() => Find<FriendList>().m_content.GetComponentInChildren<FriendListItem>().FriendName == "Player3"));
         }
     }
 }
