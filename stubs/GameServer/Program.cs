@@ -39,7 +39,15 @@ namespace GameServer
                 }
                 else if (words.Length == 3 && words[0] == "type")
                 {
-                    reception.SetAccountType(int.Parse(words[1]), (EAccountType)Enum.Parse(typeof(EAccountType), words[2], true));
+                    EAccountType type;
+                    if (Enum.TryParse(words[2], true, out type))
+                    {
+                        reception.SetAccountType(int.Parse(words[1]), type);
+                    }
+                    else
+                    {
+                        Console.WriteLine("No account type " + words[2] + ": Player, Moder or System");
+                    }
                 }
             }
             Thread.Sleep(Timeout.Infinite);

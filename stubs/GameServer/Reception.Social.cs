@@ -67,7 +67,7 @@ namespace GameServer
         // Makes the account a moderator (who may ban from the chat) or a system account, whose names the chat colours.
         public void SetAccountType(int accountId, EAccountType type)
         {
-            lock (m_lock) m_accountTypes[accountId] = type;
+            lock (m_lock) if (FindAccount(accountId) != null) m_accountTypes[accountId] = type;
         }
 
         partial void OnSocialRequest(ServerPeer peer, Account account, OperationRequest request, ref object response)

@@ -72,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public void VehicleBoxSellsARandomTankAndShowsItUnderTheChosenBox()
+        public void VehicleBoxSellsARandomTankShowsItUnderTheChosenBoxAndGoesBackToItsStartWhenRefused()
         {
             SelectCharacterScreen screen = Play.Hangar(m_server);
             Play.Click("SelectCharacterScreen/m_mainPage/BuyVehicleBtn");
@@ -83,6 +83,10 @@ namespace Tests
             box.OnSelect(2);
             Play.Frames((int)(0.2f / EngineLoop.FrameTime));
             Assert.Equal(new[] { "m_tanks_0(Clone)" }, box.m_pivots[1].Cast<Transform>().Select(t => t.name));
+
+            // Nothing more that the account can pay for: the server refuses and the box goes back to its start.
+            box.OnStartBuy();
+            Assert.True(Play.Until(() => box.m_buyBtn.gameObject.activeSelf));
         }
 
         [Fact]
@@ -176,18 +180,6 @@ namespace Tests
             screen.m_rateUsDlg.GetComponent<RateUsDlg>().OnPressRate5();
             Assert.False(screen.m_rateUsDlg.gameObject.activeSelf);
             Assert.Equal(-9999999, PlayerPrefs.GetInt("rateus"));
-        }
-
-        [Fact]
-        public void VehicleBoxGoesBackToItsStartWhenTheServerRefuses()
-        {
-            SelectCharacterScreen screen = Play.Hangar(m_server);
-            Play.Click("SelectCharacterScreen/m_mainPage/BuyVehicleBtn");
-            BuyVehicleDlg box = screen.GetComponentInChildren<BuyVehicleDlg>();
-            box.OnStartBuy();
-            Assert.True(Play.Until(() => Rc.Golds == 0));
-            box.OnStartBuy();
-            Assert.True(Play.Until(() => box.m_buyBtn.gameObject.activeSelf));
         }
 
         [Fact]
