@@ -65,7 +65,7 @@ namespace Tests
         }
 
         [Fact]
-        public void VehicleBoxSellsARandomTankAndShowsItUnderTheChosenBox()
+        public void VehicleBoxSellsARandomTankShowsItUnderTheChosenBoxAndGoesBackToItsStartWhenRefused()
         {
             SelectCharacterScreen screen = Play.Hangar(m_server);
             Play.Click("SelectCharacterScreen/m_mainPage/BuyVehicleBtn");
@@ -76,6 +76,10 @@ namespace Tests
             box.OnSelect(2);
             Play.Frames((int)(0.2f / EngineLoop.FrameTime));
             Assert.Equal(new[] { "m_tanks_0(Clone)" }, box.m_pivots[1].Cast<Transform>().Select(t => t.name));
+
+            // Nothing more that the account can pay for: the server refuses and the box goes back to its start.
+            box.OnStartBuy();
+            Assert.True(Play.Until(() => box.m_buyBtn.gameObject.activeSelf));
         }
 
         [Fact]
@@ -139,14 +143,13 @@ namespace Tests
         public void GiftOpensIntoGolds()
         {
             SelectCharacterScreen screen = Play.Hangar(m_server);
-            Core.Game.Instance.Gift = Rc.Golds + 500;
+            m_server.Gift(Rc.AccountId, 500);
             RewardDlg gift = screen.GetComponentsInChildren<RewardDlg>(true).First();
-            gift.gameObject.SetActive(true);
+            Assert.True(Play.Until(() => gift.gameObject.activeSelf));
             gift.OnPressOpen();
             Play.Frames((int)(1.4f / EngineLoop.FrameTime));
             Assert.Equal("500", gift.m_goldsCount.text);
             Assert.Equal(1500, Rc.Golds);
-            Assert.Equal(0, Core.Game.Instance.Gift);
         }
 
         [Fact]
@@ -157,6 +160,16 @@ namespace Tests
             screen.m_rateUsDlg.GetComponent<RateUsDlg>().OnPressRate5();
             Assert.False(screen.m_rateUsDlg.gameObject.activeSelf);
             Assert.Equal(-9999999, PlayerPrefs.GetInt("rateus"));
+        }
+
+        [Fact]
+        public void SaleRoomWithoutAnOfferShowsTheFallbackVehicle()
+        {
+            Play.Hangar(m_server);
+            Play.Load("SaleRoom");
+            Play.Load("SaleRoom");
+            Play.Frames(1);
+            Assert.Equal("2000", Object.FindObjectOfType<SaleRoomScreen>().m_price.text);
         }
     }
 }
