@@ -2,7 +2,7 @@
 // weapon slots (ammo, cooldown, drop button), the active weapon's icon and the hp bar, the sniper auto-aim bar; the kill
 // feed with its row prefab, the respawn countdown, the battle menu with its options prefab and buttons, the support
 // button, and the HUD's reload and menu buttons; the damage flash and the hit marker start hidden. The weapons lying in
-// the level take the players' pick-up zone.
+// the level take the players' pick-up zone, on "Ignore Raycast" as the level's other triggers.
 using System.Linq;
 using Core.Weapon;
 using UnityEngine;
@@ -54,6 +54,7 @@ public static partial class Levels
             SphereCollider zone = loot.gameObject.AddComponent<SphereCollider>();
             zone.isTrigger = true;
             zone.radius = 3f;
+            loot.gameObject.layer = 2;
         }
     }
 }
