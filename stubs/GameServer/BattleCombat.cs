@@ -17,6 +17,7 @@ using MMO.Common.NetData;
 using MMO.Common.Operations;
 using MMO.DbProxy.StaticData;
 using Cl2Sv_AiRequest = MMO.Common.Operations.Cl2Sv_AiRequest;
+using ESlotType = Core.Weapon.ESlotType;
 
 namespace GameServer
 {
@@ -36,6 +37,10 @@ namespace GameServer
         readonly Dictionary<BattleItem, DateTime> m_botShots = new Dictionary<BattleItem, DateTime>();
 
         public IEnumerable<BattleItem> Loot { get { return m_loot; } }
+
+        // The mech's slot of each slot number that a pick-up asks for (ActivePickUpViewSlot: MAIN 0 and 1, ADDITIONAL 2,
+        // DAGGER 3, SECONDARY 4, GRENADE 5, HEAVY 6, MELEE 7).
+        static readonly ESlotType[] PICK_UP_SLOTS = { ESlotType.AUTO1, ESlotType.AUTO2, ESlotType.PISTOL, ESlotType.MELEE, ESlotType.PISTOL, ESlotType.GRENADE, ESlotType.AUTO1, ESlotType.MELEE };
 
         // A weapon that reloads holds this many clips in store besides the one in it.
         const int STORE_CLIPS = 4;
@@ -322,17 +327,17 @@ namespace GameServer
             });
         }
 
-        // A weapon in the world goes into the slot; the slot's weapon is dropped in its place.
+        // A weapon in the world goes into the mech's slot that the pick-up asks for; the slot's weapon is dropped in its place.
         public bool PickUp(ServerPeer peer, TryPickUp.Request request)
         {
             BattleItem avatar = AvatarOf(peer);
             BattleItem loot = m_loot.FirstOrDefault(w => w.m_id == request.m_weaponItemId);
-            if (avatar == null || avatar.m_state != EItemStates.Alive || loot == null || request.m_slot < 0 || request.m_slot >= SLOTS
+            if (avatar == null || avatar.m_state != EItemStates.Alive || loot == null || request.m_slot < 0 || request.m_slot >= PICK_UP_SLOTS.Length
                 || Distance2D(avatar.m_position, loot.m_position) > PICK_UP_RANGE)
             {
                 return false;
             }
-            int slot = request.m_slot;
+            int slot = (int)PICK_UP_SLOTS[request.m_slot];
             int old = avatar.m_weapons[slot];
             m_loot.Remove(loot);
             SendAll(EGameEventCode.ItemDestroyed, new Sv2Cl_ItemDestroyed { m_itemId = loot.m_id });
