@@ -28,26 +28,26 @@ namespace UI
 			{
 				case (byte)WeaponSlotType.WEAPON_SLOT_MAIN:
 					{
-						if ( null != Game.Instance.Rules.LocalPlayer.Weapons[0] 
+						if ( null != Game.Instance.Rules.LocalPlayer.Weapons[2] 
 						    &&
-						    null == Game.Instance.Rules.LocalPlayer.Weapons[1] )
+						    null == Game.Instance.Rules.LocalPlayer.Weapons[3] )
 						{
 							// set second weapon
 							nSlot = 1;
 						}
 
-						if ( null != Game.Instance.Rules.LocalPlayer.Weapons[0] 
+						if ( null != Game.Instance.Rules.LocalPlayer.Weapons[2] 
 						    &&
-						    null != Game.Instance.Rules.LocalPlayer.Weapons[1] )
+						    null != Game.Instance.Rules.LocalPlayer.Weapons[3] )
 						{
 							// hotswap first or second slot?
-							if ( Game.Instance.Rules.LocalPlayer.ActiveWeapon == Game.Instance.Rules.LocalPlayer.Weapons[0] )
+							if ( Game.Instance.Rules.LocalPlayer.ActiveWeapon == Game.Instance.Rules.LocalPlayer.Weapons[2] )
 							{
 								// hotswap first weapon
 								nSlot = 0;
 							}
 							else
-								if ( Game.Instance.Rules.LocalPlayer.ActiveWeapon == Game.Instance.Rules.LocalPlayer.Weapons[1] )
+								if ( Game.Instance.Rules.LocalPlayer.ActiveWeapon == Game.Instance.Rules.LocalPlayer.Weapons[3] )
 							{
 								// hotswap second weapon
 								nSlot = 1;
