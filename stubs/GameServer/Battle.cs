@@ -259,12 +259,18 @@ namespace GameServer
                 SendAll(EGameEventCode.ItemPropertyChanged, new Sv2Cl_ItemProperty { m_itemId = avatar.m_id, m_property = PropertyValue.Create(name, avatar.m_properties[name]) });
             }
             SendWeapons(avatar);
-            PlaceAtSpawn(avatar);
-            SendAll(EGameEventCode.ItemTeleported, new Sv2Cl_ItemTeleported { m_itemId = avatar.m_id, m_position = avatar.m_position, m_rotation = avatar.m_rotation });
+            Land(avatar);
             if (avatar.m_state != EItemStates.Alive)
             {
                 SetState(avatar, EItemStates.Alive);
             }
+        }
+
+        // The item is put at its spawn point, where every client sees it.
+        void Land(BattleItem item)
+        {
+            PlaceAtSpawn(item);
+            SendAll(EGameEventCode.ItemTeleported, new Sv2Cl_ItemTeleported { m_itemId = item.m_id, m_position = item.m_position, m_rotation = item.m_rotation });
         }
 
         // Only the player's own item moves, looks and jumps.

@@ -99,7 +99,8 @@ namespace GameServer
             SendRulesEvent(null, (int)GameRulesEvent.GRE_SYNK_ALIVE_PLAYERS, new Dictionary<string, object> { { "alive", m_items.Count(i => i.m_state == EItemStates.Alive || m_inAircraft.Contains(i)) } });
         }
 
-        // The players board the aircraft: out of the world (Dead) until they jump from it.
+        // The players board the aircraft: out of the world (Dead) until they jump from it. The bots, which the clients
+        // put aside for the drop too, land at their spawn points.
         void Drop()
         {
             SendRulesEvent(null, GRE_START_GAME, new Dictionary<string, object> { { "startpos", DropStart }, { "targetpos", DropTarget } });
@@ -107,6 +108,10 @@ namespace GameServer
             {
                 m_inAircraft.Add(player);
                 SetState(player, EItemStates.Dead);
+            }
+            foreach (BattleItem bot in m_items.Where(i => i.m_peer == null))
+            {
+                Land(bot);
             }
         }
 

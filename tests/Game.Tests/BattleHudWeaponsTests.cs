@@ -66,7 +66,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheSlotsShowAmmoSelectAndReloadAndADroppedRifleLiesInReachToBePickedUpIntoTheFirstMainSlot()
+        public void TheSlotsShowAmmoSelectAndReloadAndADroppedRifleLiesInReachToBePickedUpIntoTheFirstAutoSlot()
         {
             LevelObjects.Player player = Enter(-1, 1, -1, 0, 3);
             LocalPlayerWeaponSlot rifle = Slot(ESlotType.AUTO2), pistol = Slot(ESlotType.PISTOL);
@@ -96,22 +96,27 @@ namespace Tests
             Assert.False(rifle.m_dropWeapon.gameObject.activeSelf);
 
             PickUps()[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-            Assert.True(Play.Until(() => player.Weapons[0] != null && PickUps().Length == 0, 5f));
-            Assert.Equal(0, player.Weapons[0].Id);
-            Assert.StartsWith("30/", Slot(ESlotType.MELEE).m_bulletsCount.text);
+            Assert.True(Play.Until(() => player.Weapons[2] != null && PickUps().Length == 0, 5f));
+            Assert.Equal(0, player.Weapons[2].Id);
+            Assert.StartsWith("30/", Slot(ESlotType.AUTO1).m_bulletsCount.text);
         }
 
+        // Each weapon picked up goes into its kind's slot: the pistol into PISTOL; a main weapon into the AUTO slot left
+        // empty beside the full one.
         [Fact]
-        public void AWeaponPickedUpIntoFullMainSlotsTakesOneOfThemAndTheOldWeaponLiesInReach()
+        public void APickedUpWeaponGoesIntoItsKindsSlotAndAMainOneIntoTheEmptyAutoSlot()
         {
-            // The knife and the pistol fill the slots 0 and 1 that the main weapons take.
-            LevelObjects.Player player = Enter(2, 1, -1, 0);
-            Slot(ESlotType.AUTO2).DropWeapon();
-            Assert.True(Play.Until(() => PickUps().Length == 1, 5f));
+            LevelObjects.Player player = Enter(2, 1, 14, 0);
+            Slot(ESlotType.PISTOL).DropWeapon();
+            Assert.True(Play.Until(() => player.Weapons[1] == null && PickUps().Length == 1, 5f));
             PickUps()[0].OnPressPickUp();
-            Assert.True(Play.Until(() => player.Weapons[3] == null && (player.Weapons[0].Id == 0 || player.Weapons[1].Id == 0), 5f));
-            int iOld = player.Weapons[0].Id == 0 ? 2 : 1;
-            Assert.True(Play.Until(() => PickUps().Length == 1 && PickUps()[0].m_weapon.Record.id.Value == iOld, 5f));
+            Assert.True(Play.Until(() => player.Weapons[1] != null && PickUps().Length == 0, 5f));
+            Assert.Equal(new[] { 2, 1, 14, 0 }, player.Weapons.Take(4).Select(w => w.Id));
+            Slot(ESlotType.AUTO2).DropWeapon();
+            Assert.True(Play.Until(() => player.Weapons[3] == null && PickUps().Length == 1, 5f));
+            PickUps()[0].OnPressPickUp();
+            Assert.True(Play.Until(() => player.Weapons[3] != null && PickUps().Length == 0, 5f));
+            Assert.Equal(new[] { 2, 1, 14, 0 }, player.Weapons.Take(4).Select(w => w.Id));
         }
 
         [Fact]

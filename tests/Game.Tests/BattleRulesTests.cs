@@ -65,6 +65,19 @@ namespace Tests
             Assert.True(ui.m_gameControlls.gameObject.activeSelf);
         }
 
+        // The drop puts the other players aside until the server lands them: the bots land at their spawn points and stay
+        // on the level.
+        [Fact]
+        public void AfterTheDropTheBotsLandOnTheLevel()
+        {
+            Enter(120);
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<LevelObjects.Aircraft>() != null));
+            Play.Until(() => false, 3f);
+            Item[] bots = NetGame.Instance.Items[EItemType.Player].Values.Where(i => i.IsAiUser).ToArray();
+            Assert.Equal(GameServer.Battle.BOTS, bots.Length);
+            Assert.All(bots.Select(b => ((Core.ItemUserData)b.UserData).m_unityObject.position), p => Assert.True(Mathf.Abs(p.x) < 20f && p.y > 0f, "bot at " + p));
+        }
+
         [Fact]
         public void TheRoundTimerAndTheAliveCountReachTheHud()
         {

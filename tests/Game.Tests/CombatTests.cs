@@ -102,6 +102,22 @@ namespace Tests
             Assert.Equal(0, (int)bot.Property["hp"]);
         }
    
+        // A second player enters at (0, 1, -30), behind the weapon lying at (0, 1, 10): the player's shots pass the
+        // weapon's pick-up zone and hurt it.
+        [Fact]
+        public void ShotsPassALyingWeaponsPickUpZoneAndHitAnotherPlayerBehindIt()
+        {
+            Enter();
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, 0 });
+            Item second = null;
+            Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, battle.Mine.m_itemId, out second) && second.UserData != null));
+            int hp = (int)second.Property["hp"];
+            AimAt(second);
+            CombatTests.PressAttack(true);
+            Assert.True(battle.Until(() => (int)second.Property["hp"] < hp));
+            battle.Disconnect();
+        }
+
         // Walking up to an enemy bot, the bots' clients aim them at the player, and the server fires for them until the
         // player dies; it comes back at its spawn point a few seconds later, with the shield of a respawn.
         [Fact]
