@@ -10,6 +10,8 @@ using MMO.Common;
 using MMO.Common.Mathv;
 using MMO.Common.NetData;
 using MMO.Common.Operations;
+using MMO.DbProxy.StaticData;
+using StaticData.Upgrades;
 
 namespace GameServer
 {
@@ -133,20 +135,55 @@ namespace GameServer
             item.m_rotation = item.Team == 1 ? 0f : (float)Math.PI;
         }
 
+        // The id when the player's account owns it (a bot has everything), else the default.
+        static int Owned(Account account, int id, Func<StaticData.item, int?> itemId, int iDefault)
+        {
+            return account == null || account.m_items.Any(i => itemId(i) == id) ? id : iDefault;
+        }
+
+        // The vehicle with the upgrades that the account has finished on it (a running one counts one level less), as the
+        // arsenal shows them.
+        static StaticData.vehicle Upgraded(Account account, int vehicleId)
+        {
+            StaticData.vehicle record = StaticDb.Instance.vehicle[vehicleId];
+            StaticData.vehicle upgraded = StaticDb.InstantiateVehicleRecord;
+            upgraded.damage.Value = record.damage.Value;
+            upgraded.attackspeed.Value = record.attackspeed.Value;
+            upgraded.hardness.Value = record.hardness.Value;
+            upgraded.speed.Value = record.speed.Value;
+            StaticData.item item = account == null ? null : account.m_items.FirstOrDefault(i => i.vehicle_id.Value == vehicleId);
+            if (item != null)
+            {
+                Func<DbField<int>, int> done = level => Math.Abs(level.Value) + (level.Value < 0 ? -1 : 0);
+                UpgradesInfo.ApplyUpgradeTower(upgraded, done(item.upgrade_tower));
+                UpgradesInfo.ApplyUpgradeGun(upgraded, done(item.upgrade_gun));
+                UpgradesInfo.ApplyUpgradeArmor(upgraded, done(item.upgrade_armor));
+                UpgradesInfo.ApplyUpgradeTrack(upgraded, done(item.upgrade_track));
+                UpgradesInfo.ApplyUpgradeEngine(upgraded, done(item.upgrade_engine));
+            }
+            return upgraded;
+        }
+
+        // Of the loadout, the player takes only what its account owns, else the default; its body has the account's
+        // upgrades of the vehicle.
         static void SetLoadout(BattleItem item, int iVehicleId, Vec4 primary, Vec4 secondary, int iHatId, int iParachuteId, int[] weapons)
         {
-            int vehicleId = ValidVehicle(iVehicleId);
-            int hp = StaticDb.Instance.vehicle[vehicleId].hardness.Value;
+            Account account = item.m_peer == null ? null : item.m_peer.UserData as Account;
+            int vehicleId = ValidVehicle(Owned(account, iVehicleId, i => i.vehicle_id.Value, Core.LocalStorage.DEF_VEHICLE));
+            StaticData.vehicle vehicle = Upgraded(account, vehicleId);
+            int hp = vehicle.hardness.Value;
             item.m_properties["vehicleId"] = vehicleId;
             item.m_properties["c0"] = primary ?? new Vec4(1f, 1f, 1f, 1f);
             item.m_properties["c1"] = secondary ?? new Vec4(1f, 1f, 1f, 1f);
-            item.m_properties["hatId"] = iHatId;
-            item.m_properties["parId"] = iParachuteId;
+            item.m_properties["hatId"] = Owned(account, iHatId, i => i.custom_item_id.Value, -1);
+            item.m_properties["parId"] = Owned(account, iParachuteId, i => i.custom_item_id.Value, -1);
             item.m_properties["hp"] = hp;
             item.m_properties["hp.max"] = hp;
             // Metres a second at full move, as the client reckons it from the vehicle's speed (1 to 8).
-            item.m_properties["move_speed"] = (int)(1f + 7f * StaticDb.Instance.vehicle[vehicleId].speed.Value / 100f);
-            item.m_weapons = Enumerable.Range(0, SLOTS).Select(i => weapons != null && i < weapons.Length ? ValidWeapon(weapons[i]) : -1).ToArray();
+            item.m_properties["move_speed"] = (int)(1f + 7f * vehicle.speed.Value / 100f);
+            // The damage of the player's shots in hundredths of the vehicle's own.
+            item.m_properties["damage_mult"] = 100 * vehicle.damage.Value / StaticDb.Instance.vehicle[vehicleId].damage.Value;
+            item.m_weapons = Enumerable.Range(0, SLOTS).Select(i => weapons != null && i < weapons.Length ? Owned(account, ValidWeapon(weapons[i]), w => w.weapon_id.Value, -1) : -1).ToArray();
             item.m_bullets = new int[SLOTS];
             item.m_storage = new int[SLOTS];
             item.m_reloading = new bool[SLOTS];
@@ -254,7 +291,7 @@ namespace GameServer
         void Spawn(BattleItem avatar)
         {
             SetLoadout(avatar, avatar.m_nextVehicleId, avatar.m_nextPrimary, avatar.m_nextSecondary, (int)avatar.m_properties["hatId"], (int)avatar.m_properties["parId"], avatar.m_nextWeapons);
-            foreach (string name in new[] { "vehicleId", "c0", "c1", "hp.max", "hp", "move_speed" })
+            foreach (string name in new[] { "vehicleId", "c0", "c1", "hp.max", "hp", "move_speed", "damage_mult" })
             {
                 SendAll(EGameEventCode.ItemPropertyChanged, new Sv2Cl_ItemProperty { m_itemId = avatar.m_id, m_property = PropertyValue.Create(name, avatar.m_properties[name]) });
             }

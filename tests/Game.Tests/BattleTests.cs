@@ -81,11 +81,11 @@ namespace Tests
         [Fact]
         public void AMatchedPlayerEntersTheWorldWithItsLoadoutsVehicle()
         {
-            MyItem avatar = Enter(m_server, 2);
+            MyItem avatar = Enter(m_server, 1);
             Assert.True(avatar.IsMine);
             Assert.Equal(EItemStates.Alive, avatar.State);
-            Assert.Equal(2, Int(avatar, "vehicleId"));
-            Assert.Equal(StaticDb.Instance.vehicle[2].hardness.Value, Int(avatar, "hp"));
+            Assert.Equal(1, Int(avatar, "vehicleId"));
+            Assert.Equal(StaticDb.Instance.vehicle[1].hardness.Value, Int(avatar, "hp"));
             Assert.Equal(Int(avatar, "hp"), Int(avatar, "hp.max"));
             Assert.InRange(avatar.Team, 1, 2);
             Assert.Equal(0, avatar.Weapons[3].Id);
@@ -93,13 +93,26 @@ namespace Tests
             Assert.Equal(Core.LocalStorage.Instance.m_primaryColor.r, ((Vec4)avatar.Property["c0"]).x);
         }
 
+        // Of the loadout the server takes only what the account owns, else the default: the vehicle not bought gives the
+        // default one, the hat and the weapon not bought none. A respawn's body has the armour the account has upgraded.
         [Fact]
-        public void AnUnknownVehicleIdFallsBackToTheFirstVehicle()
+        public void TheBodyTakesOnlyWhatTheAccountOwnsWithItsUpgrades()
         {
-            MyItem avatar = Enter(m_server, 99);
-            int first = StaticDb.Instance.vehicle.Keys.Min();
-            Assert.Equal(first, Int(avatar, "vehicleId"));
-            Assert.Equal(StaticDb.Instance.vehicle[first].hardness.Value, Int(avatar, "hp"));
+            Core.LocalStorage.Instance.m_hatId = 4;
+            MyItem avatar = Enter(m_server, 2, new[] { -1, -1, -1, 5, -1, -1, -1 });
+            int vehicle = Core.LocalStorage.DEF_VEHICLE, hp = StaticDb.Instance.vehicle[vehicle].hardness.Value;
+            Assert.Equal(vehicle, Int(avatar, "vehicleId"));
+            Assert.Equal(-1, Int(avatar, "hatId"));
+            Assert.Null(avatar.Weapons[3]);
+            Assert.Equal(hp, Int(avatar, "hp.max"));
+            MMO.Client.Unity.Reseption.Rc rc = Reseption.RcClient.Instance.Rc;
+            Cl2Rc_TryStartUpgrade.SendRequest(rc, EUpgradeType.Armor, vehicle, false, null);
+            Assert.True(Play.Until(() => rc.ActiveUpgrade != null));
+            Cl2Rc_TryEndUpgrade.SendRequest(rc, EUpgradeType.Armor, rc.ActiveUpgrade.ItemId, true, null);
+            Assert.True(Play.Until(() => rc.ActiveUpgrade == null));
+            Cl2Sv_TrySpawn.SendRequest(NetGame.Instance, null);
+            // Armour level 1: +150.
+            Assert.True(Play.Until(() => Int(avatar, "hp.max") == hp + 150 && Int(avatar, "hp") == hp + 150));
         }
 
         [Fact]
@@ -116,15 +129,18 @@ namespace Tests
         [Fact]
         public void SpawnTakesTheChosenVehicleAndWeapons()
         {
-            MyItem avatar = Enter(m_server, 0);
-            Cl2Sv_TryChangeVehicle.SendRequest(NetGame.Instance, 2, Color.red, Color.blue);
+            MyItem avatar = Enter(m_server, 1);
+            bool bought = false;
+            Reseption.RcClient.Instance.Rc.TryBuyVehicle(0, null, null, null, (h, r) => bought = ((TryBuyVehicle.Handler)h).Response.m_bSuccess);
+            Assert.True(Play.Until(() => bought));
+            Cl2Sv_TryChangeVehicle.SendRequest(NetGame.Instance, 0, Color.red, Color.blue);
             Cl2Sv_EquipWeapon.SendRequest(NetGame.Instance, 1, 3);
             EOpRet? ret = null;
             Cl2Sv_TrySpawn.SendRequest(NetGame.Instance, (h, r) => ret = r);
             Assert.True(Play.Until(() => ret != null));
             Assert.Equal(EOpRet.Success, ret);
-            Assert.Equal(2, Int(avatar, "vehicleId"));
-            Assert.Equal(StaticDb.Instance.vehicle[2].hardness.Value, Int(avatar, "hp.max"));
+            Assert.Equal(0, Int(avatar, "vehicleId"));
+            Assert.Equal(StaticDb.Instance.vehicle[0].hardness.Value, Int(avatar, "hp.max"));
             Assert.Equal(1f, ((Vec4)avatar.Property["c0"]).x);
             Assert.Equal(1, avatar.Weapons[3].Id);
         }
@@ -132,12 +148,12 @@ namespace Tests
         [Fact]
         public void ASecondPlayerSeesTheFirstAndItsMoveAndTheFirstSeesTheSecond()
         {
-            MyItem avatar = Enter(m_server, 2);
+            MyItem avatar = Enter(m_server, 1);
             BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, 0, -1, -1, -1 });
             ItemReplicationSnapshot mine = battle.Mine;
             ItemReplicationSnapshot first = battle.Event<ItemReplicationSnapshot>(EGameEventCode.ItemCreated, s => s.m_itemId == avatar.Id);
             Assert.False(first.m_isMine);
-            Assert.Equal(2, PropertyValue.ToTable(first.m_properties)["vehicleId"]);
+            Assert.Equal(1, PropertyValue.ToTable(first.m_properties)["vehicleId"]);
 
             // The first player moves through its own client; the second sees it.
             avatar.RequestMove(1f, 0.5f, new Vector3(3f, 1f, 7f));

@@ -68,17 +68,36 @@ namespace Tests
             }
         }
 
-        // Matched from the hangar into a battle of that level, the loadout's weapon slots set by the call before the start,
-        // until the local player stands in the level.
+        // Matched from the hangar into a battle of that level, the loadout's weapon slots set by the call before the start
+        // and bought, until the local player stands in the level.
         public static LevelObjects.Player Battle(GameServer.Reception server, string level, Action<int[]> slots = null)
         {
             server.Maps = new[] { level };
             server.SetGameServers("EU");
             Hangar(server);
             slots?.Invoke(Core.LocalStorage.Instance.m_mechSlots);
+            Buy(server);
             Click("SelectCharacterScreen/m_startBtn");
             Xunit.Assert.True(Until(() => Application.loadedLevelName == level && Core.Game.Instance.Rules != null && Core.Game.Instance.Rules.LocalPlayer != null));
             return Core.Game.Instance.Rules.LocalPlayer;
+        }
+
+        // The player buys the loadout's weapons and hat that its account lacks, with a reward that pays for them, as the
+        // arsenal and the garage do.
+        public static void Buy(GameServer.Reception server)
+        {
+            MMO.Client.Unity.Reseption.Rc rc = Reseption.RcClient.Instance.Rc;
+            int[] weapons = Core.LocalStorage.Instance.m_mechSlots.Where(id => id >= 0 && !rc.IsHaveWeapon(id)).ToArray();
+            int[] hats = new[] { Core.LocalStorage.Instance.m_hatId }.Where(id => id >= 0 && !rc.IsHaveCustomItem(id)).ToArray();
+            if (weapons.Length + hats.Length == 0) return;
+            int golds = rc.Golds;
+            server.GiveReward(rc.AccountId, 1000, 10000, 0);
+            Xunit.Assert.True(Until(() => rc.Rewards.Count == 2));
+            UnityEngine.Object.FindObjectOfType<UI.RewardEndGameDlg>().OnPressGetReward();
+            Xunit.Assert.True(Until(() => rc.Golds > golds));
+            foreach (int id in weapons) MMO.Client.Unity.Operations.Cl2Rc_TryBuyWeapon.SendRequest(rc, id, null);
+            foreach (int id in hats) MMO.Client.Unity.Operations.Cl2Rc_TryBuyCustomItem.SendRequest(rc, id, null);
+            Xunit.Assert.True(Until(() => weapons.All(rc.IsHaveWeapon) && hats.All(rc.IsHaveCustomItem)));
         }
 
         // Presses the button at that object path, as the host's click does.
