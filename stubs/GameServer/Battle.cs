@@ -1,7 +1,8 @@
 // Plain stand-in of the battle server's world (stubs/GameServer): one Battle per game, made when its first player enters.
 // Its items are the players' avatars and a few bots (items with the "ai" property, which each client's AiControll
 // drives), each with an id, a type, a team, hp and properties, and the level's objects of the mode (BattleModes.cs). It applies the loadout operations, moves, looks and jumps,
-// and relays them to the other players; combat is in BattleCombat.cs.
+// and relays them to the other players; a player's loadout is only what its account owns, with the account's upgrades of
+// the vehicle. Combat is in BattleCombat.cs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
