@@ -70,7 +70,11 @@ public static partial class Levels
     static void BattleLevel(string name)
     {
         Rules.GameRules rules = s_battleRules[name]();
-        rules.m_canvas.m_finalDlgPref = Prefab<UI.Battle.GameFinalDlg>(rules.m_canvas.m_finalDlgPref);
+        rules.m_canvas.m_finalDlgPref = Prefab<UI.Battle.GameFinalDlg>(rules.m_canvas.m_finalDlgPref, final =>
+        {
+            Button(final, "ShareBtn", final.OnPressShare);
+            Button(final, "ExitBtn", final.OnPressExit);
+        });
         // The HUD's emoji dialog with a button for each of the factory's emojis, the scoreboard with its row prefab, and the radar.
         UI.EmojiDlg emoji = Child<UI.EmojiDlg>(rules.m_canvas, "EmojiDlg");
         foreach (MMO.Client.Unity.Main.EmojiInfo info in LevelObjects.Factory.Instance.m_emoji)

@@ -40,7 +40,7 @@ public static partial class Levels
         UI.KillList kills = Child<UI.KillList>(hud, "KillList");
         kills.m_cellPref = Prefab<UI.KillListElement>(kills.m_cellPref);
         UI.BattleMenuDlg menu = hud.m_battleMenu;
-        menu.m_optionsDlgPref = Prefab<UI.OptionsDlg>(menu.m_optionsDlgPref).transform;
+        menu.m_optionsDlgPref = Prefab<UI.OptionsDlg>(menu.m_optionsDlgPref, OptionsLists).transform;
         Button(menu, "OptionsBtn", menu.OnShowOptionsDlg);
         Button(menu, "OkBtn", menu.OnPressOk);
         Button(menu, "ExitBtn", menu.OnPressExitGame);

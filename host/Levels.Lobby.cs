@@ -27,7 +27,7 @@ public static partial class Levels
         CustomGameDlg dlg = screen.m_customGameDlg.gameObject.AddComponent<CustomGameDlg>();
         Button(screen.m_mainPage, "CustomGameBtn", screen.OnPressOpenCustomGameDlg);
 
-        dlg.m_gameListItemPref = Prefab<GameListItem>(dlg.m_gameListItemPref);
+        dlg.m_gameListItemPref = Prefab<GameListItem>(dlg.m_gameListItemPref, row => row.gameObject.AddComponent<Button>().onClick.AddListener(row.OnPressJoin));
         dlg.m_gameList.SetParent(dlg.m_selectGamePage, false);
         dlg.m_gameListLocker.SetParent(dlg.m_selectGamePage, false);
         Button(dlg.m_selectGamePage, "RefreshBtn", dlg.OnPressRefrashList);

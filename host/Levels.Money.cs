@@ -14,7 +14,9 @@ public static partial class Levels
     static void HangarMoney(SelectCharacterScreen screen)
     {
         screen.m_rateUsDlg.gameObject.AddComponent<RateUsDlg>();
-        Child<RewardEndGameDlg>(screen, "RewardEndGameDlg");
+        RewardEndGameDlg reward = Child<RewardEndGameDlg>(screen, "RewardEndGameDlg");
+        reward.m_rewardBtn.onClick.AddListener(reward.OnPressGetReward);
+        reward.m_rewardAdsBtn.onClick.AddListener(reward.OnPressHowRewardedAds);
         Hide(Child<RewardDlg>(screen, "RewardDlg"));
         Child<Text>(screen.m_header, "Golds").gameObject.AddComponent<GoldView>();
         Child<Text>(screen.m_header, "Money").gameObject.AddComponent<GoldView>().m_bIsMoney = true;

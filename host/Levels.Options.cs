@@ -9,12 +9,8 @@ public static partial class Levels
 {
     static void HangarOptions(SelectCharacterScreen screen)
     {
-        // The options dialog prefab, its lists' choices, and its controls page with a panel for each scheme.
-        OptionsDlg options = Prefab<OptionsDlg>(Child<OptionsDlg>(screen, "placeholder"));
-        foreach (Dropdown list in new[] { options.m_renderQualityList, options.m_soundList, options.m_autoAttackList, options.m_maxDistList })
-        {
-            list.AddOptions(new List<string> { "0", "1", "2" });
-        }
+        // The options dialog prefab, and its controls page with a panel for each scheme.
+        OptionsDlg options = Prefab<OptionsDlg>(Child<OptionsDlg>(screen, "placeholder"), OptionsLists);
         ControlSelector controls = Child<ControlSelector>(options, "Controls");
         controls.m_arButtons = new[] { Child<Button>(controls, "Scheme0"), Child<Button>(controls, "Scheme1") };
         for (int i = 0; i < controls.m_arButtons.Length; i++)
@@ -48,5 +44,19 @@ public static partial class Levels
         TopPlayerView top = Child<TopPlayerView>(screen.m_mainPage, "TopPlayers");
         top.m_itemsTop5 = Enumerable.Range(1, 5).Select(i => Child<TopPlayerViewItem>(top, "Top" + i)).ToArray();
         top.m_itemsMyPos = Enumerable.Range(1, 3).Select(i => Child<TopPlayerViewItem>(top, "Near" + i)).ToArray();
+    }
+
+    // The options dialog's lists with their choices, each list and the slider wired to its handler.
+    static void OptionsLists(OptionsDlg options)
+    {
+        foreach (Dropdown list in new[] { options.m_renderQualityList, options.m_soundList, options.m_autoAttackList, options.m_maxDistList })
+        {
+            list.AddOptions(new List<string> { "0", "1", "2" });
+        }
+        options.m_renderQualityList.onValueChanged.AddListener(options.OnSelectRenderQuality);
+        options.m_soundList.onValueChanged.AddListener(options.OnSelectSound);
+        options.m_autoAttackList.onValueChanged.AddListener(options.OnSelectAutoAttack);
+        options.m_maxDistList.onValueChanged.AddListener(options.OnSelectMaxList);
+        options.m_sens.onValueChanged.AddListener(value => options.OnSelectSens((int)(value * 100f)));
     }
 }

@@ -44,7 +44,7 @@ public static partial class Levels
         Button(banHammer, "ExitBtn", banHammer.Exit);
 
         FriendList friends = Child<FriendList>(social, "FriendList");
-        friends.m_friendListItemPref = Prefab<FriendListItem>(friends.m_friendListItemPref);
+        friends.m_friendListItemPref = Prefab<FriendListItem>(friends.m_friendListItemPref, row => row.gameObject.AddComponent<Button>().onClick.AddListener(row.OnPress));
         if (friends.m_friendListItemPref.m_chatView != null)
         {
             // A row's chat view is the panel's, set as the row is made.
@@ -95,7 +95,7 @@ public static partial class Levels
         topClans.m_listItem = Prefab<TopClansViewItem>(topClans.m_listItem);
         RowImage(topClans.m_listItem);
         MyClanInfo myClan = Child<MyClanInfo>(clans.m_myClanPage, "MyClanInfo");
-        myClan.m_members.m_memListPref = Prefab<MembersListItem>(myClan.m_members.m_memListPref);
+        myClan.m_members.m_memListPref = Prefab<MembersListItem>(myClan.m_members.m_memListPref, row => row.m_kick.onClick.AddListener(row.OnPressKick));
         RowImage(myClan.m_members.m_memListPref);
         Button(myClan, "LeaveBtn", myClan.OnPressLeave);
         CreateClanDlg createClan = Child<CreateClanDlg>(clans, "CreateClanDlg");

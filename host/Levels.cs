@@ -67,10 +67,15 @@ public static partial class Levels
         return with;
     }
 
-    // A prefab carrying T, in place of the scene's blank placeholder.
-    static T Prefab<T>(Component placeholder) where T : Component
+    static readonly HashSet<Object> s_wired = new HashSet<Object>();
+
+    // A prefab carrying T, in place of the scene's blank placeholder. What the prefab wires is wired once, as the loaded
+    // prefab is kept from level to level.
+    static T Prefab<T>(Component placeholder, Action<T> wire = null) where T : Component
     {
-        return Replace(placeholder, Resources.Load<T>(typeof(T).Name));
+        T prefab = Replace(placeholder, Resources.Load<T>(typeof(T).Name));
+        if (wire != null && s_wired.Add(prefab)) wire(prefab);
+        return prefab;
     }
 
     static void Hide(params Component[] objects)
@@ -85,7 +90,7 @@ public static partial class Levels
     {
         UI.SelectCharacterScreen screen = Root<UI.SelectCharacterScreen>();
         screen.m_garagePage = Replace(screen.m_garagePage, screen.m_garage.transform);
-        screen.m_optionsDlgPref = Prefab<UI.OptionsDlg>(screen.m_optionsDlgPref).transform;
+        screen.m_optionsDlgPref = Prefab<UI.OptionsDlg>(screen.m_optionsDlgPref, OptionsLists).transform;
         screen.m_buyGoldsDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_buyGoldsDlgPref);
         screen.m_garage.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_garage.m_buyMoneyDlgPref).transform;
         screen.m_garage.m_parachute.gameObject.AddComponent<MeshRenderer>();
@@ -107,13 +112,14 @@ public static partial class Levels
         picker.m_selectBtn.onClick.AddListener(picker.OnPressClose);
         picker.m_selectBtn.onClick.AddListener(loadout.OnCloseChangeSlotDlg);
         picker.m_infoView.m_buyBtn.onClick.AddListener(picker.m_infoView.OnPressTryBuy);
-        picker.m_itemPref = Prefab<WeaponsListItem>(picker.m_itemPref);
+        picker.m_itemPref = Prefab<WeaponsListItem>(picker.m_itemPref, row => row.gameObject.AddComponent<Button>().onClick.AddListener(row.OnPressToItem));
         picker.m_infoView.m_params = Enum.GetValues(typeof(ParamInfo.EParamType)).Cast<ParamInfo.EParamType>().Select(type =>
         {
             Text value = Child<Text>(picker.m_infoView, type.ToString());
             return new ParamInfo { m_type = type, m_obj = value.transform, m_value = value };
         }).ToArray();
         Button(screen.m_mainPage, "BuyWeaponsBtn", screen.OnPressOpenBuyWeapons, () => loadout.gameObject.SetActive(true));
+        Button(loadout.m_buttonsPanel, "BackBtn", () => loadout.gameObject.SetActive(false), screen.OnPressBack);
 
         // The arsenal's five upgrade tabs.
         ArsenalView arsenal = screen.m_arsenal;

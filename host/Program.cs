@@ -65,9 +65,18 @@ static class Program
                 Find(words[1]).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 break;
             case "type":
-                UnityEngine.UI.InputField field = Find(words[1]).GetComponent<UnityEngine.UI.InputField>();
-                field.text = rest;
-                field.onEndEdit.Invoke(field.text);
+                GameObject typed = Find(words[1]);
+                UnityEngine.UI.InputField field = typed.GetComponent<UnityEngine.UI.InputField>();
+                UnityEngine.UI.Dropdown list = typed.GetComponent<UnityEngine.UI.Dropdown>();
+                UnityEngine.UI.Slider slider = typed.GetComponent<UnityEngine.UI.Slider>();
+                // A list's item or a slider's value is set as a player's choice sets it; a field's text is submitted.
+                if (list != null) list.value = int.Parse(rest);
+                else if (slider != null) slider.value = float.Parse(rest, CultureInfo.InvariantCulture);
+                else
+                {
+                    field.text = rest;
+                    field.onEndEdit.Invoke(field.text);
+                }
                 break;
             case "key":
                 Input.Set(string.Join(" ", words.Skip(1).Take(words.Length - 2)), float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture));
@@ -84,9 +93,16 @@ static class Program
         }
     }
 
+    // "path#N" names the N-th active object of that name at that path, as the rows of a list share one name.
     static GameObject Find(string path)
     {
-        GameObject go = GameObject.Find(path);
+        string[] parts = path.Split('#');
+        GameObject go = GameObject.Find(parts[0]);
+        if (go != null && parts.Length > 1)
+        {
+            string name = go.name;
+            go = go.transform.parent.Cast<Transform>().Where(t => t.name == name && t.gameObject.activeInHierarchy).Select(t => t.gameObject).ElementAtOrDefault(int.Parse(parts[1]) - 1);
+        }
         if (go == null) throw new ArgumentException("no active object " + path);
         return go;
     }

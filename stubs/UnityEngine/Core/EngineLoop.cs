@@ -479,13 +479,15 @@ namespace UnityEngine
 
         static readonly object Skip = new object();
 
-        // Copies a serialized value as Unity's Instantiate does: references inside the copied tree are re-pointed,
-        // arrays, lists and serializable classes are copied, and what Unity doesn't serialize keeps the new object's own value.
+        // Copies a serialized value as Unity's Instantiate does: references inside the copied tree are re-pointed (a
+        // listener too, when its target is in the tree), arrays, lists and serializable classes are copied, and what
+        // Unity doesn't serialize keeps the new object's own value.
         static object CopyValue(object value, Dictionary<Object, Object> map)
         {
             if (value == null) return null;
             Type type = value.GetType();
             if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
+            if (value is Delegate d) return d.Target is Object t && map.TryGetValue(t, out Object to) ? Delegate.CreateDelegate(type, to, d.Method) : d;
             if (type.IsPrimitive || type.IsEnum || value is string || value is decimal) return value;
             if (type.IsValueType) return type.IsSerializable || !IsGameType(type) ? value : Skip;
             if (value is Array array)
@@ -504,7 +506,7 @@ namespace UnityEngine
                 foreach (object item in (IList)value) { object c = CopyValue(item, map); if (c != Skip) copy.Add(c); }
                 return copy;
             }
-            if (type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+            if (type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 object copy = Activator.CreateInstance(type);
                 CopyFields(value, copy, map, typeof(object));

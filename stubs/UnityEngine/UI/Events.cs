@@ -7,7 +7,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    // Listeners are runtime-only (not serialized), so a clone made by Instantiate starts with none, as in Unity.
+    // Listeners stand for those a scene or prefab sets: Instantiate copies them, re-aimed at the copy's own component.
     // Invoke calls a snapshot of the list in order: listeners added or removed meanwhile count from the next Invoke.
     // As in Unity, a listener whose target is a destroyed Object is skipped, and a listener's exception propagates.
     [Serializable]
@@ -24,7 +24,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        [NonSerialized] readonly List<UnityAction> m_calls = new List<UnityAction>();
+        [SerializeField] List<UnityAction> m_calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { m_calls.Add(call); }
         public void RemoveListener(UnityAction call) { m_calls.Remove(call); }
@@ -35,7 +35,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        [NonSerialized] readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
+        [SerializeField] List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { m_calls.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { m_calls.Remove(call); }
