@@ -93,15 +93,17 @@ static class Program
         }
     }
 
-    // "path#N" names the N-th active object of that name at that path, as the rows of a list share one name.
+    // "name#N" in a path names the N-th active object of that name there, as the rows of a list share one name.
     static GameObject Find(string path)
     {
         string[] parts = path.Split('#');
         GameObject go = GameObject.Find(parts[0]);
-        if (go != null && parts.Length > 1)
+        for (int i = 1; go != null && i < parts.Length; i++)
         {
             string name = go.name;
-            go = go.transform.parent.Cast<Transform>().Where(t => t.name == name && t.gameObject.activeInHierarchy).Select(t => t.gameObject).ElementAtOrDefault(int.Parse(parts[1]) - 1);
+            string[] rest = parts[i].Split('/', 2);
+            go = go.transform.parent.Cast<Transform>().Where(t => t.name == name && t.gameObject.activeInHierarchy).Select(t => t.gameObject).ElementAtOrDefault(int.Parse(rest[0]) - 1);
+            if (go != null && rest.Length > 1) go = go.transform.Find(rest[1])?.gameObject;
         }
         if (go == null) throw new ArgumentException("no active object " + path);
         return go;

@@ -97,15 +97,15 @@ namespace Tests
             string shared = null;
             Application.LogCallback onLog = (message, stack, type) => { if (message.StartsWith("UM_ShareUtility.ShareMedia")) shared = message; };
             Application.logMessageReceived += onLog;
-            dlg.OnPressShare();
+            Play.Click(dlg.transform.Find("ShareBtn"));
             Assert.True(Play.Until(() => shared != null, 1f));
             Application.logMessageReceived -= onLog;
             Assert.Contains(Screen.width + "x" + Screen.height, shared);
             // The player presses Exit: back in the hangar, where the reward is waiting and taken.
-            dlg.OnPressExit();
+            Play.Click(dlg.transform.Find("ExitBtn"));
             Assert.True(Play.Until(() => Application.loadedLevelName == "MechAngar" && UnityEngine.Object.FindObjectOfType<RewardEndGameDlg>() != null));
             Assert.True(Play.Until(() => Rc.Rewards.Count == 2));
-            UnityEngine.Object.FindObjectOfType<RewardEndGameDlg>().OnPressGetReward();
+            Play.Click(UnityEngine.Object.FindObjectOfType<RewardEndGameDlg>().m_rewardBtn);
             Assert.True(Play.Until(() => Rc.Money == money + 100), "money " + Rc.Money);
         }
    

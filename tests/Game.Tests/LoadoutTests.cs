@@ -28,9 +28,9 @@ namespace Tests
         }
 
         [Fact]
-        public void LoadoutShowsTheMechWithAnOwnedWeaponInEachSlot()
+        public void LoadoutShowsTheMechWithAnOwnedWeaponInEachSlotAndClosesBackToTheMainPage()
         {
-            Play.Hangar(m_server);
+            SelectCharacterScreen screen = Play.Hangar(m_server);
             Play.Click("SelectCharacterScreen/m_mainPage/BuyWeaponsBtn");
             SetupWeapons loadout = Object.FindObjectOfType<SetupWeapons>();
             Assert.Equal(LocalStorage.DEF_VEHICLE, loadout.CurrMechId);
@@ -41,6 +41,9 @@ namespace Tests
             Assert.Equal(1, LocalStorage.Instance.m_mechSlots[(int)ESlotType.PISTOL]);
             Core.Weapon.WeaponSlot mount = loadout.Mech.m_weaponSlots.First(s => s.m_type == ESlotType.PISTOL);
             Assert.NotNull(mount.GetComponentInChildren<WeaponView>());
+
+            Play.Click("SelectCharacterScreen/Loadout/m_buttonsPanel/BackBtn");
+            Assert.True(!loadout.gameObject.activeSelf && loadout.Mech == null && screen.m_mainPage.gameObject.activeSelf);
         }
 
         [Fact]
@@ -54,7 +57,7 @@ namespace Tests
             Assert.Equal(new[] { "Pistol", "Sawed-off shotgun", "Revolver" }, items.Select(i => i.m_name.text));
             Assert.Equal(Color.black, items[1].m_icon.color);
 
-            picker.OnClickVehicleList(1);
+            Play.Click(items[1]);
             Play.Frames(1);
             Assert.Equal(9, Slot(ESlotType.PISTOL).WeaponDbId);
             Assert.Equal("Sawed-off shotgun", picker.m_infoView.m_name.text);

@@ -265,7 +265,6 @@ namespace Tests
             GameListItem item = dlg.m_gameList.GetComponentsInChildren<GameListItem>().Single();
             Assert.True(item.m_lockIcon.gameObject.activeSelf);
             Assert.Equal(("Player2", "1/4", Rc.GameServers.Single(s => s.name == "US").ping.ToString()), (item.m_gameName.text, item.m_playersCount.text, item.m_ping.text));
-            string map = item.m_mapName.text;
 
             OtherPlayer third = new OtherPlayer(m_server, "third");
             Assert.NotNull(third.Send<Cl2Rc_CreateCustomGame.Response>(EOperationCode.CreateCustomGame,
@@ -274,9 +273,9 @@ namespace Tests
             Assert.True(Play.Until(() => !dlg.m_gameListLocker.gameObject.activeSelf && dlg.m_gameList.childCount == 2));
             GameListItem[] items = dlg.m_gameList.GetComponentsInChildren<GameListItem>();
             Assert.Equal(new[] { true, false }, items.Select(i => i.m_lockIcon.gameObject.activeSelf));
-            item = items[0];
+            string map = items[1].m_mapName.text;
 
-            item.OnPressJoin();
+            Play.Click(items[0]);
             Assert.True(dlg.m_enterPasswordDlg.gameObject.activeSelf && dlg.m_gameListLocker.gameObject.activeSelf);
             dlg.m_password.text = "wrong";
             Play.Click(CUSTOM_GAMES + "m_enterPasswordDlg/OkBtn");
@@ -284,10 +283,10 @@ namespace Tests
             Assert.Equal("MechAngar", Application.loadedLevelName);
             Assert.Equal(1, Rooms(other).First().m_player);
 
-            item.OnPressJoin();
-            dlg.m_password.text = "pw";
-            Play.Click(CUSTOM_GAMES + "m_enterPasswordDlg/OkBtn");
+            // The second row joins its own room.
+            Play.Click(items[1]);
             Assert.True(Play.Until(() => Application.loadedLevelName == map));
+            Assert.Equal(2, Rooms(other).Last().m_player);
             Assert.True(NetGame.Instance.IsConnected);
         }
 

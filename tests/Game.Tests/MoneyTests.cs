@@ -26,7 +26,7 @@ namespace Tests
             m_server.GiveReward(Rc.AccountId, money, 0, 0);
             Assert.True(Play.Until(() => Rc.Rewards.Count == 2));
             m_claimed = Rc.Rewards.First(r => r.m_type == 0).m_token;
-            Object.FindObjectOfType<RewardEndGameDlg>().OnPressGetReward();
+            Play.Click(Object.FindObjectOfType<RewardEndGameDlg>().m_rewardBtn);
             Assert.True(Play.Until(() => Rc.Money == 50 + money));
             return screen;
         }

@@ -43,10 +43,14 @@ namespace Tests
             OptionsDlg options = Object.FindObjectOfType<OptionsDlg>();
             options.m_soundList.value = 1;
             options.m_autoAttackList.value = 1;
+            options.m_sens.value = 0.42f;
+            // The lists and the slider save and apply as they change.
+            Assert.Equal(0f, AudioListener.volume);
+            Assert.Equal(42, PlayerPrefs.GetInt(GameSettings.PlayerPrefs_Sens));
+            options.m_sens.value = 0.19f;
             options.OnPressApply();
             Play.Frames(1);
             Assert.True(options == null);
-            Assert.Equal(0f, AudioListener.volume);
             Assert.True(GameSettings.AutoAttackEnable);
             Assert.True(autoAttackChanged);
 

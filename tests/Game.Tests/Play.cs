@@ -87,6 +87,12 @@ namespace Tests
             GameObject.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         }
 
+        // Presses the button on that object, as a click on it does.
+        public static void Click(Component on)
+        {
+            on.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        }
+
         public static void Frames(int count)
         {
             for (int i = 0; i < count; i++) EngineLoop.Frame();

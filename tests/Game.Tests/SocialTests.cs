@@ -171,7 +171,7 @@ namespace Tests
             other = new OtherPlayer(m_server, "other");
             Assert.True(other.Until(() => row.Online && bar.m_onlineStatus.text == "Friends online: 1/1"));
 
-            row.OnPress();
+            Play.Click(row);
             Assert.Equal("Player2", chat.m_headerChatName.text);
             Find<FriendList>().OnPressRemoveFriend();
             Assert.False(other.Event<Rc2Cl_ChangeFriendState>(EEventCode.ChangeFriendState, s => !s.m_friend).m_online);
@@ -313,7 +313,7 @@ namespace Tests
             clans.OnPressMyClan();
             MyClanInfo myClan = Find<MyClanInfo>();
             Assert.True(Play.Until(() => myClan.m_members.GetComponentsInChildren<MembersListItem>().Length == 2));
-            myClan.m_members.GetComponentsInChildren<MembersListItem>()[1].OnPressKick();
+            Play.Click(myClan.m_members.GetComponentsInChildren<MembersListItem>()[1].m_kick);
             other.Event<Rc2Cl_ChatMessage>(EEventCode.ChatMessage, e => e.m_clanId == -1);
             Assert.True(Play.Until(() => myClan.m_members.GetComponentsInChildren<MembersListItem>().Select(m => m.m_name.text).SequenceEqual(new[] { "Player1" })));
 
