@@ -22,7 +22,7 @@ namespace Tests
             SelectCharacterScreen screen = Play.Hangar(m_server);
             m_server.GiveReward(Rc.AccountId, money, 0, 0);
             Assert.True(Play.Until(() => Rc.Rewards.Count == 2));
-            Object.FindObjectOfType<RewardEndGameDlg>().OnPressGetReward();
+            Play.Click(Object.FindObjectOfType<RewardEndGameDlg>().m_rewardBtn);
             Assert.True(Play.Until(() => Rc.Money == 50 + money));
             return screen;
         }
