@@ -103,7 +103,7 @@ namespace Tests
         // Presses the button at that object path, as the host's click does.
         public static void Click(string path)
         {
-            GameObject.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Click(GameObject.Find(path).transform);
         }
 
         // Presses the button on that object, as a click on it does.
