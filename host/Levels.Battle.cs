@@ -77,6 +77,7 @@ public static partial class Levels
         });
         // The HUD's emoji dialog with a button for each of the factory's emojis, the scoreboard with its row prefab, and the radar.
         UI.EmojiDlg emoji = Child<UI.EmojiDlg>(rules.m_canvas, "EmojiDlg");
+        emoji.m_btnImage.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(emoji.OnPressOpenDlg);
         foreach (MMO.Client.Unity.Main.EmojiInfo info in LevelObjects.Factory.Instance.m_emoji)
         {
             Child<UI.EmojiItemView>(emoji.m_dialogView, info.m_tag).m_name = info.m_tag;

@@ -17,7 +17,10 @@ public static partial class Levels
         RewardEndGameDlg reward = Child<RewardEndGameDlg>(screen, "RewardEndGameDlg");
         reward.m_rewardBtn.onClick.AddListener(reward.OnPressGetReward);
         reward.m_rewardAdsBtn.onClick.AddListener(reward.OnPressHowRewardedAds);
-        Hide(Child<RewardDlg>(screen, "RewardDlg"));
+        RewardDlg gift = Child<RewardDlg>(screen, "RewardDlg");
+        gift.m_openBtn.onClick.AddListener(gift.OnPressOpen);
+        gift.m_closeDlgBtn.onClick.AddListener(() => gift.gameObject.SetActive(false));
+        Hide(gift);
         Child<Text>(screen.m_header, "Golds").gameObject.AddComponent<GoldView>();
         Child<Text>(screen.m_header, "Money").gameObject.AddComponent<GoldView>().m_bIsMoney = true;
         foreach (ESalePackType pack in new[] { ESalePackType.STARTER, ESalePackType.FREEDOM })

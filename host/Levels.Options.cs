@@ -15,13 +15,17 @@ public static partial class Levels
         controls.m_arButtons = new[] { Child<Button>(controls, "Scheme0"), Child<Button>(controls, "Scheme1") };
         for (int i = 0; i < controls.m_arButtons.Length; i++)
         {
+            int id = i;
+            controls.m_arButtons[i].onClick.AddListener(() => controls.OnSelect(id));
             Child<ControlsPanel>(controls, "Panel" + i).m_iId = i;
         }
         OptionsBtn optionsBtn = Child<Button>(screen.m_header, "OptionsBtn").gameObject.AddComponent<OptionsBtn>();
         optionsBtn.m_options = Replace(optionsBtn.m_options, options);
 
         // The name dialog, and the profile that opens it.
-        screen.m_changeNameDlg.gameObject.AddComponent<ChangeNameDlg>();
+        ChangeNameDlg changeName = screen.m_changeNameDlg.gameObject.AddComponent<ChangeNameDlg>();
+        changeName.m_buttonOk.onClick.AddListener(changeName.OnPressOk);
+        changeName.m_buttonCancel.onClick.AddListener(screen.OnCloseChangeNameDlg);
         UserProfileDlg profile = Child<UserProfileDlg>(screen, "UserProfileDlg");
         profile.m_accountListPref = Prefab<Button>(profile.m_accountListPref);
         Child<Text>(profile.m_accountListPref, "Text");

@@ -94,6 +94,9 @@ public static partial class Levels
         screen.m_buyGoldsDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_buyGoldsDlgPref);
         screen.m_garage.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(screen.m_garage.m_buyMoneyDlgPref).transform;
         screen.m_garage.m_parachute.gameObject.AddComponent<MeshRenderer>();
+        screen.m_garage.m_btnSkins.onClick.AddListener(screen.m_garage.OnPressOpenSkins);
+        screen.m_garage.m_btnHats.onClick.AddListener(screen.m_garage.OnPressOpenHats);
+        screen.m_garage.m_btnParachutes.onClick.AddListener(screen.m_garage.OnPressOpenParachutes);
         Customize customize = Root<Customize>();
         customize.m_secondaryColor = Child<UI.ChangeColor>(customize, "m_secondaryColor");
 
@@ -110,6 +113,8 @@ public static partial class Levels
             return tab;
         }).ToArray();
         arsenal.m_upgradeView.m_buyMoneyDlgPref = Prefab<UI.BuyCoinsDlg>(arsenal.m_upgradeView.m_buyMoneyDlgPref).transform;
+        arsenal.m_upgradeView.m_buttonStartUpgrade.onClick.AddListener(arsenal.m_upgradeView.PressStartUpgrade);
+        arsenal.m_upgradeView.m_buttonEndNow.onClick.AddListener(arsenal.m_upgradeView.PressEndUpgrade);
         HangarSocial(screen);
         HangarMoney(screen);
         HangarOptions(screen);

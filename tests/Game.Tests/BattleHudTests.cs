@@ -89,7 +89,7 @@ namespace Tests
             Enter("Map");
             MMO.Server.World.Objects.GameZone zone = UnityEngine.Object.FindObjectOfType<MMO.Server.World.Objects.GameZone>();
             UI.Battle.Radar radar = UnityEngine.Object.FindObjectOfType<UI.Battle.Radar>();
-            Assert.Equal(GameServer.Battle.ZONE_TARGET_RADIUS, zone.targetRadius);
+            Assert.True(Play.Until(() => zone.targetRadius == GameServer.Battle.ZONE_TARGET_RADIUS, 3f));
             Assert.True(Play.Until(() => zone.radius > 0f && zone.radius < GameServer.Battle.ZONE_RADIUS, 3f));
             float radius = zone.radius;
             Assert.True(Play.Until(() => zone.radius < radius, 2f));

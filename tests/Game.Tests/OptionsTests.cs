@@ -71,7 +71,7 @@ namespace Tests
             Play.Frames(1);
             ControlSelector selector = Object.FindObjectOfType<ControlSelector>();
             ControlsPanel[] panels = selector.GetComponentsInChildren<ControlsPanel>(true);
-            selector.OnSelect(1);
+            Play.Click(selector.m_arButtons[1]);
             Assert.Equal(1, PlayerPrefs.GetInt(GameSettings.PlayerPrefs_ControlId));
             Assert.Equal(new[] { false, true }, panels.Select(p => p.gameObject.activeSelf));
             selector.OnSelect(0);
@@ -105,7 +105,7 @@ namespace Tests
             Assert.True(Play.Until(() => dialog.m_errorInvalidName.gameObject.activeSelf));
 
             dialog.m_input.text = "Ace";
-            dialog.OnPressOk();
+            Play.Click(dialog.m_buttonOk);
             Assert.True(Play.Until(() => screen.m_playerName.text == "Ace"));
             Assert.Equal("Ace", RcClient.Instance.Rc.UserName);
             Assert.False(screen.m_changeNameDlg.gameObject.activeSelf);
