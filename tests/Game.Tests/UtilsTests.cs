@@ -14,7 +14,7 @@ namespace Tests
         class Item : IUpdatable, ILateUpdatable, IFixedUpdatable
         {
             public readonly List<string> calls = new List<string>();
-            public Action onUpdate = () => { };
+            public Action onUpdate = () => { }, onLate = () => { }, onFixed = () => { };
             IUpdatable IUpdatable.next { get; set; }
             IUpdatable IUpdatable.prev { get; set; }
             ILateUpdatable ILateUpdatable.next { get; set; }
@@ -22,8 +22,8 @@ namespace Tests
             IFixedUpdatable IFixedUpdatable.next { get; set; }
             IFixedUpdatable IFixedUpdatable.prev { get; set; }
             public void DoUpdate() { calls.Add("update"); onUpdate(); }
-            public void DoLateUpdate() { calls.Add("late"); }
-            public void DoFixedUpdate() { calls.Add("fixed"); }
+            public void DoLateUpdate() { calls.Add("late"); onLate(); }
+            public void DoFixedUpdate() { calls.Add("fixed"); onFixed(); }
         }
 
         [Fact]
@@ -63,6 +63,29 @@ namespace Tests
             UpdateQueue.ClearUpdateQueue();
         }
 
+        // The head of each queue leaves it during its own call: the rest of that queue still runs in that frame.
+        [Fact]
+        public void EachQueueRunsTheRestWhenItsHeadLeaves()
+        {
+            UpdateQueue.Require();
+            Action clear = () => { UpdateQueue.ClearUpdateQueue(); UpdateQueue.ClearLateUpdateQueue(); UpdateQueue.ClearFixedUpdateQueue(); };
+            clear();
+            Item head = new Item(), other = new Item();
+            head.onUpdate = () => UpdateQueue.RemoveFromUpdateQueue(head);
+            head.onLate = () => UpdateQueue.RemoveFromLateUpdateQueue(head);
+            head.onFixed = () => UpdateQueue.RemoveFromFixedUpdateQueue(head);
+            foreach (Item item in new[] { head, other })
+            {
+                UpdateQueue.AddToUpdateQueue(item);
+                UpdateQueue.AddToLateUpdateQueue(item);
+                UpdateQueue.AddToFixedUpdateQueue(item);
+            }
+            EngineLoop.Frame();
+            Assert.Equal(new[] { "fixed", "update", "late" }, head.calls);
+            Assert.Equal(new[] { "fixed", "update", "late" }, other.calls);
+            clear();
+        }
+
         [Fact]
         public void ThreadedJobRunsOnlyTasksThatNeedProcessing()
         {
@@ -73,6 +96,17 @@ namespace Tests
             job.PushTask(new Task { m_iNeedProcess = 1, m_proc = () => done.Set() });
             Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
             Assert.False(skippedRan);
+            Assert.False(job.IsDone);
+        }
+
+        [Fact]
+        public void ThreadedJobGoesOnAfterATaskFails()
+        {
+            ThreadedJob job = new ThreadedJob();
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            job.PushTask(new Task { m_iNeedProcess = 1, m_proc = () => { throw new InvalidOperationException("task failed"); } });
+            job.PushTask(new Task { m_iNeedProcess = 1, m_proc = () => done.Set() });
+            Assert.True(done.Wait(TimeSpan.FromSeconds(5)));
             Assert.False(job.IsDone);
         }
 

@@ -75,7 +75,14 @@ namespace Utils
                     Task task = m_tasks[1 - m_iWriteIndex][i];
                     if (task.m_iNeedProcess == 1)
                     {
-                        task.m_proc();
+                        try
+                        {
+                            task.m_proc();
+                        }
+                        catch (Exception ex)
+                        {
+                            UnityEngine.Debug.LogError("ThreadedJob: " + ex.ToString());
+                        }
                     }
                 }
 

@@ -45,6 +45,7 @@ namespace Utils
             IUpdatable updatable = queue.head;
             if (updatable != null)
             {
+                IUpdatable first = updatable;
                 do
                 {
                     queue.current = updatable;
@@ -102,7 +103,7 @@ namespace Utils
 
                     //updatable 可在 updatable.DoUpdate 时被其他调用改变顺序（加到队头、队尾、移除），current 将由对应的调用修改。
                     updatable = current;
-                } while (updatable != queue.head);
+                } while (updatable != first);
             }
         }
 
@@ -144,7 +145,7 @@ namespace Utils
             IUpdatable prev = updatable.prev;
             if (prev != null)
             {
-                if (updatable == head)
+                if (updatable == head && beforeUpdatable == head)
                 {
                     //已经插入队头。
                     return;
@@ -154,6 +155,11 @@ namespace Utils
                 {
                     //要插入的位置已经是 updatable 的位置。
                     return;
+                }
+
+                if (updatable == head)
+                {
+                    queue.head = next;
                 }
 
                 if (updatable == queue.current)
@@ -276,6 +282,7 @@ namespace Utils
             ILateUpdatable updatable = queue.head;
             if (updatable != null)
             {
+                ILateUpdatable first = updatable;
                 do
                 {
                     queue.current = updatable;
@@ -333,7 +340,7 @@ namespace Utils
 
                     //updatable 可在 updatable.DoLateUpdate 时被其他调用改变顺序（加到队头、队尾、移除），current 将由对应的调用修改。
                     updatable = current;
-                } while (updatable != queue.head);
+                } while (updatable != first);
             }
         }
 
@@ -375,7 +382,7 @@ namespace Utils
             ILateUpdatable prev = updatable.prev;
             if (prev != null)
             {
-                if (updatable == head)
+                if (updatable == head && beforeUpdatable == head)
                 {
                     //已经插入队头。
                     return;
@@ -385,6 +392,11 @@ namespace Utils
                 {
                     //要插入的位置已经是 updatable 的位置。
                     return;
+                }
+
+                if (updatable == head)
+                {
+                    queue.head = next;
                 }
 
                 if (updatable == queue.current)
@@ -507,6 +519,7 @@ namespace Utils
             IFixedUpdatable updatable = queue.head;
             if (updatable != null)
             {
+                IFixedUpdatable first = updatable;
                 do
                 {
                     queue.current = updatable;
@@ -564,7 +577,7 @@ namespace Utils
 
                     //updatable 可在 updatable.DoFixedUpdate 时被其他调用改变顺序（加到队头、队尾、移除），current 将由对应的调用修改。
                     updatable = current;
-                } while (updatable != queue.head);
+                } while (updatable != first);
             }
         }
 
@@ -606,7 +619,7 @@ namespace Utils
             IFixedUpdatable prev = updatable.prev;
             if (prev != null)
             {
-                if (updatable == head)
+                if (updatable == head && beforeUpdatable == head)
                 {
                     //已经插入队头。
                     return;
@@ -616,6 +629,11 @@ namespace Utils
                 {
                     //要插入的位置已经是 updatable 的位置。
                     return;
+                }
+
+                if (updatable == head)
+                {
+                    queue.head = next;
                 }
 
                 if (updatable == queue.current)
