@@ -97,12 +97,55 @@ namespace Tests
             Assert.Null(none.Cells);
             Assert.True(Finished(seeker.FindPath(grid.Cells[0, 0], grid.Cells[4, 0])).Error);
 
-            // As written, a lock counts as passable in the dynamic map (IsFree || locked); the static map keeps the type.
+            // A lock blocks its cell in the dynamic map only, and a blocked cell stays blocked: the locked gap of the wall
+            // shuts the dynamic way across, and opens it again unlocked. A seeker gives back its path to a repeated request.
+            Cell gap = grid.Cells[4, 5], across = grid.Cells[6, 0];
+            gap.Lock();
             ring[0].Lock();
-            Assert.True(Finished(seeker.FindPath(grid.Cells[0, 0], target)).Error);
-            Assert.False(Finished(seeker.FindPath(grid.Cells[0, 0], target, true)).Error);
+            Assert.False(Finished(new Seeker(grid).FindPath(grid.Cells[0, 0], across)).Error);
+            Assert.True(Finished(new Seeker(grid).FindPath(grid.Cells[0, 0], across, true)).Error);
+            Assert.True(Finished(new Seeker(grid).FindPath(grid.Cells[0, 0], target, true)).Error);
+            gap.UnLock();
             ring[0].UnLock();
-            Assert.True(Finished(seeker.FindPath(grid.Cells[0, 0], target, true)).Error);
+            Assert.False(Finished(new Seeker(grid).FindPath(grid.Cells[0, 0], across, true)).Error);
+        }
+
+        // A new request while the seeker's former search still runs: each search completes its own path.
+        [Fact]
+        public void AFormerSearchStillRunningKeepsToItsOwnPath()
+        {
+            Hex.Grid grid = new GameObject("BigGrid").AddComponent<Hex.Grid>();
+            grid.m_iWidth = grid.m_iHeight = 300;
+            grid.m_fRadius = 1f;
+            grid.Generate();
+            Cell shut = grid.Cells[299, 299];
+            foreach (Cell c in grid.GetNeighboringCells(shut.X, shut.Y)) c.Type = EType.NOT_PASS;
+            Seeker seeker = new Seeker(grid);
+            Path far = seeker.FindPath(grid.Cells[0, 0], shut);
+            Thread.Sleep(100);
+            Path near = Finished(seeker.FindPath(grid.Cells[0, 0], grid.Cells[1, 0]));
+            Assert.True(Finished(far).Error);
+            Assert.False(near.Error);
+            Assert.Same(grid.Cells[1, 0], near.Cells.Last());
+            Object.DestroyImmediate(grid.gameObject);
+        }
+
+        // Generated, a grid blocks each cell that a child's collider covers in part, off the cell's centre.
+        [Fact]
+        public void GenerateBlocksTheCellsThatAColliderCoversInPart()
+        {
+            Hex.Grid grid = new GameObject("Generated").AddComponent<Hex.Grid>();
+            grid.m_iWidth = 8;
+            grid.m_iHeight = 6;
+            grid.m_fRadius = 1f;
+            BoxCollider post = new GameObject("Post").AddComponent<BoxCollider>();
+            post.transform.SetParent(grid.transform);
+            post.transform.position = new Vector3(4f, 0f, 3.464f);
+            post.size = new Vector3(0.3f, 1f, 0.3f);
+            grid.Generate();
+            // The corner that the cells (2,2), (3,1) and (3,2) share.
+            Assert.Equal(new[] { "2,2", "3,1", "3,2" }, grid.Cells.Cast<Cell>().Where(c => !c.IsFree).Select(c => c.X + "," + c.Y));
+            Object.DestroyImmediate(grid.gameObject);
         }
 
         [Fact]

@@ -98,7 +98,7 @@ namespace Hex
 
         public void UpdateDynamicMap()
         {
-            m_parentGrid.DynamicNavMap.SetState(m_iX, m_iY, IsFree || m_bLocked);
+            m_parentGrid.DynamicNavMap.SetState(m_iX, m_iY, IsFree && !m_bLocked);
         }
     }
 }

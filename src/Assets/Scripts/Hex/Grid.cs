@@ -362,6 +362,8 @@ namespace Hex
                 pos.z = -halfHeight * 2f;
             }
 
+            // DrawHex fills the hex's corner directions that CreateHole casts its rays from.
+            DrawHex(Vector3.zero, 0f);
             for (int i = 0; i < transform.childCount; i++)
             {
                 CreateHole(transform.GetChild(i));

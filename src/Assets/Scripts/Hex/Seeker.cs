@@ -56,8 +56,8 @@ namespace Hex
                 m_task.m_iNeedProcess = 0;
             }
 
-            m_currentPath = new Path(this, from, to, realTo);
-            m_task = new SeekerTask();
+            Path path = m_currentPath = new Path(this, from, to, realTo);
+            m_task = new SeekerTask { m_iToX = to.X, m_iToY = to.Y, m_iFromX = from.X, m_iFromY = from.Y };
             m_task.m_iNeedProcess = 1;
             m_task.m_proc = new Action(() =>
             {
@@ -80,22 +80,22 @@ namespace Hex
                         cells[index] = m_grid.Cells[node.i, node.j];
                         index++;
                     }
-                    lock (m_currentPath)
+                    lock (path)
                     {
-                        m_currentPath.SetNewWay(null, cells);
+                        path.SetNewWay(null, cells);
                     }
                 }
                 else
                 {
-                    lock (m_currentPath)
+                    lock (path)
                     {
-                        m_currentPath.Error = true;
+                        path.Error = true;
                     }
                 }
 
-                lock (m_currentPath)
+                lock (path)
                 {
-                    m_currentPath.Complite = true;
+                    path.Complite = true;
                 }
             });
 
