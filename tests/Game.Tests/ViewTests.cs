@@ -139,16 +139,23 @@ namespace Tests
             Assert.Null(Named("ShadowMapCamera0"));
         }
 
-        // On a fast turn the far cascade keeps its last map for the frames its skip count gives; once still, it follows.
-        [Fact]
-        public void FastTurnsSkipTheFarCascade()
+        // Turns of over 10 degrees a frame skip the third cascade for 3 frames, turns of over 30 the far one instead.
+        static ShadowCollector.LOD TurningLod()
         {
             ShadowCollector.LOD lod = Lod(10f, 30f, 60f, 100f);
             lod.fastCameraRotationSpeed = 10f;
             lod.ultraFastCameraRotationSpeed = 30f;
-            lod.cascadeFastSkipParams.skipCount3 = 3;
+            lod.cascadeFastSkipParams.skipCount2 = 3;
             lod.cascadeUltraFastSkipParams.skipCount3 = 3;
-            Camera camera = ShadowedCamera(lod);
+            return lod;
+        }
+
+        // On a turn past the ultra-fast angle the far cascade keeps its last map for the frames its ultra-fast skip count
+        // gives; once still, it follows. On turns between the two angles the third cascade keeps its map by the fast count.
+        [Fact]
+        public void FastTurnsSkipTheFarCascade()
+        {
+            Camera camera = ShadowedCamera(TurningLod());
             EngineLoop.Frame();
             Matrix4x4 near = Shader.GetGlobalMatrix("_World2CustomShadow0"), far = Shader.GetGlobalMatrix("_World2CustomShadow3");
 
@@ -161,6 +168,33 @@ namespace Tests
             EngineLoop.Frame();
             Assert.Equal(near, Shader.GetGlobalMatrix("_World2CustomShadow0"));
             Assert.NotEqual(far, Shader.GetGlobalMatrix("_World2CustomShadow3"));
+
+            camera.transform.rotation = Quaternion.Euler(15f, 65f, 0f);
+            EngineLoop.Frame();
+            Matrix4x4 third = Shader.GetGlobalMatrix("_World2CustomShadow2");
+            far = Shader.GetGlobalMatrix("_World2CustomShadow3");
+            camera.transform.rotation = Quaternion.Euler(15f, 85f, 0f);
+            EngineLoop.Frame();
+            Assert.Equal(third, Shader.GetGlobalMatrix("_World2CustomShadow2"));
+            Assert.NotEqual(far, Shader.GetGlobalMatrix("_World2CustomShadow3"));
+        }
+
+        // Set to a second camera, the controller keeps its turn angles: a slow turn skips no cascade.
+        [Fact]
+        public void ASecondViewCameraKeepsTheTurnAngles()
+        {
+            Camera camera = ShadowedCamera(TurningLod());
+            Object.DestroyImmediate(camera.GetComponent<CameraShadows>());
+            Light sun = Object.FindObjectOfType<Light>();
+            ShadowController controller = new ShadowController(Object.FindObjectOfType<ShadowCollector>());
+            controller.SetViewCamera(new GameObject("Other").AddComponent<Camera>(), sun);
+            controller.SetViewCamera(camera, sun);
+            controller.Render();
+            Matrix4x4 far = Shader.GetGlobalMatrix("_World2CustomShadow3");
+            camera.transform.rotation = Quaternion.Euler(15f, 5f, 0f);
+            controller.Render();
+            Assert.NotEqual(far, Shader.GetGlobalMatrix("_World2CustomShadow3"));
+            controller.Destroy();
         }
 
         // ---- pre-baked shadow ----

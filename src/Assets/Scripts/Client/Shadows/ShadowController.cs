@@ -221,14 +221,14 @@ namespace Shadows
                     {
                         if (rotationSpeed < _lods[_currentLODIndex].ultraFastCameraRotationSpeed)
                         {
-                            if (_currentCascadeSkipMode != ShadowCollector.CascadeSkipMode.Fast)
+                            if (_currentCascadeSkipMode != ShadowCollector.CascadeSkipMode.UltraFast)
                             {
-                                SetCascadeSkipMode(ShadowCollector.CascadeSkipMode.Fast, ref _lods[_currentLODIndex].cascadeFastSkipParams);
+                                SetCascadeSkipMode(ShadowCollector.CascadeSkipMode.UltraFast, ref _lods[_currentLODIndex].cascadeUltraFastSkipParams);
                             }
                         }
-                        else if (_currentCascadeSkipMode != ShadowCollector.CascadeSkipMode.UltraFast)
+                        else if (_currentCascadeSkipMode != ShadowCollector.CascadeSkipMode.Fast)
                         {
-                            SetCascadeSkipMode(ShadowCollector.CascadeSkipMode.UltraFast, ref _lods[_currentLODIndex].cascadeUltraFastSkipParams);
+                            SetCascadeSkipMode(ShadowCollector.CascadeSkipMode.Fast, ref _lods[_currentLODIndex].cascadeFastSkipParams);
                         }
                     }
                     else if (_currentCascadeSkipMode != ShadowCollector.CascadeSkipMode.Regular)
@@ -592,8 +592,12 @@ namespace Shadows
                                 continue;
                             }
                         }
-                        _lods[i].fastCameraRotationSpeed = Mathf.Cos(_lods[i].fastCameraRotationSpeed * Mathf.Deg2Rad);
-                        _lods[i].ultraFastCameraRotationSpeed = Mathf.Cos(_lods[i].ultraFastCameraRotationSpeed * Mathf.Deg2Rad);
+                        // The angles turn into cosines on the first activation only.
+                        if (!_isStarted)
+                        {
+                            _lods[i].fastCameraRotationSpeed = Mathf.Cos(_lods[i].fastCameraRotationSpeed * Mathf.Deg2Rad);
+                            _lods[i].ultraFastCameraRotationSpeed = Mathf.Cos(_lods[i].ultraFastCameraRotationSpeed * Mathf.Deg2Rad);
+                        }
                     }
                 }
                 else
@@ -603,6 +607,7 @@ namespace Shadows
                     _lods[i].shadowMapsVariant = ShadowCollector.ShadowMapsVariant.One;
                 }
             }
+            _isStarted = true;
             SetLOD(0);
         }
 
