@@ -48,8 +48,6 @@ namespace Win32
         {
             get
             {
-                QueryPerformanceCounter(out stopTime);
-
                 return (double)(stopTime - startTime) / (double)freq;
             }
         }

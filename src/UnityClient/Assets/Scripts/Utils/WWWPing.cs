@@ -73,6 +73,7 @@ namespace Utils
             {
                 Ping = (int)((Time.time - startTime) * 1000);
             }
+            www.Dispose();
 
             IsDone = true;
         }
