@@ -62,7 +62,7 @@ namespace UI
                 item.m_xp.text = "-";
             }
 
-            if (RcClient.Instance.Rc.Top5Info.RelativeTop.xp > 0)
+            if (RcClient.Instance.Rc.Top5Info.MyPos.xp > 0)
             {
                 //Если позиция не самая первая, то положение над нами выполняем
                 if (RcClient.Instance.Rc.Top5Info.RelativeTop.xp > 0)

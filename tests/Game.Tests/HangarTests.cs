@@ -98,6 +98,15 @@ namespace Tests
             garage.OnPressNext();
             Play.Frames(1);
             Assert.Equal("150", garage.m_buyPrice.text);
+
+            // The parachutes page offers the chosen parachute, not the hat; back on the skins page, the vehicle again.
+            LocalStorage.Instance.m_hatId = 4;
+            LocalStorage.Instance.m_parachuteId = 3;
+            Play.Click(garage.m_btnParachutes);
+            Assert.Equal("50", garage.m_buyPrice.text);
+            Play.Click(garage.m_btnSkins);
+            Play.Frames(1);
+            Assert.Equal("150", garage.m_buyPrice.text);
             garage.OnPressBuyVehicle();
             Assert.NotNull(screen.GetComponentInChildren<BuyCoinsDlg>());
 
@@ -126,6 +135,23 @@ namespace Tests
             customize.OnPressSave();
             Assert.Equal(LocalStorage.DEF_VEHICLE, screen.SelectedVehicle);
             Assert.NotNull(screen.GetComponentInChildren<BuyCoinsDlg>());
+
+            // The first mech hidden and the last one shown: both ways wrap past the first onto the list's other end.
+            StaticDb.Instance.vehicle[0].show_in_game.Value = 0;
+            StaticDb.Instance.vehicle[3].show_in_game.Value = 1;
+            try
+            {
+                customize.OnPressNextMech();
+                customize.OnPressPrevMech();
+                Assert.Equal("m_tanks_3(Clone)", screen.CurrVehicleView.name);
+                customize.OnPressNextMech();
+                Assert.Equal("m_tanks_1(Clone)", screen.CurrVehicleView.name);
+            }
+            finally
+            {
+                StaticDb.Instance.vehicle[0].show_in_game.Value = 1;
+                StaticDb.Instance.vehicle[3].show_in_game.Value = 0;
+            }
         }
 
         [Fact]

@@ -28,6 +28,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TheRewardStaysToClaimWhenNoAdIsReady()
+        {
+            Play.Hangar(m_server);
+            m_server.GiveReward(Rc.AccountId, 300, 0, 0);
+            Assert.True(Play.Until(() => Rc.Rewards.Count == 2));
+            RewardEndGameDlg reward = Object.FindObjectOfType<RewardEndGameDlg>();
+            Play.Click(reward.m_rewardAdsBtn);
+            Assert.True(reward.m_rewardBtn.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
         public void CurrencyShopExchangesMoneyForGoldsOrTurnsToTheMoneyPage()
         {
             SelectCharacterScreen screen = HangarWithReward(300);

@@ -200,6 +200,13 @@ namespace Tests
             Assert.Equal("200", top.m_itemsTop5[0].m_xp.text);
             Assert.Equal(new[] { "1", "2", "-" }, top.m_itemsMyPos.Select(i => i.m_position.text));
             Assert.Equal(RcClient.Instance.Rc.UserName, top.m_itemsMyPos[1].m_name.text);
+
+            // The first has no one above, and still sees its own place and the one below.
+            LocalStorage.Instance.m_accessToken = "best-player";
+            top = Play.Hangar(m_server).GetComponentInChildren<TopPlayerView>();
+            LocalStorage.Instance.m_accessToken = myToken;
+            Assert.True(Play.Until(() => top.m_itemsTop5[0].m_xp.text == "200"));
+            Assert.Equal(new[] { "-", "1", "2" }, top.m_itemsMyPos.Select(i => i.m_position.text));
         }
 
         [Fact]

@@ -25,7 +25,6 @@ namespace UI
 
         public void OnPressHowRewardedAds()
         {
-            m_rewardBtn.gameObject.SetActive(false);
             if (Advertisement.IsReady("rewardedVideo"))
             {
                 foreach (var r in RcClient.Instance.Rc.Rewards)
@@ -43,6 +42,7 @@ namespace UI
                     return;
                 }
 
+                m_rewardBtn.gameObject.SetActive(false);
                 var options = new ShowOptions { resultCallback = HandleShowResult };
                 Advertisement.Show("rewardedVideo", options);
 
@@ -87,9 +87,11 @@ namespace UI
                     break;
                 case ShowResult.Skipped:
                     Debug.Log("The ad was skipped before reaching the end.");
+                    m_rewardBtn.gameObject.SetActive(true);
                     break;
                 case ShowResult.Failed:
                     Debug.LogError("The ad failed to be shown.");
+                    m_rewardBtn.gameObject.SetActive(true);
                     break;
             }
         }
@@ -121,9 +123,15 @@ namespace UI
             var reward = PlayerPrefs.GetString("reward", string.Empty);
             if (!string.IsNullOrEmpty(reward))
             {
-                Cl2Rc_GetReward.SendRequest(RcClient.Instance.Rc, reward, null);
-                PlayerPrefs.SetString("reward", string.Empty);
-                PlayerPrefs.Save();
+                Cl2Rc_GetReward.SendRequest(RcClient.Instance.Rc, reward,
+                    (handler, ret) =>
+                    {
+                        if (ret == EOpRet.cEOpRet_Success)
+                        {
+                            PlayerPrefs.SetString("reward", string.Empty);
+                            PlayerPrefs.Save();
+                        }
+                    });
                 return;
             }
 

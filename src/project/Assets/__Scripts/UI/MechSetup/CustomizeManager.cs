@@ -28,7 +28,7 @@ namespace UI.MechSetup
             var id = m_currVehicleId + 1 + add;
             if (id >= LevelObjects.Factory.Instance.m_tanks.Length)
             {
-                id = 0;
+                id -= LevelObjects.Factory.Instance.m_tanks.Length;
             }
 
             if (StaticDb.Instance.vehicle[id].show_in_game.Value == 0)
@@ -47,7 +47,7 @@ namespace UI.MechSetup
             var id = m_currVehicleId - 1 + add;
             if (id < 0)
             {
-                id = LevelObjects.Factory.Instance.m_tanks.Length - 1 + add;
+                id += LevelObjects.Factory.Instance.m_tanks.Length;
             }
             if (StaticDb.Instance.vehicle[id].show_in_game.Value == 0)
             {

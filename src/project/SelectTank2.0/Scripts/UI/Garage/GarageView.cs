@@ -94,6 +94,7 @@ namespace UI.Garage
 				m_charPlace.gameObject.SetActive (true);
 				m_parachute.gameObject.SetActive (false);
 				OnPressSelectHat (Core.LocalStorage.Instance.m_hatId);
+				m_oldSelectId = -1;
 				StartAnimCamera ();
 				m_root.ChangePreviewTank (m_root.SelectedVehicle);
 				break;
@@ -119,7 +120,7 @@ namespace UI.Garage
 				m_btnParachutes.interactable = false;
 				m_charPlace.gameObject.SetActive (false);
 				m_parachute.gameObject.SetActive (true);
-				OnPressSelectHat (Core.LocalStorage.Instance.m_hatId);
+				OnPressSelectParachute (Mathf.Max (Core.LocalStorage.Instance.m_parachuteId, 0));
 				StartAnimCamera ();
 				m_root.ChangePreviewTank (m_root.SelectedVehicle);
 				break;
@@ -367,7 +368,7 @@ namespace UI.Garage
 			{
 				if (!StaticDb.Instance.vehicle.ContainsKey(m_selectVehicleId))
 				{
-					m_selectVehicleId= (int)StaticDb.Instance.vehicle.GetEnumerator().Current.Key;
+					m_selectVehicleId= System.Linq.Enumerable.First(StaticDb.Instance.vehicle.Keys);
 				}
 				else
 				{			
