@@ -470,7 +470,6 @@ namespace UI
                     if (!RcClient.Instance.Rc.Group.Members[0].ready)
                     {
                         SetButtonsState(StartButtonsState.READY);
-                        return;
                     }
                     else
                     {

@@ -36,11 +36,10 @@ namespace UI
                 (handler, retCode) =>
                 {
                     var realHandler = handler as TryBuyVehicle.Handler;
-                    if(realHandler.Response.m_bSuccess)
+                    if(retCode == EOpRet.cEOpRet_Success && realHandler.Response.m_bSuccess)
                     {
+                        Application.LoadLevel("SelectCharacter");
                     }
-                    
-                    Application.LoadLevel("SelectCharacter");
                 });
         }
     

@@ -38,7 +38,7 @@ namespace UI
                     return false;
 
                 //check show count
-                if (m_showCount > m_maxShowCount)
+                if (m_showCount >= m_maxShowCount)
                     return false;
 
                 //check show delay

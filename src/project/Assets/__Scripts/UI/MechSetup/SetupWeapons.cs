@@ -144,6 +144,10 @@ namespace UI.MechSetup
         {
             m_slotRoot.gameObject.SetActive(true);
             m_selectWeapon.gameObject.SetActive(false);
+            if (m_colorizeMaterial != null)
+            {
+                Destroy(m_colorizeMaterial);
+            }
             m_colorizeMaterial = new Material(Shader.Find("VC_Standard_Spec"));
 
             if (Rc.Instance.IsVip == false)
