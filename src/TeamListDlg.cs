@@ -46,6 +46,7 @@ namespace UI
 
 			m_enamyTeam.gameObject.SetActive(Core.Game.Instance.Rules.HaveEnamyTeam);
 
+			StopAllCoroutines();
 			StartCoroutine(AnimateShow(bShow));
 
 			var listItems = transform.GetComponentsInChildren<InGameTeamListElement>();

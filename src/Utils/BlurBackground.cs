@@ -49,6 +49,10 @@ namespace Utils
             rt.filterMode = FilterMode.Bilinear;
             Blur(tex, rt);
             Destroy(tex);
+            if (m_target.texture is RenderTexture)
+            {
+                Destroy(m_target.texture);
+            }
             m_target.texture = rt;
             m_target.enabled = true;
             m_childrens.alpha = 1;

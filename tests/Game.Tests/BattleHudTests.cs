@@ -81,6 +81,14 @@ namespace Tests
             Assert.Contains(rows(), r => r.m_name.text == second.Name);
             battle.Disconnect();
             Assert.True(Play.Until(() => rows().Length == 4));
+
+            // Hidden while it still fades in, the scoreboard goes.
+            list.Show(false);
+            Assert.True(Play.Until(() => !list.gameObject.activeSelf));
+            list.Show(true);
+            Play.Frames(3);
+            list.Show(false);
+            Assert.True(Play.Until(() => !list.gameObject.activeSelf, 2f));
         }
 
         [Fact]

@@ -275,6 +275,10 @@ namespace Tests
             Assert.Equal(new[] { true, false }, items.Select(i => i.m_lockIcon.gameObject.activeSelf));
             string map = items[1].m_mapName.text;
 
+            // Cancelled, the password prompt gives the list back.
+            Play.Click(items[0]);
+            Play.Click(CUSTOM_GAMES + "m_enterPasswordDlg/CancelBtn");
+            Assert.False(dlg.m_enterPasswordDlg.gameObject.activeSelf || dlg.m_gameListLocker.gameObject.activeSelf);
             Play.Click(items[0]);
             Assert.True(dlg.m_enterPasswordDlg.gameObject.activeSelf && dlg.m_gameListLocker.gameObject.activeSelf);
             dlg.m_password.text = "wrong";

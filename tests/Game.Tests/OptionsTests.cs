@@ -142,7 +142,12 @@ namespace Tests
             UserProfileDlg profile = Object.FindObjectOfType<UserProfileDlg>();
             Assert.Equal("No", profile.m_vipTime.text);
             Assert.Equal(RcClient.Instance.Rc.UserName, profile.m_playerName.text);
+            // Pressed twice while not connected, the sync waits once for the connection, and no longer than the dialog.
+            FieldInfo connected = typeof(UM_GameServiceManager).GetField("OnPlayerConnected", BindingFlags.Static | BindingFlags.NonPublic);
+            System.Func<int> waits = () => ((System.Delegate)connected.GetValue(null))?.GetInvocationList().Count(d => ReferenceEquals(d.Target, profile)) ?? 0;
             profile.OnPressSynchGooglePlay();
+            profile.OnPressSynchGooglePlay();
+            Assert.Equal(1, waits());
             Assert.False(profile.m_googleOk.gameObject.activeSelf);
 
             MethodInfo answer = typeof(UserProfileDlg).GetMethod("Responce_Cl2Rc_TrySaveLoadAcc", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -152,6 +157,7 @@ namespace Tests
             Assert.Equal("linked-player", LocalStorage.Instance.m_accessToken);
             Play.Frames(1);
             Assert.Equal("Start", Application.loadedLevelName);
+            Assert.Equal(0, waits());
             LocalStorage.Instance.m_accessToken = myToken;
             LocalStorage.Instance.Save();
         }

@@ -248,6 +248,15 @@ namespace Tests
             Assert.True(blur.m_target.enabled);
             Assert.Equal(1f, blur.m_childrens.alpha);
             Assert.Equal(new[] { Screen.width, Screen.height }, new[] { blur.m_target.texture.width, blur.m_target.texture.height });
+
+            // Shown again, the dialog's new background takes the place of the last one, which goes.
+            Texture first = blur.m_target.texture;
+            blur.enabled = false;
+            blur.enabled = true;
+            EngineLoop.Frame();
+            EngineLoop.Frame();
+            Assert.True(blur.m_target.texture != first && blur.m_target.texture != null);
+            Assert.True(first == null);
         }
 
         [Fact]

@@ -26,6 +26,7 @@ namespace UI
             tex.ReadPixels(new Rect(0f, 0f, (float) width, (float) height), 0, 0);
             tex.Apply();
             UM_ShareUtility.ShareMedia(string.Empty, "#WarBoxes", tex);
+            Destroy(tex);
         }
 
         private void Start()

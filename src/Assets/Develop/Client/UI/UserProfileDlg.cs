@@ -49,6 +49,11 @@ namespace UI
             this.m_changeNameDlg.gameObject.SetActive(false);
         }
 
+        private void OnDestroy()
+        {
+            UM_GameServiceManager.OnPlayerConnected -= new Action(this.UM_OnPlayerConnected);
+        }
+
         public void OnPressCloseSelectAcc()
         {
             this.m_selectAccountDlg.gameObject.SetActive(false);
@@ -58,6 +63,7 @@ namespace UI
         {
             if (!Singleton<UM_GameServiceManager>.Instance.IsConnected)
             {
+                UM_GameServiceManager.OnPlayerConnected -= new Action(this.UM_OnPlayerConnected);
                 UM_GameServiceManager.OnPlayerConnected += new Action(this.UM_OnPlayerConnected);
                 Singleton<UM_GameServiceManager>.Instance.Connect();
             }

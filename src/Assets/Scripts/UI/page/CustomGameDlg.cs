@@ -43,6 +43,7 @@ namespace UI
         public void OnPressCancelPasswordDlg()
         {
             m_enterPasswordDlg.gameObject.SetActive(false);
+            m_gameListLocker.gameObject.SetActive(false);
         }
 
         public void OnPressOkPasswordDlg()
@@ -77,7 +78,10 @@ namespace UI
             }
 
             if (ret != EOpRet.Ok)
+            {
+                m_gameListLocker.gameObject.SetActive(false);
                 return;
+            }
 
             Cl2Rc_GetOpenGameRooms.Response resp = handler.GetResponse() as Cl2Rc_GetOpenGameRooms.Response;
 
@@ -90,8 +94,8 @@ namespace UI
                 item.m_mapName.text = _r.m_map;
                 item.m_ping.text =  GetServerPing(_r.m_region).ToString();
                 item.m_playersCount.text = _r.m_player.ToString() + "/" + _r.m_maxPlayer.ToString();
-                item.transform.SetSiblingIndex(GetServerPing(_r.m_region));
                 item.transform.SetParent(m_gameList, false);
+                item.transform.SetSiblingIndex(GetServerPing(_r.m_region));
                 item.Init(_r.m_guid, this, _r.m_isPrivate);
             }
 
@@ -111,7 +115,10 @@ namespace UI
         private void Responce_GetGameServersList(IOperationHandler handler, EOpRet ret)
         {
             if (ret != EOpRet.Ok)
+            {
+                m_gameListLocker.gameObject.SetActive(false);
                 return;
+            }
 
             m_cgRegion.ClearOptions();
 
