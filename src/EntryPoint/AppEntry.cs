@@ -7,6 +7,8 @@ namespace EntryPoint
     {
         static AppEntry s_instance;
 
+        // The newest part of the log, which the support mail carries.
+        const int LOG_LENGTH = 4096;
         StringBuilder m_log = new StringBuilder();
 
         public static AppEntry Instance
@@ -53,6 +55,10 @@ namespace EntryPoint
         void OnLogMessage(string condition, string stackTrace, LogType type)
         {
             m_log.AppendLine(condition);
+            if (m_log.Length > LOG_LENGTH)
+            {
+                m_log.Remove(0, m_log.Length - LOG_LENGTH);
+            }
         }
 
         void Update()
