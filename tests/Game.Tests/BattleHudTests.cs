@@ -120,7 +120,7 @@ namespace Tests
         }
    
         // The ping line; the view switch to first person; sprint held (the weapon is put away as the player runs) and
-        // jump; the big map; a video recording.
+        // jump, and a tap on the jump button; the big map; a video recording.
         [Fact]
         public void TheHudShowsThePingAndItsButtonsSwitchTheViewSprintJumpOpenTheMapAndRecord()
         {
@@ -144,6 +144,16 @@ namespace Tests
             Play.Frames(5);
             ui.OnHoldJumpBtn();
             Assert.True(Play.Until(() => player.transform.position.y > start.y + 0.3f, 1f), "at " + player.transform.position);
+            // A tap on the jump button: its hold runs once, on the press, and its click fires.
+            UI.Buttons.HoldButton jump = ui.m_gameControlls.Find("jump").GetComponent<UI.Buttons.HoldButton>();
+            int holds = 0, clicks = 0;
+            jump.m_onHold.AddListener(() => holds++);
+            jump.onClick.AddListener(() => clicks++);
+            Play.Pointer(jump.transform.position, true);
+            Play.Frames(1);
+            Play.Pointer(jump.transform.position, false);
+            Play.Frames(1);
+            Assert.Equal((1, 1), (holds, clicks));
 
             Assert.False(ui.m_map.gameObject.activeSelf);
             ui.OnPressShowMap();

@@ -119,6 +119,30 @@ namespace Tests
             Assert.Equal(new[] { 2, 1, 14, 0 }, player.Weapons.Take(4).Select(w => w.Id));
         }
 
+        // The zoomed sniper, the only main weapon, is dropped: nothing is in hand and its scope's auto-aim bar stays
+        // quiet. Picked up into the AUTO1 slot, which has no drop button, as a scene may leave it: the slot shows its ammo.
+        [Fact]
+        public void ADroppedZoomedSniperLeavesTheScopeQuietAndASlotWithoutDropButtonShowsItsAmmo()
+        {
+            LevelObjects.Player player = Enter(-1, 1, -1, 5);
+            UI.Battle.BattleUi hud = UnityEngine.Object.FindObjectOfType<UI.Battle.BattleUi>();
+            hud.OnChangeViewBtn();
+            Assert.True(hud.m_sniperReticle.gameObject.activeSelf);
+            string error = null;
+            Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) error = error ?? message + stack; };
+            Application.logMessageReceived += onLog;
+            Slot(ESlotType.AUTO1).m_dropWeapon = null;
+            Slot(ESlotType.AUTO2).DropWeapon();
+            Assert.True(Play.Until(() => player.Weapons[3] == null && PickUps().Length == 1, 5f));
+            Assert.Null(player.ActiveWeapon);
+            PickUps()[0].OnPressPickUp();
+            Assert.True(Play.Until(() => player.Weapons[2] != null && PickUps().Length == 0, 5f));
+            Play.Frames(2);
+            Application.logMessageReceived -= onLog;
+            Assert.Equal("5/20", Slot(ESlotType.AUTO1).m_bulletsCount.text);
+            Assert.Null(error);
+        }
+
         [Fact]
         public void AKillShowsARowInTheKillFeedForTwoAndAHalfSeconds()
         {

@@ -132,6 +132,7 @@ namespace UI
                     {
                         m_dropWeapon.gameObject.SetActive(false);
                     }
+                    m_currInstanceId = -1;
                 }
                 else
                 {
@@ -143,13 +144,20 @@ namespace UI
                         m_icon.color = Color.white;
                         m_canvasGroup.interactable = !(controller.WeaponType == StaticData.EWeaponType.Granade);
                         m_canvasGroup.alpha = 1.0f;
-                        m_dropWeapon.gameObject.SetActive(true);
+                        if (m_dropWeapon != null)
+                        {
+                            m_dropWeapon.gameObject.SetActive(true);
+                        }
                     }
                     m_currInstanceId = controller.InstanceId;
 
                     if (!controller.IsCanFire())
                     {
                         m_canvasGroup.alpha = 0.5f;
+                    }
+                    else
+                    {
+                        m_canvasGroup.alpha = 1.0f;
                     }
 
                     UpdateBulletsLable(controller);

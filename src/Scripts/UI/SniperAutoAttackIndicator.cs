@@ -11,6 +11,11 @@ namespace UI
         // Update is called once per frame
         void Update()
         {
+            if (Core.Game.Instance.Rules.LocalPlayer == null || Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon == null)
+            {
+                return;
+            }
+
             TargeringModule tm = Core.Game.Instance.Rules.LocalPlayer.ActiveWeapon.TargeringModule;
 
             if (tm != null)

@@ -17,15 +17,12 @@ namespace UI.Buttons
         {
             m_onHoldActive = false;
 
-            m_onHold.Invoke();
-
             base.OnEnable();
         }
 
         public override void OnPointerClick(PointerEventData eventData)
         {
-            m_onHold.Invoke();
-            m_onHold.Invoke();
+            base.OnPointerClick(eventData);
         }
 
         public override void OnPointerDown(PointerEventData eventData)
@@ -42,8 +39,6 @@ namespace UI.Buttons
             m_onHoldActive = false;
 
             base.OnPointerUp(eventData);
-
-            m_onHold.Invoke();
         }
 
         void Update()
