@@ -42,13 +42,13 @@ namespace UI
 			if(Game.Instance.Rules != null)
 			{
 				Game.Instance.Rules.onChangeLocalPlayerTeam -= this.OnLocalPlayerChangeTeam;
+			}
 
-				if(m_item != null)
-				{
-					m_item.OnDestroy -= OnItemDestroy;
-					m_item.PropertyChanged -= this.OnPropChanged;
-					m_item.SetProperty -= OnSetProperty;
-				}
+			if(m_item != null)
+			{
+				m_item.OnDestroy -= OnItemDestroy;
+				m_item.PropertyChanged -= this.OnPropChanged;
+				m_item.SetProperty -= OnSetProperty;
 			}
 		}
 

@@ -123,6 +123,7 @@ namespace Utils.Joystick
 
 		protected override void OnEnable()
 		{
+			base.OnEnable();
 			OnEndInteract();
 		}
 

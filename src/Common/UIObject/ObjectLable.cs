@@ -148,6 +148,7 @@ namespace UI
 			{
 				m_emojiView.sprite = info.Value.m_sprite;
 				m_emojiCloud.gameObject.SetActive(true);
+				CancelInvoke("HideEmoji");
 				Invoke("HideEmoji", 4);
 			}
 		}

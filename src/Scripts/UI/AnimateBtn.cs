@@ -7,6 +7,7 @@ namespace UI
     public class AnimateBtn : MonoBehaviour
     {
         public Sprite m_animSprite;
+        private Sprite m_defSprite;
 
         private void OnEnable()
         {
@@ -16,7 +17,11 @@ namespace UI
         private IEnumerator StartAnimateBtn()
         {
             var image = GetComponent<Image>();
-            var def = image.sprite;
+            if (m_defSprite == null)
+            {
+                m_defSprite = image.sprite;
+            }
+            var def = m_defSprite;
             while (true)
             {
                 yield return new WaitForSeconds(0.5f);

@@ -411,8 +411,8 @@ namespace UI.Battle
 				if (  null != result )
 				{
 					Everyplay.SetMetadata("xp", result.m_addXp );
-					Everyplay.SetMetadata("golds", result.m_addMoney );
-					Everyplay.SetMetadata("silver", result.m_addGolds );
+					Everyplay.SetMetadata("golds", result.m_addGolds );
+					Everyplay.SetMetadata("silver", result.m_addMoney );
 					Everyplay.SetMetadata("kills", result.m_kills );
 					Everyplay.SetMetadata("rank", result.m_place );
 				}

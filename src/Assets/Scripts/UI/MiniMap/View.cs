@@ -61,6 +61,7 @@ namespace UI.MiniMap
             {
                 AppEntry.DestroyGameObject(tileInfo.m_element.gameObject, 0);                    
             }
+            m_arTiles.Remove(tile);
         }
 	
 		

@@ -112,9 +112,9 @@ namespace UI.Social.Chat
             message1.m_iAccountType = 0;
             message1.m_iChannelId = 1;
             message1.m_isVip = false;
-            message1.m_strMessage = "!~/bot/tgmsg sending invite to: " + m_menuUserName.text;
+            message1.m_strMessage = "Clan invitation sent: " + m_menuUserName.text;
             message1.m_strName = "System";
-            message1.m_strTime = string.Empty;
+            message1.m_strTime = "--:--";
             this.OnChatMessageResponce(message1);
             this.m_menu.gameObject.SetActive(false);
         }
@@ -199,7 +199,7 @@ namespace UI.Social.Chat
                 if ((this.m_activeType == EChatMessageType.EChatMessageType_Group) && (Reseption.RcClient.Instance.Rc.ChatBannedMinutesTime > 0))
                 {
                     DateTime exitTime = DateTime.Now.AddMinutes((double)Reseption.RcClient.Instance.Rc.ChatBannedMinutesTime);
-                    base.StartCoroutine(this.OnNewMessage(0, string.Empty, LocalizedText.GetText("SOCIAL.CHAT_BANNED") + exitTime.ToShortDateString(), 0, "--:--", 0x3e7, false));
+                    base.StartCoroutine(this.OnNewMessage(0, string.Empty, LocalizedText.GetText("SOCIAL.CHAT_BANNED") + exitTime.ToShortDateString() + " " + exitTime.ToShortTimeString(), 0, "--:--", 0x3e7, false));
                 }
                 else
                 {

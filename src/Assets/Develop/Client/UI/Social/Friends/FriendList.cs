@@ -72,7 +72,7 @@ namespace UI.Social.Friends
                     }
                 }
             }
-            else
+            else if (state.m_friend)
             {
                 FriendListItem item2 = UnityEngine.Object.Instantiate<FriendListItem>(this.m_friendListItemPref);
                 item2.m_chatView = this.m_chatView;
