@@ -102,6 +102,44 @@ namespace Tests
             Assert.Equal(0, (int)bot.Property["hp"]);
         }
    
+        // Walking up to the enemy bots, a wall (layer MapCell) across the field between them and the player holds their
+        // fire; the same wall behind them does not.
+        [Fact]
+        public void BotsFireAtThePlayerOnlyWithNoWallBetween()
+        {
+            LevelObjects.Player player = Enter();
+            Item bot = EnemyBot();
+            BoxCollider wall = new GameObject("Wall").AddComponent<BoxCollider>();
+            wall.gameObject.layer = LayerMask.NameToLayer("MapCell");
+            wall.size = new Vector3(100f, 20f, 1f);
+            wall.transform.position = View(bot).position + new Vector3(0f, 0f, 8f);
+            Input.Set("Vertical", 1f);
+            Assert.True(Play.Until(() => Vector3.Distance(player.transform.position, View(bot).position) < 28f, 15f));
+            Input.Set("Vertical", 0f);
+            int hp = (int)player.Item.Property["hp"];
+            Play.Until(() => (int)player.Item.Property["hp"] < hp, 3f);
+            Assert.Equal(hp, (int)player.Item.Property["hp"]);
+            wall.transform.position = View(bot).position - new Vector3(0f, 0f, 8f);
+            Assert.True(Play.Until(() => (int)player.Item.Property["hp"] < hp, 3f));
+        }
+
+        // The grenade leaves the hand before its half-second delay ends: it throws nothing then or later.
+        [Fact]
+        public void AGrenadePutAwayBeforeItsDelayThrowsNothing()
+        {
+            LevelObjects.Player player = Enter();
+            Core.Weapon.WeaponController grenade = player.Weapons[(int)Core.Weapon.ESlotType.GRENADE];
+            int count = grenade.BaseWeapon.CurrBulletsCount;
+            player.SetActiveWeapon(grenade);
+            CombatTests.PressAttack(true);
+            Assert.True(grenade.IsInFire);
+            player.SetActiveWeapon(player.Weapons[(int)Core.Weapon.ESlotType.AUTO2]);
+            CombatTests.PressAttack(false);
+            Play.Until(() => grenade.BaseWeapon.CurrBulletsCount < count, 2f);
+            Assert.Equal(count, grenade.BaseWeapon.CurrBulletsCount);
+            Assert.False(grenade.IsInFire);
+        }
+
         // A second player enters at (0, 1, -30), behind the weapon lying at (0, 1, 10): the player's shots pass the
         // weapon's pick-up zone and hurt it.
         [Fact]
@@ -141,7 +179,8 @@ namespace Tests
             Assert.Contains(player.GetComponentsInChildren<Transform>(), t => t.name.StartsWith(LevelObjects.Factory.Instance.m_respShieldEffect.name));
         }
 
-        // A grenade flies as a bullet item its whole range (40 m), and its explosion hurts the bot beside which it falls.
+        // A grenade flies as a bullet item its whole range (40 m), and its explosion hurts the bot beside which it falls;
+        // its trail's particles turn clear.
         [Fact]
         public void AThrownGrenadeExplodesAndHurtsTheBotInItsRadius()
         {
@@ -152,9 +191,14 @@ namespace Tests
             player.SetActiveWeapon(player.Weapons[(int)Core.Weapon.ESlotType.GRENADE]);
             AimAt(bot);
             CombatTests.PressAttack(true);
-            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<LevelObjects.Bullet>() != null, 3f));
+            LevelObjects.Bullet grenade = null;
+            Assert.True(Play.Until(() => (grenade = UnityEngine.Object.FindObjectOfType<LevelObjects.Bullet>()) != null, 3f));
+            grenade.m_trailEffect.Emit(3);
             CombatTests.PressAttack(false);
             Assert.True(Play.Until(() => (int)bot.Property["hp"] < hp, 5f), "bullets " + NetGame.Instance.Items[EItemType.Bullet].Count);
+            ParticleSystem.Particle[] trail = new ParticleSystem.Particle[3];
+            Assert.Equal(3, grenade.m_trailEffect.GetParticles(trail));
+            Assert.All(trail, p => Assert.Equal(0f, p.color.a));
         }
    
         // With auto-attack on, the sniper rifle's targeting charges while an enemy is on its ray, and fires by itself

@@ -405,14 +405,14 @@ namespace LevelObjects
                 vel.z = 0f;
                 vel.space = ParticleSystemSimulationSpace.World;
                 ParticleSystem.Particle[] parts = new ParticleSystem.Particle[10];
-                int nCount = m_viewEffect.GetParticles(parts);
+                int nCount = m_trailEffect.GetParticles(parts);
                 if (nCount > 0)
                 {
                     for (int i = 0; i < nCount; i++)
                     {
                         parts[i].color = new Color(0f, 0f, 0f, 0f);
                     }
-                    m_viewEffect.SetParticles(parts, nCount);
+                    m_trailEffect.SetParticles(parts, nCount);
                 }
             }
 

@@ -197,7 +197,7 @@ namespace Core.Weapon
 		{
 			if (IsInFire)
 			{
-				EndFire();
+				EndFire(true);
 			}
 		}
 
@@ -391,7 +391,10 @@ namespace Core.Weapon
 				}
 				m_fireEffects.BeginFire();
 
-				m_weaponView.BeginFire();
+				if (m_weaponView != null)
+				{
+					m_weaponView.BeginFire();
+				}
 			}
 		}
 		void DestroyFireEffects(bool bWait = false)
@@ -604,7 +607,7 @@ namespace Core.Weapon
 				m_weaponView.transform.localRotation = Quaternion.identity;
 			}
 
-			EndFire();
+			EndFire(true);
 		}
 
 		public void PlayPickupEffect()
@@ -750,7 +753,7 @@ namespace Core.Weapon
 
 				Transform saw = m_animationElement.GetChild(0);
 				float startTime = Time.time;
-				while (true)
+				while (loop)
 				{
 					saw.localRotation = Quaternion.Euler(0, 0, -Time.time * m_animationTime);
 					yield return null;
@@ -840,7 +843,7 @@ namespace Core.Weapon
 				{
 					var bursts = new ParticleSystem.Burst[p.emission.burstCount];
 					p.emission.GetBursts(bursts);
-					int count = Random.Range((int)bursts[0].minCount, (int)bursts[0].maxCount);
+					int count = Random.Range((int)bursts[0].minCount, (int)bursts[0].maxCount + 1);
 					p.Emit(count);
 				}
 			if (m_sound != null)
