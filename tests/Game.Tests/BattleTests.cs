@@ -159,6 +159,31 @@ namespace Tests
             Assert.Equal(Core.LocalStorage.Instance.m_mechSlots[(int)Core.Weapon.ESlotType.AUTO1], NetGame.Instance.Avatar.Weapons[(int)Core.Weapon.ESlotType.AUTO1].Id);
         }
 
+        // The second player, come without weapons, walks to the grenade lying at (0, 1, 10) and picks it up: its view holds
+        // it in hand. When its walk's moves stop coming, the view stops a second later where the server last put it.
+        [Fact]
+        public void AnotherPlayersViewHoldsThePickedUpWeaponAndStopsWhenItsMovesStop()
+        {
+            Play.Battle(m_server, "MapDestroyBase");
+            BattleClient battle = BattleClient.EnterSecond(m_server, new[] { -1, -1, -1, -1, -1, -1, -1 });
+            Item second = null;
+            Assert.True(battle.Until(() => NetGame.Instance.TryGetItem(EItemType.Player, battle.Mine.m_itemId, out second) && second.UserData != null));
+            LevelObjects.ForeignPlayer view = ((Core.ItemUserData)second.UserData).m_unityObject.GetComponent<LevelObjects.ForeignPlayer>();
+            Item grenade = NetGame.Instance.Items[EItemType.Weapon].Values.Single(w => w.Position == new Vector3(0f, 1f, 10f));
+            Vec3 at = new Vec3(0f, 1f, 10f);
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = second.Id, m_position = at }));
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.PickUp, new TryPickUp.Request { m_itemId = second.Id, m_weaponItemId = grenade.Id, m_slot = 5 }));
+            Assert.True(battle.Until(() => view.WeaponControllers[(int)Core.Weapon.ESlotType.GRENADE] != null));
+            Assert.Same(view.WeaponControllers[(int)Core.Weapon.ESlotType.GRENADE], view.ActiveWeapon);
+
+            Vector3 from = view.transform.position;
+            Assert.Equal(EOpRet.Success, battle.Send(EGameOperationCode.MoveItem, new MoveItem.Request { m_itemId = second.Id, m_move = 1f, m_position = at }));
+            Assert.True(Play.Until(() => Vector3.Distance(view.transform.position, from) > 1f, 2f));
+            Play.Until(() => false, 2f);
+            Assert.True(Vector3.Distance(view.transform.position, from) < 0.5f, "at " + view.transform.position);
+            battle.Disconnect();
+        }
+
         [Fact]
         public void ASecondPlayerSeesTheFirstAndItsMoveAndTheFirstSeesTheSecond()
         {

@@ -238,7 +238,7 @@ namespace Core
             if (Mathf.Abs(m_requestMove) < 0.01f)
                 return backup;
 
-            if (Time.deltaTime - m_serverPosTime > 1f)
+            if (!ItemView.Item.IsMine && Time.time - m_serverPosTime > 1f)
             {
                 m_requestMove = 0;
                 m_itemView.transform.position = m_serverPos;

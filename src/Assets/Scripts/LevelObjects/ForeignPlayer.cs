@@ -171,6 +171,9 @@ namespace LevelObjects
             Item.PropertyChanged -= Item_PropertyChanged;
             Item.OnShowEmoji -= Item_OnShowEmoji;
             Item.onJump -= Item_OnJump;
+
+            (Item as MMO.Client.Unity.Items.AvatarItem).onChangeWeapon -= Item_ChangeWepon;
+            (Item as MMO.Client.Unity.Items.AvatarItem).onChangeActiveWeapon -= Item_ChangeActiveWeapon;
         }
         void Item_PropertyChanged(MMO.Client.Unity.Item item, string strName, object value)
         {
@@ -229,6 +232,11 @@ namespace LevelObjects
                     m_weaponControllers[i].transform.parent = View.GetWeaponSlot(i).transform;
                     m_weaponControllers[i].transform.localPosition = Vector3.zero;
                     m_weaponControllers[i].transform.localRotation = Quaternion.identity;
+
+                    if (m_weaponControllers[i].Id == activeWeapon)
+                    {
+                        SetActiveWeapon(m_weaponControllers[i]);
+                    }
                 }
                 else
                     //там что-то было
