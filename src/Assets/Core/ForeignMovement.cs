@@ -15,7 +15,7 @@ namespace Core
 
         public void OnItemMoved(ItemMoved moved)
         {
-            if (ItemView.Item.State != EItemStates.Alive)
+            if (ItemView == null || ItemView.Item.State != EItemStates.Alive)
                 return;
 
             SetServerMoveTarget(new Vector3(moved.m_position.x, moved.m_position.y, moved.m_position.z),

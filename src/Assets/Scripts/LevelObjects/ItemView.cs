@@ -161,14 +161,15 @@ namespace LevelObjects
 
         private void OnEnable()
         {
-            m_startColor = RenderSettings.ambientGroundColor;
+            if (!m_bActive)
+                m_startColor = RenderSettings.ambientGroundColor;
 
             StartCoroutine(CheckDist());
         }
 
         private void OnDisable()
         {
-            
+            StopAllCoroutines();
         }
 
         System.Collections.IEnumerator FillNewColor(Color c, bool bActive)

@@ -101,6 +101,7 @@ namespace LevelObjects
 			Item.PropertyChanged -= Item_PropertyChanged;
 			Item.SetProperty -= Item_SetProperty;
 			Item.OnShowEmoji -= Item_OnShowEmoji;
+			Item.onItemSynchPos -= Item_OnItemSynchPos;
 			
 			GameSettings.onChangeAutoAttack -= OnChangeAutoAttack;
 
@@ -495,7 +496,7 @@ namespace LevelObjects
 		{
 			m_camera.FirstPersonMode = !m_camera.FirstPersonMode;
 			bool bEquip = m_camera.FirstPersonMode;
-			if (bEquip && ActiveWeapon.WeaponRecord.reticle_zoom.Value > 1.0f)
+			if (bEquip && ActiveWeapon != null && ActiveWeapon.WeaponRecord.reticle_zoom.Value > 1.0f)
 			{
 				// оружие с прицелом - переходим на FPS камеру со снайперским режимом
 				m_camera.SetSniperMode(true);
