@@ -141,6 +141,11 @@ namespace Tests
             Application.logMessageReceived -= onLog;
             Assert.Equal("5/20", Slot(ESlotType.AUTO1).m_bulletsCount.text);
             Assert.Null(error);
+            // Still nothing in hand: the reload and view buttons do nothing.
+            Assert.Null(player.ActiveWeapon);
+            Play.Click(hud.m_inGameGui.Find("ReloadBtn"));
+            hud.OnChangeViewBtn();
+            Assert.False(hud.m_sniperReticle.gameObject.activeSelf);
         }
 
         [Fact]

@@ -213,7 +213,7 @@ namespace UI.Battle
 		
 		void OnLPChangeActiveWeapon()
 		{
-			if ( Game.Instance.Rules.LocalPlayer.ActiveWeapon.WeaponRecord.reticle_zoom.Value > 1 )
+			if ( null != Game.Instance.Rules.LocalPlayer.ActiveWeapon && Game.Instance.Rules.LocalPlayer.ActiveWeapon.WeaponRecord.reticle_zoom.Value > 1 )
 			{
 				m_reticle.gameObject.SetActive( !Game.Instance.Rules.LocalPlayer.FPSCamMode );
 				m_sniperReticle.gameObject.SetActive( Game.Instance.Rules.LocalPlayer.FPSCamMode );
@@ -473,6 +473,9 @@ namespace UI.Battle
 
 		public void		OnPressReload()
 		{
+			if ( null == Game.Instance.Rules.LocalPlayer.ActiveWeapon )
+				return;
+
 			Cl2Sv_ChangeWeaponState.SendRequest( NetGame.Instance,
 				Game.Instance.Rules.LocalPlayer.ActiveWeapon.Id,
 				(byte)Game.Instance.Rules.LocalPlayer.ActiveWeapon.Slot.Type,
