@@ -65,10 +65,10 @@ namespace LevelObjects
                 }
                 foreach (ItemView view in lst)
                 {
-                    Vector3 vTo = view.transform.position;
-                    vTo.y = m_owner.View.m_weaponSlots[0].transform.position.y;
-                    Debug.DrawLine(m_owner.View.m_weaponSlots[0].transform.position, vTo);
-                    if (!Physics.Raycast(m_owner.View.m_weaponSlots[0].transform.position, (vTo - m_owner.View.m_weaponSlots[0].transform.position).normalized, (vTo - m_owner.View.m_weaponSlots[0].transform.position).magnitude, 1 << LayerMask.NameToLayer("MapCell")))
+                    Vector3 vTo = view.transform.position - m_owner.View.m_weaponSlots[0].transform.position;
+                    vTo.y = 0;
+                    Debug.DrawLine(m_owner.View.m_weaponSlots[0].transform.position, m_owner.View.m_weaponSlots[0].transform.position + vTo);
+                    if (!Physics.Raycast(m_owner.View.m_weaponSlots[0].transform.position, vTo.normalized, vTo.magnitude, 1 << LayerMask.NameToLayer("MapCell")))
                     {
                         Attack(view.transform.position);
                         break;
