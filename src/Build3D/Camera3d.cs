@@ -53,7 +53,7 @@ namespace Build3D
             float fZoom = 1f;
             if (bEnable && Player != null && Player.ActiveWeapon != null)
             {
-                fZoom = Mathf.Max(1f, (float)Player.ActiveWeapon.WeaponRecord.reticle_zoom.Value);
+                fZoom = Mathf.Max(1f, Player.ActiveWeapon.WeaponRecord.reticle_zoom.Value);
             }
             Camera.fieldOfView = m_defaultFov / fZoom;
         }

@@ -121,8 +121,8 @@ namespace LevelObjects
                     }
                     else
                     {
-                        ItemView ttt = pToDump.GetComponent<ItemView>();
-                        if (ttt == null)
+                        ItemView itemView = pToDump.GetComponent<ItemView>();
+                        if (itemView == null)
                         {
                             Debug.Log("LevelObjects.ItemView = null OBJECT FOUND!");
                         }
@@ -154,9 +154,7 @@ namespace LevelObjects
 
         public Transform InstanceBullet(int iBulletId, Vector3 vPos, Quaternion qRol)
         {
-            Transform trNew = m_bulletsPool.Instantiate(m_bullets[iBulletId].GetComponent<ObjectInPool>(), vPos, qRol).transform;
-
-            return trNew;
+            return m_bulletsPool.Instantiate(m_bullets[iBulletId].GetComponent<ObjectInPool>(), vPos, qRol).transform;
         }
 
 

@@ -445,10 +445,10 @@ namespace Core.Weapon
 
 		public bool CheckAttack()
 		{
-			int hitItemId;
+			int chunkId;
 			Vector3 vEndPoint;
-			int hitChank = TraiceBullet(m_bulletSpawnPoint, out hitItemId, out vEndPoint, false);
-			return hitChank >= 0;
+			int hitItemId = TraiceBullet(m_bulletSpawnPoint, out chunkId, out vEndPoint, false);
+			return hitItemId >= 0;
 		}
 
 		void UpdateRayWeapon()
