@@ -21,8 +21,8 @@ namespace Core
         // The factory's named objects that show players.
         const string PLAYER_OBJECT = "Player";
         const string FOREIGN_PLAYER_OBJECT = "ForeignPlayer";
-        const int LOCAL_PLAYER_LAYER = 11;
-        const int BODY_HIT_LAYER = 18;
+        public const int LOCAL_PLAYER_LAYER = 11;
+        public const int BODY_HIT_LAYER = 18;
         const string LEVEL_NAME_KEY = "level_";
 
         static Game s_instance;

@@ -223,7 +223,7 @@ namespace LevelObjects
 			}
 			// Создать новий
 			m_view = Factory.Instance.InstanceTankView(iId, transform);
-			m_view.gameObject.layer = 11;
+			m_view.gameObject.layer = Game.LOCAL_PLAYER_LAYER;
 			var colliders = m_view.GetComponentsInChildren<Collider>();
 			foreach (var item in colliders)
 			{

@@ -544,7 +544,7 @@ namespace Core.Weapon
 					return -1;
 				}
 
-				if (hit.collider.gameObject.layer == 18)
+				if (hit.collider.gameObject.layer == Game.BODY_HIT_LAYER)
 				{
 					chunkId = 1;
 				}
