@@ -33,8 +33,8 @@ namespace UI
 			if (item.IsServerAiUser)
 				return;
 
-			var obj = (InGameTeamListElement)Instantiate(m_elementPref);
-			obj.Init(item, m_myTeamList, m_enamyTeamList);
+			var element = Instantiate(m_elementPref);
+			element.Init(item, m_myTeamList, m_enamyTeamList);
 		}
 
 		public void Show(bool bShow)

@@ -17,7 +17,7 @@ namespace UI
 
 		public void		OnShowOptionsDlg()
 		{
-			var optionsDlg =  Instantiate( m_optionsDlgPref ) as Transform;
+			var optionsDlg =  Instantiate( m_optionsDlgPref );
 
 			optionsDlg.SetParent( m_owner.transform, false );
 		}

@@ -57,7 +57,7 @@ namespace UI
 
 			Core.Game.Instance.WaitPlayerConnected( (item) =>
 			                                       {	                        
-				if ( ((MMO.Client.Unity.Item)MMO.Client.Unity.NetGame.Instance.Avatar).Team == m_domPoint.teamId )
+				if ( MMO.Client.Unity.NetGame.Instance.Avatar.Team == m_domPoint.teamId )
 				{
 					m_progress.color = m_friendColor;
 				}
@@ -78,7 +78,7 @@ namespace UI
 		{
 			if ( m_domPoint.teamId == 0 )
 			{
-				if ( ((MMO.Client.Unity.Item)MMO.Client.Unity.NetGame.Instance.Avatar).Team == m_domPoint.captureTeam)
+				if ( MMO.Client.Unity.NetGame.Instance.Avatar.Team == m_domPoint.captureTeam)
 				   {
 						m_progress.color = m_friendColor;
 				}
@@ -90,7 +90,7 @@ namespace UI
 			}
 			else
 			{
-				if ( ((MMO.Client.Unity.Item)MMO.Client.Unity.NetGame.Instance.Avatar).Team == m_domPoint.teamId )
+				if ( MMO.Client.Unity.NetGame.Instance.Avatar.Team == m_domPoint.teamId )
 					{	                        
 	                         m_progress.color = m_friendColor;
 	                     }

@@ -18,7 +18,7 @@ namespace UI
 
 		void OnPress()
 		{
-			var op = GameObject.Instantiate(m_options) as OptionsDlg;
+			GameObject.Instantiate(m_options);
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace UI
             int width = Screen.width;
             int height = Screen.height;
             Texture2D tex = new Texture2D(width, height, TextureFormat.RGB24, false);
-            tex.ReadPixels(new Rect(0f, 0f, (float) width, (float) height), 0, 0);
+            tex.ReadPixels(new Rect(0f, 0f, width, height), 0, 0);
             tex.Apply();
             UM_ShareUtility.ShareMedia(string.Empty, "#WarBoxes", tex);
             Destroy(tex);

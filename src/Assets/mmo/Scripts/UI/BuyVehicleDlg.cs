@@ -69,7 +69,7 @@ namespace UI
             Transform thimble = m_thimble[iId - 1];
             if (m_selectionEffect != null)
             {
-                m_effect = (Transform)Instantiate(m_selectionEffect, thimble.position, thimble.rotation);
+                m_effect = Instantiate(m_selectionEffect, thimble.position, thimble.rotation);
                 m_effect.localScale = new Vector3(6, 6, 6);
                 m_effect.parent = transform;
                 EntryPoint.AppEntry.DestroyGameObject(m_effect.gameObject, 40f);

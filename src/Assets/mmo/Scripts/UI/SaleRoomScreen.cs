@@ -26,7 +26,7 @@ namespace UI
         {
             if(StaticDb.Instance.vehicle[m_saleInfo.vehicleId].price.Value > RcClient.Instance.Rc.Money)
             {
-                Transform buyMoneyDlg = (Transform)Instantiate(m_buyMoneyDlgPref);
+                Transform buyMoneyDlg = Instantiate(m_buyMoneyDlgPref);
                 buyMoneyDlg.SetParent(transform, false);
 
                 return;
