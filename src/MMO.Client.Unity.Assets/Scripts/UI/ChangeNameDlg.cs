@@ -83,10 +83,9 @@ namespace UI
             if (strName.Length > 12)
                 return false;
 
-            string s = strName;
-            for (int i = 0; i < s.Length; i++)
+            for (int i = 0; i < strName.Length; i++)
             {
-                switch (s[i])
+                switch (strName[i])
                 {
                     case '\'':
                         return false;

@@ -86,12 +86,11 @@ namespace UI
                 if ((handler2.Response.m_error == 0) && (handler2.Response.m_otherAccounts.Count > 0))
                 {
                     this.m_selectAccountDlg.gameObject.SetActive(true);
-                    foreach (string str in handler2.Response.m_otherAccounts.Keys)
+                    foreach (string accessToken in handler2.Response.m_otherAccounts.Keys)
                     {
                         Button button = UnityEngine.Object.Instantiate<Button>(this.m_accountListPref);
                         button.transform.SetParent(this.m_accountsList, false);
-                        button.transform.GetComponentInChildren<Text>().text = handler2.Response.m_otherAccounts[str];
-                        string accessToken = str;
+                        button.transform.GetComponentInChildren<Text>().text = handler2.Response.m_otherAccounts[accessToken];
                         button.onClick.AddListener(delegate {
                             Core.LocalStorage.Instance.m_accessToken = accessToken;
                             Core.LocalStorage.Instance.Save();
@@ -105,8 +104,7 @@ namespace UI
 
         private void UM_OnPlayerConnected()
         {
-            string identifier = string.Empty;
-            identifier = Singleton<GooglePlayManager>.Instance.player.playerId;
+            string identifier = Singleton<GooglePlayManager>.Instance.player.playerId;
             MMO.Client.Unity.Operations.Cl2Rc_TrySaveLoadAcc.SendRequest(Reseption.RcClient.Instance.Rc, EAccSynchType.AccSynchType_ChangeAccount, identifier, new Action<IOperationHandler, EOpRet>(this.Responce_Cl2Rc_TrySaveLoadAcc));
         }
     }

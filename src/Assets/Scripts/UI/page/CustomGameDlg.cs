@@ -87,16 +87,15 @@ namespace UI
 
             foreach (var r in resp.m_rooms)
             {
-                SGameRoomInfo _r = r;
                 GameListItem item = Instantiate<GameListItem>(m_gameListItemPref);
-                item.m_lockIcon.gameObject.SetActive(_r.m_isPrivate);
-                item.m_gameName.text = _r.m_name;
-                item.m_mapName.text = _r.m_map;
-                item.m_ping.text =  GetServerPing(_r.m_region).ToString();
-                item.m_playersCount.text = _r.m_player.ToString() + "/" + _r.m_maxPlayer.ToString();
+                item.m_lockIcon.gameObject.SetActive(r.m_isPrivate);
+                item.m_gameName.text = r.m_name;
+                item.m_mapName.text = r.m_map;
+                item.m_ping.text =  GetServerPing(r.m_region).ToString();
+                item.m_playersCount.text = r.m_player.ToString() + "/" + r.m_maxPlayer.ToString();
                 item.transform.SetParent(m_gameList, false);
-                item.transform.SetSiblingIndex(GetServerPing(_r.m_region));
-                item.Init(_r.m_guid, this, _r.m_isPrivate);
+                item.transform.SetSiblingIndex(GetServerPing(r.m_region));
+                item.Init(r.m_guid, this, r.m_isPrivate);
             }
 
             m_gameListLocker.gameObject.SetActive(false);
