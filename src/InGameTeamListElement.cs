@@ -72,9 +72,9 @@ namespace UI
 			}
 		}
 		
-		void OnSetProperty (MMO.Client.Unity.Item obj)
+		void OnSetProperty (MMO.Client.Unity.Item item)
 		{
-			if(obj.IsServerAiUser)
+			if(item.IsServerAiUser)
 			{
 				Destroy(gameObject);
 			}

@@ -143,10 +143,10 @@ namespace UI
 		
 		private void CheckMessage()
 		{
-			string str = RemoteSettings.GetString("Message2", "!");
-			if(str.Length>2)
+			string message = RemoteSettings.GetString("Message2", "!");
+			if(message.Length>2)
 			{
-				m_serverWorksText.text = str;	
+				m_serverWorksText.text = message;	
 			}
 		}
 	}

@@ -408,9 +408,9 @@ namespace UI
             }
         }
 
-        void OnServerQuestionTask(Rc2Cl_QuestionTask obj)
+        void OnServerQuestionTask(Rc2Cl_QuestionTask task)
         {
-            m_serverQuestionDlg.Show(obj.m_text, obj.m_guid);
+            m_serverQuestionDlg.Show(task.m_text, task.m_guid);
         }
 
         void OnGift()

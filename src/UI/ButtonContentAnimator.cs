@@ -33,11 +33,11 @@ namespace UI
             m_bInAnim = true;
             for (int i = 0; i < transform.childCount; ++i)
             {
-                Transform transform = this.transform.GetChild(i);
+                Transform child = this.transform.GetChild(i);
 
-                if (transform is RectTransform && transition == Transition.SpriteSwap)
+                if (child is RectTransform && transition == Transition.SpriteSwap)
                 {
-                    RectTransform rt = (RectTransform)transform;
+                    RectTransform rt = (RectTransform)child;
                     rt.localPosition += new Vector3(0, -9, 0);
                 }
             }
@@ -51,11 +51,11 @@ namespace UI
                 m_bInAnim = true;
                 for (int i = 0; i < transform.childCount; ++i)
                 {
-                    Transform transform = this.transform.GetChild(i);
+                    Transform child = this.transform.GetChild(i);
 
-                    if (transform is RectTransform && transition == Transition.SpriteSwap)
+                    if (child is RectTransform && transition == Transition.SpriteSwap)
                     {
-                        RectTransform rt = (RectTransform)transform;
+                        RectTransform rt = (RectTransform)child;
                         rt.localPosition += new Vector3(0, -9, 0);
                     }
                 }
@@ -70,11 +70,11 @@ namespace UI
                 m_bInAnim = false;
                 for (int i = 0; i < transform.childCount; ++i)
                 {
-                    Transform transform = this.transform.GetChild(i);
+                    Transform child = this.transform.GetChild(i);
 
-                    if (transform is RectTransform && transition == Transition.SpriteSwap)
+                    if (child is RectTransform && transition == Transition.SpriteSwap)
                     {
-                        RectTransform rt = (RectTransform)transform;
+                        RectTransform rt = (RectTransform)child;
                         rt.localPosition += new Vector3(0, 9, 0);
                     }
                 }
@@ -90,11 +90,11 @@ namespace UI
                 m_bInAnim = false;
                 for (int i = 0; i < transform.childCount; ++i)
                 {
-                    Transform transform = this.transform.GetChild(i);
+                    Transform child = this.transform.GetChild(i);
 
-                    if (transform is RectTransform && transition == Transition.SpriteSwap)
+                    if (child is RectTransform && transition == Transition.SpriteSwap)
                     {
-                        RectTransform rt = (RectTransform)transform;
+                        RectTransform rt = (RectTransform)child;
                         rt.localPosition += new Vector3(0, 9, 0);
                     }
                 }

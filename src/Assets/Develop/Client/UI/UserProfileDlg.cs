@@ -82,15 +82,15 @@ namespace UI
                     UnityEngine.Object.Destroy(this.m_accountsList.GetChild(i).gameObject);
                 }
                 this.m_googleOk.gameObject.SetActive(true);
-                MMO.Client.Unity.Operations.Cl2Rc_TrySaveLoadAcc.Handler handler2 = handler as MMO.Client.Unity.Operations.Cl2Rc_TrySaveLoadAcc.Handler;
-                if ((handler2.Response.m_error == 0) && (handler2.Response.m_otherAccounts.Count > 0))
+                MMO.Client.Unity.Operations.Cl2Rc_TrySaveLoadAcc.Handler trySaveLoadHandler = handler as MMO.Client.Unity.Operations.Cl2Rc_TrySaveLoadAcc.Handler;
+                if ((trySaveLoadHandler.Response.m_error == 0) && (trySaveLoadHandler.Response.m_otherAccounts.Count > 0))
                 {
                     this.m_selectAccountDlg.gameObject.SetActive(true);
-                    foreach (string accessToken in handler2.Response.m_otherAccounts.Keys)
+                    foreach (string accessToken in trySaveLoadHandler.Response.m_otherAccounts.Keys)
                     {
                         Button button = UnityEngine.Object.Instantiate<Button>(this.m_accountListPref);
                         button.transform.SetParent(this.m_accountsList, false);
-                        button.transform.GetComponentInChildren<Text>().text = handler2.Response.m_otherAccounts[accessToken];
+                        button.transform.GetComponentInChildren<Text>().text = trySaveLoadHandler.Response.m_otherAccounts[accessToken];
                         button.onClick.AddListener(delegate {
                             Core.LocalStorage.Instance.m_accessToken = accessToken;
                             Core.LocalStorage.Instance.Save();

@@ -57,9 +57,9 @@ namespace UI
             Cl2Rc_JoinToCustomGame.SendRequest(Reseption.RcClient.Instance.Rc, m_gameId, password, Responce_Cl2Rc_JoinToCustomGame );
         }
 
-        private void Responce_Cl2Rc_JoinToCustomGame(IOperationHandler arg1, EOpRet arg2)
+        private void Responce_Cl2Rc_JoinToCustomGame(IOperationHandler handler, EOpRet ret)
         {
-            if (arg2 != EOpRet.Ok)
+            if (ret != EOpRet.Ok)
             {
                 m_owner.OnJoinGameFauled();
             }

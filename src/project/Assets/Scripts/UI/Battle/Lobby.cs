@@ -143,7 +143,7 @@ namespace UI
             });
         }
 
-       void Responce_UpdateGameServersInfo(MMO.Common.IOperationHandler arg1, MMO.Common.EOpRet arg2)
+       void Responce_UpdateGameServersInfo(MMO.Common.IOperationHandler handler, MMO.Common.EOpRet ret)
         {
             if (!FromCustomGame)
             {
