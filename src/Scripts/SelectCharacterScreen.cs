@@ -253,15 +253,15 @@ namespace UI
                 return;
             }
 
-            bool bIsDer = false;
+            bool bIsLeader = false;
             var members = RcClient.Instance.Rc.Group.Members;
-            var derMember = members[0];
-            if (derMember.accountId == RcClient.Instance.Rc.AccountId)
+            var leaderMember = members[0];
+            if (leaderMember.accountId == RcClient.Instance.Rc.AccountId)
             {
-                bIsDer = true;
+                bIsLeader = true;
             }
 
-            if (!bIsDer)
+            if (!bIsLeader)
             {
                 return;
             }
