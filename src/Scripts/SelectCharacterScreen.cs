@@ -253,15 +253,15 @@ namespace UI
                 return;
             }
 
-            bool bIsDer = false;
+            bool bIsLeader = false;
             var members = RcClient.Instance.Rc.Group.Members;
-            var derMember = members[0];
-            if (derMember.accountId == RcClient.Instance.Rc.AccountId)
+            var leaderMember = members[0];
+            if (leaderMember.accountId == RcClient.Instance.Rc.AccountId)
             {
-                bIsDer = true;
+                bIsLeader = true;
             }
 
-            if (!bIsDer)
+            if (!bIsLeader)
             {
                 return;
             }
@@ -408,9 +408,9 @@ namespace UI
             }
         }
 
-        void OnServerQuestionTask(Rc2Cl_QuestionTask obj)
+        void OnServerQuestionTask(Rc2Cl_QuestionTask task)
         {
-            m_serverQuestionDlg.Show(obj.m_text, obj.m_guid);
+            m_serverQuestionDlg.Show(task.m_text, task.m_guid);
         }
 
         void OnGift()
