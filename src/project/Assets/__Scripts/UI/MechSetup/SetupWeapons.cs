@@ -89,14 +89,14 @@ namespace UI.MechSetup
             {
                 Cl2Sv_EquipWeapon.SendRequest(Core.Game.Instance.NetGame,slot.WeaponDbId, (int)slot.m_slotType);
             }
-            Cl2Sv_TrySpawn.SendRequest(Core.Game.Instance.NetGame, ds);
+            Cl2Sv_TrySpawn.SendRequest(Core.Game.Instance.NetGame, Responce_TrySpawn);
             foreach (var slot in m_slots)
             {
                 Fabric.Answers.Answers.LogCustom("UseWeapon", new Dictionary<string, object> { {"name", StaticDb.Instance.weapon[slot.WeaponDbId].name.Value } } );
             }
         }
 
-        void ds(IOperationHandler handler, EOpRet retCode)
+        void Responce_TrySpawn(IOperationHandler handler, EOpRet retCode)
         {
             if (retCode == EOpRet.OK)
                 gameObject.SetActive(false);
