@@ -51,20 +51,16 @@ namespace UI.MechSetup
                     if (levelWeapon == null)
                         continue;
 
-                    StaticData.weapon w = data;
-
-                    var itemData = w;
-
-                    if (itemData.weapon_slot_type_id.Value == (int)slot.m_weaponSlotType)
+                    if (data.weapon_slot_type_id.Value == (int)slot.m_weaponSlotType)
                     {
                         var item = Instantiate(m_itemPref);
-                        item.Init(this, itemData.id.Value, m_arItems.Count, levelWeapon.m_icon, itemData.name.Value);
+                        item.Init(this, data.id.Value, m_arItems.Count, levelWeapon.m_icon, data.name.Value);
 
                         item.transform.SetParent(m_content, false);
 
                         if (!m_shopMode)
                         {
-                            if (!Rc.Instance.IsHaveWeapon(itemData.id.Value))
+                            if (!Rc.Instance.IsHaveWeapon(data.id.Value))
                             {
                                 item.m_icon.color = Color.black;
                             }
@@ -75,7 +71,7 @@ namespace UI.MechSetup
                         content.sizeDelta = new Vector2(content.sizeDelta.x + width, content.sizeDelta.y);
                         m_arItems.Add(item);
 
-                        if (slot.WeaponDbId == itemData.id.Value)
+                        if (slot.WeaponDbId == data.id.Value)
                         {
                             iSelItemIndex = m_arItems.Count - 1;
                         }
