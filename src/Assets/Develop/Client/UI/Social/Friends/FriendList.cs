@@ -26,17 +26,17 @@ namespace UI.Social.Friends
             MMO.Client.Unity.Operations.Cl2Rc_DeleteFriend.SendRequest(Reseption.RcClient.Instance.Rc, this.CurrSelected.Id, new Action<IOperationHandler, EOpRet>(this.Resporce_Cl2Rc_DeleteFriend));
         }
 
-        private void Resporce_Cl2Rc_DeleteFriend(IOperationHandler arg1, EOpRet arg2)
+        private void Resporce_Cl2Rc_DeleteFriend(IOperationHandler handler, EOpRet retCode)
         {
-            MMO.Common.Operations.Cl2Rc_DeleteFriend.Response response = arg1.GetResponse() as MMO.Common.Operations.Cl2Rc_DeleteFriend.Response;
+            MMO.Common.Operations.Cl2Rc_DeleteFriend.Response response = handler.GetResponse() as MMO.Common.Operations.Cl2Rc_DeleteFriend.Response;
             if (response.m_success)
             {
-                Rc2Cl_ChangeFriendState state1 = new Rc2Cl_ChangeFriendState();
-                state1.m_friend = false;
-                state1.m_online = false;
-                state1.m_name = "_DELETED";
-                state1.m_friendId = response.m_friendId;
-                this.OnChangeFriendState(state1);
+                Rc2Cl_ChangeFriendState state = new Rc2Cl_ChangeFriendState();
+                state.m_friend = false;
+                state.m_online = false;
+                state.m_name = "_DELETED";
+                state.m_friendId = response.m_friendId;
+                this.OnChangeFriendState(state);
             }
         }
 
@@ -74,11 +74,11 @@ namespace UI.Social.Friends
             }
             else if (state.m_friend)
             {
-                FriendListItem item2 = UnityEngine.Object.Instantiate<FriendListItem>(this.m_friendListItemPref);
-                item2.m_chatView = this.m_chatView;
-                item2.transform.SetParent(this.m_content, false);
-                item2.Init(state.m_friendId, state.m_name, this);
-                item2.Online = state.m_online;
+                FriendListItem newItem = UnityEngine.Object.Instantiate<FriendListItem>(this.m_friendListItemPref);
+                newItem.m_chatView = this.m_chatView;
+                newItem.transform.SetParent(this.m_content, false);
+                newItem.Init(state.m_friendId, state.m_name, this);
+                newItem.Online = state.m_online;
             }
             if ((this.CurrSelected != null) && (this.CurrSelected.Id == state.m_friendId))
             {
@@ -115,8 +115,8 @@ namespace UI.Social.Friends
 
         private void UpdateSort()
         {
-            Dictionary<string, FriendListItem> dictionary = new Dictionary<string, FriendListItem>();
-            Dictionary<string, FriendListItem> dictionary2 = new Dictionary<string, FriendListItem>();
+            Dictionary<string, FriendListItem> onlineItems = new Dictionary<string, FriendListItem>();
+            Dictionary<string, FriendListItem> offlineItems = new Dictionary<string, FriendListItem>();
             for (int i = 0; i < this.m_content.childCount; i++)
             {
                 FriendListItem component = this.m_content.GetChild(i).GetComponent<FriendListItem>();
@@ -124,29 +124,29 @@ namespace UI.Social.Friends
                 {
                     if (component.Online)
                     {
-                        dictionary.Add(component.FriendName, component);
+                        onlineItems.Add(component.FriendName, component);
                     }
                     else
                     {
-                        dictionary2.Add(component.FriendName, component);
+                        offlineItems.Add(component.FriendName, component);
                     }
                 }
             }
-            foreach (KeyValuePair<string, FriendListItem> pair in dictionary)
+            foreach (KeyValuePair<string, FriendListItem> pair in onlineItems)
             {
                 pair.Value.transform.SetParent(null, false);
             }
-            foreach (KeyValuePair<string, FriendListItem> pair2 in dictionary2)
+            foreach (KeyValuePair<string, FriendListItem> pair in offlineItems)
             {
-                pair2.Value.transform.SetParent(null, false);
+                pair.Value.transform.SetParent(null, false);
             }
-            foreach (KeyValuePair<string, FriendListItem> pair3 in dictionary)
+            foreach (KeyValuePair<string, FriendListItem> pair in onlineItems)
             {
-                pair3.Value.transform.SetParent(this.m_content, false);
+                pair.Value.transform.SetParent(this.m_content, false);
             }
-            foreach (KeyValuePair<string, FriendListItem> pair4 in dictionary2)
+            foreach (KeyValuePair<string, FriendListItem> pair in offlineItems)
             {
-                pair4.Value.transform.SetParent(this.m_content, false);
+                pair.Value.transform.SetParent(this.m_content, false);
             }
             this.m_content.GetComponent<GridLayoutGroup>().enabled = false;
             this.m_content.GetComponent<GridLayoutGroup>().enabled = true;
