@@ -198,7 +198,7 @@ namespace UI.Social.Chat
             {
                 if ((this.m_activeType == EChatMessageType.EChatMessageType_Group) && (Reseption.RcClient.Instance.Rc.ChatBannedMinutesTime > 0))
                 {
-                    DateTime exitTime = DateTime.Now.AddMinutes((double)Reseption.RcClient.Instance.Rc.ChatBannedMinutesTime);
+                    DateTime exitTime = DateTime.Now.AddMinutes(Reseption.RcClient.Instance.Rc.ChatBannedMinutesTime);
                     base.StartCoroutine(this.OnNewMessage(0, string.Empty, LocalizedText.GetText("SOCIAL.CHAT_BANNED") + exitTime.ToShortDateString() + " " + exitTime.ToShortTimeString(), 0, "--:--", 0x3e7, false));
                 }
                 else

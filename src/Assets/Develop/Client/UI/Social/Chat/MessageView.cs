@@ -28,8 +28,8 @@ namespace UI.Social.Chat
                 strName = "<color=#FF0000>System</color>";
                 if (this.Message[0] == '!')
                 {
-                    string str2 = this.Message.Substring(1);
-                    this.Message = LocalizedText.GetText("SOCIAL.CHAT_BANNED_BEGIN") + " '" + str2 + "' " + LocalizedText.GetText("SOCIAL.CHAT_BANNED_END");
+                    string bannedName = this.Message.Substring(1);
+                    this.Message = LocalizedText.GetText("SOCIAL.CHAT_BANNED_BEGIN") + " '" + bannedName + "' " + LocalizedText.GetText("SOCIAL.CHAT_BANNED_END");
                 }
             }
             else
