@@ -117,9 +117,8 @@ namespace UI.Social.Chat
         {
             this.SetLableName(iAccType, vip);
 
-            UnityAction act = () => {
-            };
-            m_buttonShowMenu.onClick.AddListener(act);
+            m_buttonShowMenu.onClick.AddListener(() => {
+            });
             m_buttonCkickToName.onClick.AddListener(() => {
                 chat.OnPressName(this.AccId, this.m_strName);
             });
