@@ -16,10 +16,10 @@ namespace UI.Clan
                 Destroy(transform.GetChild(i).gameObject);
             }
 
-            int i1 = 0;
+            int row = 0;
             foreach (Cl2Rc_GetClanInfo.MemberInfo info in Reseption.RcClient.Instance.Rc.ClanInfo.m_members)
             {
-                ++i1;
+                ++row;
 
                 MembersListItem item = Instantiate(m_memListPref, transform) as MembersListItem;
                 item.Id = info.m_id;
@@ -33,7 +33,7 @@ namespace UI.Clan
                     item.m_kick.gameObject.SetActive(false);
 
                 Image img = item.GetComponent<Image>();
-                img.color = new Color(img.color.r, img.color.g, img.color.b, i1%2 == 0 ? 0.4f : 0.7f);
+                img.color = new Color(img.color.r, img.color.g, img.color.b, row%2 == 0 ? 0.4f : 0.7f);
             }
         }
     }

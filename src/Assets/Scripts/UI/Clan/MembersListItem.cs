@@ -21,13 +21,13 @@ namespace UI.Clan
                 Responce_KickFromClan);
         }
 
-        void Responce_KickFromClan(MMO.Common.IOperationHandler arg1, MMO.Common.EOpRet arg2)
+        void Responce_KickFromClan(MMO.Common.IOperationHandler handler, MMO.Common.EOpRet retCode)
         {
             Cl2Rc_GetClanInfo.SendRequest(Reseption.RcClient.Instance.Rc, Reseption.RcClient.Instance.Rc.ClanId,
                 Responce_GetClanInfo);
         }
 
-        void Responce_GetClanInfo(MMO.Common.IOperationHandler arg1, MMO.Common.EOpRet arg2)
+        void Responce_GetClanInfo(MMO.Common.IOperationHandler handler, MMO.Common.EOpRet retCode)
         {
             Parent.UpdateList();
         }

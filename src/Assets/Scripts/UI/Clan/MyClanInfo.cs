@@ -17,9 +17,9 @@ namespace UI.Clan
                 Responce_GetClanInfo);
         }
 
-        void Responce_GetClanInfo(MMO.Common.IOperationHandler arg1, MMO.Common.EOpRet arg2)
+        void Responce_GetClanInfo(MMO.Common.IOperationHandler handler, MMO.Common.EOpRet retCode)
         {
-            if (arg2 != MMO.Common.EOpRet.ESuccess)
+            if (retCode != MMO.Common.EOpRet.ESuccess)
                 return;
 
             m_members.UpdateList();

@@ -14,9 +14,9 @@ namespace UI.Clan
             Cl2Rc_GetTopClans.SendRequest(Reseption.RcClient.Instance.Rc, Responce_GetTopClans);
         }
 
-        void Responce_GetTopClans(MMO.Common.IOperationHandler arg1, MMO.Common.EOpRet arg2)
+        void Responce_GetTopClans(MMO.Common.IOperationHandler handler, MMO.Common.EOpRet retCode)
         {
-            if (arg2 != MMO.Common.EOpRet.ESuccess)
+            if (retCode != MMO.Common.EOpRet.ESuccess)
                 return;
 
             for (int i = 0; i < transform.childCount; ++i)
@@ -24,19 +24,19 @@ namespace UI.Clan
                 Destroy(transform.GetChild(i).gameObject);
             }
 
-            int i1 = 0;
+            int place = 0;
             foreach (Cl2Rc_GetTopClans.CashItem item in Reseption.RcClient.Instance.Rc.TopClans)
             {
-                ++i1;
+                ++place;
 
                 var clanItem = Instantiate(m_listItem, transform) as TopClansViewItem;
-                clanItem.m_position.text = i1.ToString();
+                clanItem.m_position.text = place.ToString();
                 clanItem.m_name.text = item.m_name;
                 clanItem.m_mambers.text = item.m_members.ToString();
                 clanItem.m_respect.text = item.m_score.ToString();
 
                 Image img = clanItem.GetComponent<Image>();
-                img.color = new Color(img.color.r, img.color.g, img.color.b, i1%2 == 0 ? 0.4f : 0.7f);
+                img.color = new Color(img.color.r, img.color.g, img.color.b, place%2 == 0 ? 0.4f : 0.7f);
             }
         }
     }
