@@ -59,7 +59,7 @@ namespace UI.MechSetup
 						
 					m_price.text = dbRecored.price.Value.ToString();
 						
-					if(StaticDb.Instance.weapon[(long)dbRecored.id.Value].price.Value == 0)
+					if(StaticDb.Instance.weapon[dbRecored.id.Value].price.Value == 0)
 					{
 						m_buyBtn.gameObject.SetActive(false);
 					}
@@ -169,14 +169,14 @@ namespace UI.MechSetup
 
 		void UpdateAttackSpeed(WeaponController wpController, MMO.DbProxy.StaticData.weapon dbRecored, ParamInfo info)
 		{
-			int angularSpeed = 0;
+			int attacksPerMinute = 0;
 			var bulletInfo = StaticDb.Instance.bullet[dbRecored.bullet_id.Value];
 			
 			if(dbRecored.cooldown.Value > 0)
-				angularSpeed = (int)(60.0f / dbRecored.cooldown.Value);
+				attacksPerMinute = (int)(60.0f / dbRecored.cooldown.Value);
 			
-			info.m_obj.gameObject.SetActive(angularSpeed != 0);
-			info.m_value.text = angularSpeed.ToString();
+			info.m_obj.gameObject.SetActive(attacksPerMinute != 0);
+			info.m_value.text = attacksPerMinute.ToString();
 		}
 
 		void UpdateRange(WeaponController wpController, MMO.DbProxy.StaticData.weapon dbRecored, ParamInfo info)
