@@ -321,7 +321,7 @@ namespace UI.Battle
 			finalDlg.Init( m_gameResult );
 
 
-			int iPlayerId = ((Item)Game.Instance.NetGame.Avatar).Id;
+			int iPlayerId = Game.Instance.NetGame.Avatar.Id;
 
 			UnityEngine.Analytics.Analytics.CustomEvent("BattleEnd", new Dictionary<string, object>
 			                      {
