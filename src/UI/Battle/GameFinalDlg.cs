@@ -22,18 +22,18 @@ namespace UI.Battle
 
         private bool m_shareActive;
 
-        public void Init(PlayerGameResult obj)
+        public void Init(PlayerGameResult result)
         {
             m_playerName.text = RcClient.Instance.Rc.UserName;
-            m_rank.text = "#"+obj.m_place;
-            m_rankBig.text = "#" + obj.m_place;
-            m_kills.text = obj.m_kills.ToString();
-            m_addGolds.text = obj.m_addGolds.ToString();
-            m_addMoney.text = obj.m_addMoney.ToString();
-            m_addXp.text = obj.m_addXp.ToString();
+            m_rank.text = "#"+result.m_place;
+            m_rankBig.text = "#" + result.m_place;
+            m_kills.text = result.m_kills.ToString();
+            m_addGolds.text = result.m_addGolds.ToString();
+            m_addMoney.text = result.m_addMoney.ToString();
+            m_addXp.text = result.m_addXp.ToString();
 
             m_message.text = "BETTER LUCK NEXT TIME!";
-            if (obj.m_place == 1)
+            if (result.m_place == 1)
             {
                 m_message.text = "WINNER WINNER CHICKEN DINNER!";
             }

@@ -24,7 +24,7 @@ namespace UI.Battle
             Game.Instance.WaitPlayerConnected(OnLocalPlayerConnected);
         }
 
-        void OnLocalPlayerConnected(Item obj)
+        void OnLocalPlayerConnected(Item localPlayer)
         {
             if (gameObject.activeInHierarchy)
             {

@@ -36,7 +36,7 @@ namespace UI.Battle
             Core.Game.Instance.onGameRulesPropertyChanged -= OnGameRulesPropertyChanged;
         }
 
-        private void OnConnectPlayer(Item obj)
+        private void OnConnectPlayer(Item item)
         {
             OnGameRulesPropertyChanged(Domination.ScoreTeam1, ((SceneObjectWrapper)Core.Game.Instance.NetGame.Scene.RulesImpl).GetProperty(Domination.ScoreTeam1));
             OnGameRulesPropertyChanged(Domination.ScoreTeam2, ((SceneObjectWrapper)Core.Game.Instance.NetGame.Scene.RulesImpl).GetProperty(Domination.ScoreTeam2));
