@@ -219,17 +219,17 @@ namespace UI.Garage
 				if(Handler.Response.m_bSuccess){
 					OnPressSelectCurrVehicle();
 
-					var param1 = new System.Collections.Generic.Dictionary<string, object>();
-					param1.Add("name", StaticDb.Instance.vehicle[Handler.Response.m_iVehicleId].name.Value);
-					param1.Add("user_level", Core.Game.Xp2LevelId(RcClient.Instance.Rc.Xp).ToString());
-					Fabric.Answers.Answers.LogCustom("BuyTank",param1);
+					var answersData = new System.Collections.Generic.Dictionary<string, object>();
+					answersData.Add("name", StaticDb.Instance.vehicle[Handler.Response.m_iVehicleId].name.Value);
+					answersData.Add("user_level", Core.Game.Xp2LevelId(RcClient.Instance.Rc.Xp).ToString());
+					Fabric.Answers.Answers.LogCustom("BuyTank",answersData);
 
-					var param2 = new System.Collections.Generic.Dictionary<string, object>();
-					param2.Add("name", StaticDb.Instance.vehicle[Handler.Response.m_iVehicleId].name.Value);
-					param2.Add("user_level", Core.Game.Xp2LevelId(RcClient.Instance.Rc.Xp).ToString());
-					param2.Add("money", RcClient.Instance.Rc.Money);
-					param2.Add("golds", RcClient.Instance.Rc.Golds);
-					UnityEngine.Analytics.Analytics.CustomEvent("BuyTank", param2);
+					var analyticsData = new System.Collections.Generic.Dictionary<string, object>();
+					analyticsData.Add("name", StaticDb.Instance.vehicle[Handler.Response.m_iVehicleId].name.Value);
+					analyticsData.Add("user_level", Core.Game.Xp2LevelId(RcClient.Instance.Rc.Xp).ToString());
+					analyticsData.Add("money", RcClient.Instance.Rc.Money);
+					analyticsData.Add("golds", RcClient.Instance.Rc.Golds);
+					UnityEngine.Analytics.Analytics.CustomEvent("BuyTank", analyticsData);
 				}
 			});
 		}
