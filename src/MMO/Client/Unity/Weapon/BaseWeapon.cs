@@ -21,12 +21,12 @@ namespace MMO.Client.Unity.Weapon
             Owner = owner;
             Id = snapshot.m_weaponId;
             var record = StaticDb.Instance.weapon[Id];
-            BulletId = (int)record.bullet_id.Value;
-            Cooldown = (float)record.cooldown.Value;
-            m_reloadTime = (float)record.reload_time.Value;
+            BulletId = record.bullet_id.Value;
+            Cooldown = record.cooldown.Value;
+            m_reloadTime = record.reload_time.Value;
             var bullet = StaticDb.Instance.bullet[BulletId];
-            BulletLifeTime = (float)bullet.life_time.Value;
-            BulletSpeed = (float)bullet.speed.Value;
+            BulletLifeTime = bullet.life_time.Value;
+            BulletSpeed = bullet.speed.Value;
             ApplyState(snapshot.m_state, snapshot.m_currBullets, snapshot.m_storageBullets);
         }
 
