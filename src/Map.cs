@@ -112,7 +112,7 @@ public class Map : MonoBehaviour
         }
 
         Transform tr;
-        tr = (Transform)Instantiate(pref, vPos, Quaternion.identity);
+        tr = Instantiate(pref, vPos, Quaternion.identity);
         tr.name = pref.name;
         tr.parent = this.transform;
         tr.rotation = rot;
@@ -142,7 +142,7 @@ public class Map : MonoBehaviour
         }
 
         Transform tr;
-        tr = (Transform)Instantiate(pref);
+        tr = Instantiate(pref);
         tr.name = pref.name;
         tr.rotation = rot;
 

@@ -138,7 +138,7 @@ namespace LevelObjects
                 return null;
             }
 
-            InteractorView pNew = Instantiate(m_interactors[iInteratorId], parent.position, parent.rotation) as InteractorView;
+            InteractorView pNew = Instantiate(m_interactors[iInteratorId], parent.position, parent.rotation);
 
             pNew.transform.parent = parent;
             pNew.InstanceId = iInstanceId;
@@ -166,7 +166,7 @@ namespace LevelObjects
         public Transform InstanceObject(string strName, Vector3 vPos, Quaternion qRol)
         {
             ObjectInfo info = m_arName2Obj[strName];
-            Transform trNew = Instantiate(info.m_prefab, vPos, qRol) as Transform;
+            Transform trNew = Instantiate(info.m_prefab, vPos, qRol);
 
             if (Core.Game.Instance.Rules != null)
             {
@@ -241,7 +241,7 @@ namespace LevelObjects
                 select = m_tanks[iId];
             }
 
-            TankView pNew = Instantiate(select, parent.position, parent.rotation) as TankView;
+            TankView pNew = Instantiate(select, parent.position, parent.rotation);
             pNew.transform.parent = parent;
             pNew.transform.localPosition = Vector3.zero;
             pNew.transform.localRotation = Quaternion.identity;

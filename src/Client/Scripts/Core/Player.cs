@@ -273,7 +273,7 @@ namespace LevelObjects
 			{
 				if (m_weaponControllers[i] == null && item.Weapons[i] != null)
 				{
-					m_weaponControllers[i] = (WeaponController)Instantiate(Factory.Instance.m_weapons[item.Weapons[i].Id]);
+					m_weaponControllers[i] = Instantiate(Factory.Instance.m_weapons[item.Weapons[i].Id]);
 					m_weaponControllers[i].Init(item.Weapons[i], this.View.GetWeaponSlot(i), this);
 					m_weaponControllers[i].transform.parent = View.GetWeaponSlot(i).transform;
 					m_weaponControllers[i].transform.localPosition = Vector3.zero;
@@ -294,7 +294,7 @@ namespace LevelObjects
 						int oldWepId = m_weaponControllers[i].WeaponRecord.id.Value;
 						GameObject.Destroy(m_weaponControllers[i].gameObject);
 						m_weaponControllers[i] = null;
-						m_weaponControllers[i] = (WeaponController)Instantiate(Factory.Instance.m_weapons[item.Weapons[i].Id]);
+						m_weaponControllers[i] = Instantiate(Factory.Instance.m_weapons[item.Weapons[i].Id]);
 						m_weaponControllers[i].Init(item.Weapons[i], this.View.GetWeaponSlot(i), this);
 						m_weaponControllers[i].transform.parent = View.GetWeaponSlot(i).transform;
 						m_weaponControllers[i].transform.localPosition = Vector3.zero;
@@ -403,7 +403,7 @@ namespace LevelObjects
 					item.enabled = true;
 				}
 				// Эффект щита, удаляется через 5 секунд
-				Transform t = Instantiate(Factory.Instance.m_respShieldEffect, transform.position, transform.rotation) as Transform;
+				Transform t = Instantiate(Factory.Instance.m_respShieldEffect, transform.position, transform.rotation);
 				t.parent = transform ;
 				EntryPoint.AppEntry.DestroyGameObject(t.gameObject, 5);
 				Item_ChangeWepon();

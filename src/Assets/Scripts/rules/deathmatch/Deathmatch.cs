@@ -22,7 +22,7 @@ namespace Rules
 				MMO.Common.Mathv.Vec3 startPos = param["startpos"] as MMO.Common.Mathv.Vec3;
 				MMO.Common.Mathv.Vec3 targetPos = param["targetpos"] as MMO.Common.Mathv.Vec3;
 
-				LevelObjects.Aircraft aircraft = LevelObjects.Aircraft.Instantiate(m_aircraftPref) as LevelObjects.Aircraft;
+				LevelObjects.Aircraft aircraft = LevelObjects.Aircraft.Instantiate(m_aircraftPref);
 				aircraft.Init(new Vector3(startPos.x, startPos.y, startPos.z), new Vector3(targetPos.x, targetPos.y, targetPos.z));
 
 				float delta = 200.0f;

@@ -24,11 +24,11 @@ namespace Rules
 			DominationPoint[] points = GetComponentsInChildren<DominationPoint>();
 			foreach (DominationPoint p in points)
 			{
-				DominationPointView v = DominationPointView.Instantiate(m_dominationPointsPref) as DominationPointView;
+				DominationPointView v = DominationPointView.Instantiate(m_dominationPointsPref);
 				v.DominationPoint = p;
 				v.transform.SetParent(m_uiLableParant,false);
 
-				DominationPointView vUi = DominationPointView.Instantiate(m_dominationPointsPref) as DominationPointView;
+				DominationPointView vUi = DominationPointView.Instantiate(m_dominationPointsPref);
 				vUi.DominationPoint = p;
 				vUi.UiMode = true;
 				vUi.transform.SetParent(m_dominationPointsParentInUi, false);

@@ -23,7 +23,7 @@ namespace LevelObjects.Visual
 		{
 			if (m_renderer.isVisible == false)
 				return;
-			Transform effect = Transform.Instantiate(m_legLandingEffectPref, m_Leg_L.position, Quaternion.identity) as Transform;
+			Transform effect = Transform.Instantiate(m_legLandingEffectPref, m_Leg_L.position, Quaternion.identity);
 
 			Destroy(effect.gameObject, 1.0f);
 		}
@@ -33,7 +33,7 @@ namespace LevelObjects.Visual
 			if (m_renderer.isVisible == false)
 				return;
 
-			Transform effect = Transform.Instantiate(m_legLandingEffectPref, m_Leg_R.position, Quaternion.identity) as Transform;
+			Transform effect = Transform.Instantiate(m_legLandingEffectPref, m_Leg_R.position, Quaternion.identity);
 
 			Destroy(effect.gameObject, 1.0f);
 		}
