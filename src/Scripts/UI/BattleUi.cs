@@ -316,7 +316,7 @@ namespace UI.Battle
 			m_gameResult = result;
 			m_inGameGui.gameObject.SetActive( false );
 			
-			var finalDlg =  Instantiate( m_finalDlgPref ) as GameFinalDlg;
+			var finalDlg =  Instantiate( m_finalDlgPref );
 			finalDlg.transform.SetParent(transform, false );
 			finalDlg.Init( m_gameResult );
 

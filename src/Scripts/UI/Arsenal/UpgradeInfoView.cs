@@ -162,7 +162,7 @@ namespace UI.Arsenal
 			
 			if(price > RcClient.Instance.Rc.Golds)
 			{
-				Transform dlg = (Transform)GameObject.Instantiate(m_buyMoneyDlgPref);
+				Transform dlg = GameObject.Instantiate(m_buyMoneyDlgPref);
 				dlg.SetParent(m_root.transform,false);
 				return;
 			}
@@ -176,7 +176,7 @@ namespace UI.Arsenal
 
 			if(price > RcClient.Instance.Rc.Money)
 			{
-				Transform dlg = (Transform)GameObject.Instantiate(m_buyMoneyDlgPref);
+				Transform dlg = GameObject.Instantiate(m_buyMoneyDlgPref);
 				dlg.SetParent(m_root.transform,false);
 				return;
 			}

@@ -21,7 +21,7 @@ namespace UI.Clan
             {
                 ++row;
 
-                MembersListItem item = Instantiate(m_memListPref, transform) as MembersListItem;
+                MembersListItem item = Instantiate(m_memListPref, transform);
                 item.Id = info.m_id;
                 item.Parent = this;
                 item.m_name.text = info.m_name;

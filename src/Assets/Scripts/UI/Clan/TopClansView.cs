@@ -29,7 +29,7 @@ namespace UI.Clan
             {
                 ++place;
 
-                var clanItem = Instantiate(m_listItem, transform) as TopClansViewItem;
+                var clanItem = Instantiate(m_listItem, transform);
                 clanItem.m_position.text = place.ToString();
                 clanItem.m_name.text = item.m_name;
                 clanItem.m_mambers.text = item.m_members.ToString();

@@ -54,7 +54,7 @@ namespace UI.MechSetup
 			{
 				if(ws.m_type == m_slotType)
 				{
-					var wv = (GameObject.Instantiate(Factory.Instance.m_weapons[dbId].m_viewPref) as WeaponView);
+					var wv = GameObject.Instantiate(Factory.Instance.m_weapons[dbId].m_viewPref);
 					wv.transform.SetParent(ws.transform, false);
 					wv.transform.localPosition = Vector3.zero;
 					wv.transform.localRotation = Quaternion.identity;

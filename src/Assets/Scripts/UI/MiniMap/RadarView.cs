@@ -23,7 +23,7 @@ namespace UI.MiniMap
 			RectTransform ret = null;
 			if(!m_cash.TryGetValue(itemId, out ret))
 			{
-				ret = GameObject.Instantiate(pref) as RectTransform;
+				ret = GameObject.Instantiate(pref);
 				ret.SetParent(m_elementsRoot, false);
 				m_cash.Add(itemId, ret);
 			}

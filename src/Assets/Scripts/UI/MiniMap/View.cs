@@ -32,7 +32,7 @@ namespace UI.MiniMap
 				int x = (int)(tile.transform.position.x / Game.Instance.Rules.Map.cellSize);
 				int y = (int)(tile.transform.position.z / Game.Instance.Rules.Map.cellSize);
 
-				newtileInfo.m_element = Instantiate(m_arPrefabs[(int)tile.m_eType]) as RectTransform;
+				newtileInfo.m_element = Instantiate(m_arPrefabs[(int)tile.m_eType]);
 				newtileInfo.m_element.SetParent(m_layers[tile.m_iLayerId], false);
 				newtileInfo.m_element.transform.localScale = Vector3.one;
 

@@ -150,12 +150,12 @@ namespace UI.Garage
 		public void TryBuySelectedHat() {
 			StaticData.custom_item Record = StaticDb.Instance.custom_item [m_selectCustomItemId];
 			if (Record.is_hard_price.Value == 0 && Record.price.Value > RcClient.Instance.Rc.Golds) {
-				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref) as Transform;
+				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref);
 				dlg.SetParent(m_root.transform,false);
 				return;
 			}
 			if (Record.is_hard_price.Value == 1 && Record.price.Value > RcClient.Instance.Rc.Money) {
-				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref) as Transform;
+				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref);
 				dlg.SetParent(m_root.transform,false);
 				return;
 			}
@@ -173,12 +173,12 @@ namespace UI.Garage
 		public void TryBuySelectedParachute() {
 			StaticData.custom_item Record = StaticDb.Instance.custom_item [m_selectCustomItemId];
 			if (Record.is_hard_price.Value == 0 && Record.price.Value > RcClient.Instance.Rc.Golds) {
-				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref) as Transform;
+				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref);
 				dlg.SetParent(m_root.transform,false);
 				return;
 			}
 			if (Record.is_hard_price.Value == 1 && Record.price.Value > RcClient.Instance.Rc.Money) {
-				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref) as Transform;
+				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref);
 				dlg.SetParent(m_root.transform,false);
 				return;
 			}
@@ -204,12 +204,12 @@ namespace UI.Garage
 			}
 			StaticData.vehicle Record = StaticDb.Instance.vehicle [m_selectVehicleId];
 			if (Record.is_hard_price.Value == 0 && Record.price.Value > RcClient.Instance.Rc.Golds) {
-				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref) as Transform;
+				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref);
 				dlg.SetParent(m_root.transform,false);
 				return;
 			}
 			if (Record.is_hard_price.Value == 1 && Record.price.Value > RcClient.Instance.Rc.Money) {
-				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref) as Transform;
+				Transform dlg = Transform.Instantiate (m_buyMoneyDlgPref);
 				dlg.SetParent(m_root.transform,false);
 				return;
 			}
